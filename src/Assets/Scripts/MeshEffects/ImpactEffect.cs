@@ -1,0 +1,74 @@
+using UnityEngine;
+
+public class ImpactEffect : MonoBehaviour {
+	
+	public	float impactMagnitude = 1f;
+	public	float inheritVelocityScale = 1f;
+	public	FXManager.FXType fxType;
+	public	AudioManager.SoundType soundType;
+	public	float maxRate = 0.25f;
+	public	bool inheritVelocity;
+	public	bool inverseNormal;
+
+	private	float nextEmitTime;
+	private Rigidbody rBody;
+	private Driver parentDriver;
+
+	private int groundLayer;
+	private int destuctibleLayer;
+	private int destuctibleSmallLayer;
+
+	void Awake()
+	{
+		parentDriver = GetComponentInParent<Driver>();
+		groundLayer = LayerMask.NameToLayer("Ground");
+	    destuctibleLayer = LayerMask.NameToLayer("Destructible");
+	    destuctibleSmallLayer = LayerMask.NameToLayer("DestructibleSmall");
+		rBody = GetComponent<Rigidbody>();
+	}
+
+	void OnCollisionEnter( Collision collision )
+	{
+		int layer = collision.gameObject.layer;
+
+		if( layer == groundLayer || layer == destuctibleLayer || layer == destuctibleSmallLayer )
+		{
+				if( Time.time > nextEmitTime )
+				{
+					if( collision.relativeVelocity.magnitude > impactMagnitude )
+					{
+
+						ContactPoint contact = collision.contacts[0];
+						Quaternion rotation;
+						if( inverseNormal == true )
+							rotation = Quaternion.FromToRotation( Vector3.down, contact.normal );
+						else
+							rotation = Quaternion.FromToRotation( Vector3.up, contact.normal );
+
+						if( fxType != FXManager.FXType.NONE )
+						{
+							ParticleSystem ps =	FXManager.instance.CreateFX( fxType, contact.point, rotation );
+
+							if( inheritVelocity == true )
+							{
+								Vector3 velocity = rBody.velocity * inheritVelocityScale;
+								FXManager.instance.ApplyInheritedVelocityToParticleSystem( ps, velocity );
+								BrakesReplayManager.SpawnFx( fxType, contact.point, rotation, velocity );
+							} 
+							else
+								BrakesReplayManager.SpawnFx( fxType, contact.point, rotation );
+						}
+
+						if( soundType != AudioManager.SoundType.NONE )
+							AudioManager.instance.PlaySoundEffect( soundType, true, false, this.transform );
+
+						nextEmitTime = Time.time + maxRate;
+
+						if( parentDriver != null )
+							parentDriver.ChangeExpression( Driver.FaceExpression.Wince );
+
+					}
+				}
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct ProductionLogic
+{
+    public int requirements;
+    public int exclusions;
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct SymbolRange
+{
+    public int min, max;
+    public string symbol;
+}

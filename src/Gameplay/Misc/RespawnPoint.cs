@@ -1,0 +1,37 @@
+using UnityEngine;
+
+public class RespawnPoint : MonoBehaviour {
+
+    private bool wasPast = false;
+    private static Transform lastTransform;
+
+    public static Vector3 GetLastPosition() {
+        return lastTransform.position;
+    }
+
+    public static Quaternion GetLastRotation() {
+        return lastTransform.rotation;
+    }
+
+    public static void ResetRespawn() {
+        lastTransform = null;
+    }
+
+	void Update () {
+        if (lastTransform == null) {
+            wasPast = false;
+        }
+	    if (!wasPast) {
+	        float vz = GameManager.instance.playerVehicle.rBody.transform.position.z;
+	        float tz = this.transform.position.z;
+	        bool isPast = vz >= tz;
+	
+	        if (!wasPast && isPast) {
+	            if (lastTransform == null || vz > lastTransform.position.z) {
+	                lastTransform = transform;
+	                wasPast = true;
+	            }
+	        }
+	    }   
+	}
+}

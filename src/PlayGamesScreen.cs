@@ -1,0 +1,6 @@
+public class PlayGamesScreen : UnityEngine.MonoBehaviour
+{
+    public PlayGamesScreen()
+    {
+    }
+}

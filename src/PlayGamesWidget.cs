@@ -1,0 +1,6 @@
+public class PlayGamesWidget : UnityEngine.MonoBehaviour
+{
+    public PlayGamesWidget()
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CouponButton : MonoBehaviour
+{
+    public CouponDialog CouponDialog;
+    public void OnButtonClicked()
+    {
+      
+        CouponDialog.Show();
+    }
+}

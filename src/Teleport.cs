@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class Teleport : MonoBehaviour
+{
+    public Transform refPoint;
+
+    public Teleport()
+    {
+
+    }
+
+    void OnTriggerEnter(Collider other)
+    {
+        if (other.tag == "Player")
+        {
+            Transform rider = other.transform.parent;
+            rider.position = refPoint.position;
+            rider.rotation = refPoint.rotation;
+        }
+    }
+}

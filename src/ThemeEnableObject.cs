@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class ThemeEnableObject : ThemeSelectObject {
+
+    public ThemeSelectBool themeEnableStates;
+
+    public GameObject target;
+
+    public ThemeEnableObject()
+    {
+
+    }
+
+	void Awake ()
+    {
+        if (target == null)
+            target = gameObject;
+        target.SetActive(themeEnableStates.result);
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class TimeScalePitch : MonoBehaviour {
+
+    AudioSource source;
+    float startPitch = 1f;
+
+    public TimeScalePitch()
+    {
+
+    }
+
+	void Awake () {
+        source = GetComponent<AudioSource>();
+        startPitch = source.pitch;
+	}
+	
+	void Update () {
+        source.pitch = startPitch * Time.timeScale;
+	}
+}

@@ -1,0 +1,5 @@
+public enum TweenMode {
+  Once = 1,
+  Loop,
+  PingPong
+}

@@ -1,0 +1,57 @@
+using UnityEngine;
+using System;
+
+public class GameCenter_GPGSManager : MonoBehaviour
+{
+    public static GameCenter_GPGSManager instance = null;
+
+    public static event System.Action<bool> SignedInEvent;
+
+    static bool _signInDialogAllowed;
+
+    public static void Create()
+    {
+        if (instance != null)
+        {
+            return;
+        }
+
+        instance = Global.instance.gameObject.AddComponent<GameCenter_GPGSManager>();
+    }
+
+    public static bool UserSignInComplete
+    { get; private set; }
+
+    public static bool SignInPending
+    { get; private set; }
+
+    public static bool UserSignedIn
+    { get; private set; }
+
+    public static bool SignInDialogAllowed
+    {
+        get
+        {
+            return _signInDialogAllowed;
+        }
+        set
+        {
+            _signInDialogAllowed = value;
+
+            if (value == false)
+            {
+                return;
+            }
+        }
+    }
+
+    public static void SignIn()
+    {
+
+    }
+
+    void Awake()
+    {
+
+    }
+}
