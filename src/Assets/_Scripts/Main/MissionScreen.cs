@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Dalnoto.Navigation;
-using Dalnoto.Extensions;
 
 public class MissionScreen: MonoBehaviour
 {

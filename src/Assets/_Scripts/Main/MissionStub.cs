@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Dalnoto.Navigation;
 
 public class MissionStub: MonoBehaviour
 {

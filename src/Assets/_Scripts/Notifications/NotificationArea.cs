@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
 
-using Dalnoto.DynamicUI;
 
 public class NotificationArea : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 
-using Dalnoto.JsonDotNet;
 
 public class PackOverviewItem : MonoBehaviour
 {
