@@ -140,6 +140,13 @@ namespace TorsaLia
         AST_AS,
         AST_ELEMENT,
         AST_MEMBER, // U8: ドット後の識別子を示すタグ、U8: 識別子の数、以下 その回数分ワード毎の識別子 ※最後の識別子の次の要素を指す
+
+        AST_CONST = NOP, // a literal, or a const symbol Optimize replaced: compiled by its resultType
+        AST_NONE = NOP,  // a node with no op of its own (null): compiled by its resultType
+        TRUE = B_TRUE,   // first of the ops pushing a constant
+        CONST = S_CONST, // last of the ops pushing a constant
+        LDC_0 = I_CONST,   // first of the ops loading a constant by its immU8 index
+        L_LDC_3 = S_CONST, // last of the ops loading a constant by its immU8 index
     }
 
     public enum ValueType

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace TorsaLia {
@@ -234,8 +235,8 @@ public class Parser {
                     tokenPcd = Precedence.Assignment;
                     resultType = ValueType.Void;
                     ++tp; // eat the '='
-                    AstNode right = ParseExpression(tokenPcd);
-                    return AstNode.Binary(resultType, op, node, right);
+                    AstNode value = ParseExpression(tokenPcd);
+                    return AstNode.Binary(resultType, op, node, value);
                 } else if (token[tp][0] == '(') {
                     node = ParseCallExpression(node);
                     continue;
@@ -391,6 +392,7 @@ public class Parser {
         Expect(")");
         return new AstNode {
             op = Op.CALL,
+            resultType = lhs.resultType,
             sub = l.ToArray()
         };
     }
@@ -446,7 +448,7 @@ public class Parser {
         Expect(")");
         AstNode truePath = ParseStatement();
         AstNode falsePath = null;
-        if (token[tp] == "else") {
+        if (tp < token.Length && token[tp] == "else") {
             tp++;
             falsePath = ParseStatement();
         }
@@ -494,7 +496,7 @@ public class Parser {
 
         // Open a new scope while we parse the argument list.
         Scope enclosing = scope;
-        scope = new Scope();
+        scope = new Scope { symbols = enclosing.symbols.Where(s => s.Value.func != null || s.Value.isConst).ToDictionary(s => s.Key, s => s.Value) };
 
         Expect("(");
         while (token[tp] != ")") {
@@ -509,12 +511,13 @@ public class Parser {
         }
         Expect(")");
 
-        AstNode block = ParseBlockStatement();
-
         Function fn = new Function();
         fn.name = functionName;
         fn.resultType = (ValueType)returnTypeIdx;
         fn.arguments = argTypes.ToArray();
+        scope.symbols.Add(functionName, new Symbol { name = functionName, index = -1, type = fn.resultType, func = fn });
+
+        AstNode block = ParseBlockStatement();
         enclosing.NewFunction(fn, scope, block);
         scope = enclosing;
     }
@@ -613,8 +616,10 @@ public class Parser {
         } else if (token[tp] == "for") {
             return ParseForStatement();
         } else if (token[tp] == "break") {
+            ++tp;
             node = AstNode.Simple(Op.AST_BREAK);
         } else if (token[tp] == "continue") {
+            ++tp;
             node = AstNode.Simple(Op.AST_CONTINUE);
         } else {
             node = ParseExpression(Precedence.None);

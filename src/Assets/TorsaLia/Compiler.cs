@@ -18,6 +18,10 @@ public class Compiler {
 
 	// program opcodes
 	public List<byte> op = new List<byte>();
+
+	// operand positions of the 'break'/'continue' jumps in the loop being compiled
+	private List<int> breaks;
+	private List<int> continues;
 	
 	public Compiler() {
 	}
@@ -168,9 +172,14 @@ public class Compiler {
 			EmitCode(scope, node.sub[1]);
 			AddOpArg(Op.IF, 0);
 			int ifPos = op.Count;
+			List<int> outerBreaks = breaks;
+			List<int> outerContinues = continues;
+			breaks = new List<int>();
+			continues = new List<int>();
 			if(node.sub[3] != null) {
 				EmitCodePop(scope, node.sub[3]);
 			}
+			PatchJumps(continues, op.Count);
 			if(node.sub[2] != null) {
 				EmitCodePop(scope, node.sub[2]);
 			}
@@ -181,6 +190,16 @@ public class Compiler {
 				throw new Exception("'for' block size out of range.");
 			}
 			op[ifPos - 1] = (byte) jumpTo;
+			PatchJumps(breaks, breakPos);
+			breaks = outerBreaks;
+			continues = outerContinues;
+		}
+		else if(node.op == Op.AST_BREAK || node.op == Op.AST_CONTINUE) {
+			if(breaks == null) {
+				throw new Exception("'" + (node.op == Op.AST_BREAK ? "break" : "continue") + "' outside of a loop.");
+			}
+			AddOpArg(Op.ELSE, 0);
+			(node.op == Op.AST_BREAK ? breaks : continues).Add(op.Count);
 		}
 		else if(node.op == Op.CALL) {
 			Symbol symbol = scope.symbols[node.lhs.s];
@@ -205,7 +224,7 @@ public class Compiler {
 		// indexing
 		else if(node.op == Op.AST_ELEMENT) {
 			EmitElement(scope, node);
-			AddOp(node.lhs.resultType == ValueType.Object ? Op.O_GET : Op.A_GET);
+			AddOp(node.rhs.resultType == ValueType.String ? Op.O_GET : Op.A_GET);
 		}
 		else if((byte) node.op >= FirstUnsupportedOp) {
 			throw new Exception("Not yet implemented: " + node.op.ToString());
@@ -215,7 +234,7 @@ public class Compiler {
 				EmitElement(scope, node.lhs);
 				EmitCode(scope, node.rhs);
 				EmitTypeConversion(node.rhs, ValueType.Var);
-				AddOp(node.lhs.lhs.resultType == ValueType.Object ? Op.O_SET : Op.A_SET);
+				AddOp(node.lhs.rhs.resultType == ValueType.String ? Op.O_SET : Op.A_SET);
 			}
 			else {
 				EmitCode(scope, node.rhs);
@@ -311,6 +330,17 @@ public class Compiler {
 		}
 	}
 
+	// points the ELSE jumps whose operands end at the given positions to target
+	private void PatchJumps(List<int> jumps, int target) {
+		foreach(int pos in jumps) {
+			int jumpTo = target - pos - 1;
+			if(jumpTo < 0 || jumpTo > 255) {
+				throw new Exception("'for' block size out of range.");
+			}
+			op[pos - 1] = (byte) jumpTo;
+		}
+	}
+
 	private void EmitElement(Scope scope, AstNode node) {
 		// lhs is the collection
 		EmitCode(scope, node.lhs);
@@ -346,7 +376,8 @@ public class Compiler {
 		func.op = op.ToArray();
 		if((iConst != null && iConst.Count > 0)
 		|| (fConst != null && fConst.Count > 0)
-		|| (sConst != null && sConst.Count > 0)) {
+		|| (sConst != null && sConst.Count > 0)
+		|| (dConst != null && dConst.Count > 0)) {
 			func.consts = new ValueSet();
 			if(iConst != null && iConst.Count > 0) {
 				func.consts.i = iConst.ToArray();

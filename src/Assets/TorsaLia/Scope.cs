@@ -34,6 +34,7 @@ public class Scope {
 		Symbol symbol = new Symbol();
 		symbol.name = func.name;
 		symbol.index = -1;
+		symbol.type = func.resultType;
 		symbol.func = func;
 		symbols.Add(symbol.name, symbol);
 		return symbol;

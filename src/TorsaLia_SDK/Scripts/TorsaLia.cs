@@ -7,7 +7,7 @@ namespace TorsaLia
 	{
 		public static Op Op4Type(Op baseOp, ValueType type)
 		{
-			return (Op)(byte)(((byte)baseOp) + ((int)type - (int)ValueType.BOOL));
+			return (Op)(byte)(((byte)baseOp) + ((int)type - (int)ValueType.Bool));
 		}
 
 		public static bool IsConstOp(Op op)
@@ -45,20 +45,20 @@ namespace TorsaLia
 			if (sizes == null)
 				return;
 
-			if (sizes[(int)ValueType.BOOL - 1] > 0)
-				b = new bool[sizes[(int)ValueType.BOOL - 1]];
-			if (sizes[(int)ValueType.INT - 1] > 0)
-				i = new int[sizes[(int)ValueType.INT - 1]];
-			if (sizes[(int)ValueType.FLOAT - 1] > 0)
-				f = new float[sizes[(int)ValueType.FLOAT - 1]];
-			if (sizes[(int)ValueType.STRING - 1] > 0)
-				s = new string[sizes[(int)ValueType.STRING - 1]];
-			if (sizes[(int)ValueType.OBJECT - 1] > 0)
-				o = new Dictionary<string, object>[sizes[(int)ValueType.OBJECT - 1]];
-			if (sizes[(int)ValueType.ARRAY - 1] > 0)
-				a = new List<object>[sizes[(int)ValueType.ARRAY - 1]];
-			if (sizes[(int)ValueType.VARIOUS - 1] > 0)
-				v = new object[sizes[(int)ValueType.VARIOUS - 1]];
+			if (sizes[(int)ValueType.Bool - 1] > 0)
+				b = new bool[sizes[(int)ValueType.Bool - 1]];
+			if (sizes[(int)ValueType.Int - 1] > 0)
+				i = new int[sizes[(int)ValueType.Int - 1]];
+			if (sizes[(int)ValueType.Float - 1] > 0)
+				f = new float[sizes[(int)ValueType.Float - 1]];
+			if (sizes[(int)ValueType.String - 1] > 0)
+				s = new string[sizes[(int)ValueType.String - 1]];
+			if (sizes[(int)ValueType.Object - 1] > 0)
+				o = new Dictionary<string, object>[sizes[(int)ValueType.Object - 1]];
+			if (sizes[(int)ValueType.Array - 1] > 0)
+				a = new List<object>[sizes[(int)ValueType.Array - 1]];
+			if (sizes[(int)ValueType.Var - 1] > 0)
+				v = new object[sizes[(int)ValueType.Var - 1]];
 		}
 	}
 
