@@ -43,7 +43,7 @@ public class VertexBakeConfig : ScriptableObject
 
 			if (target.outputColors)  channels |= VertexChannels.Colors;
 			if (target.outputNormals) channels |= VertexChannels.Normals;
-			if (target.outputUVs)     channels |= VertexChannels.UV2;
+			if (target.outputUVs)     channels |= VertexChannels.UVs;
 
 			return channels;
 		}

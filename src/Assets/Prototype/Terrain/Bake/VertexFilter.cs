@@ -221,7 +221,7 @@ public class VertexFilter
 		Vector3[] verts   = new Vector3[vertexCount];
 		Vector3[] normals = (channels & VertexChannels.Normals) != 0 ? new Vector3[vertexCount] : null;
 		Color[]   colors  = (channels & VertexChannels.Colors ) != 0 ? new Color[vertexCount]   : null;
-		Vector2[] uvs     = (channels & VertexChannels.UV2    ) != 0 ? new Vector2[vertexCount]  : null;
+		Vector2[] uvs     = (channels & VertexChannels.UVs    ) != 0 ? new Vector2[vertexCount]  : null;
 
 		int[] tris  = new int[indexCount];
 
@@ -421,8 +421,8 @@ public class VertexFilter
 		LoadFilters();
 
 		int vertexCount = 0;
-		foreach(var mesh in meshes)
-			vertexCount += mesh.vertexCount;
+		foreach(var part in meshes)
+			vertexCount += part.vertexCount;
 
 		var bases         = System.Array.ConvertAll(meshes, mesh => mesh.bindposes);
 		var baseCounts    = System.Array.ConvertAll(bases, bindPoseSet => bindPoseSet.Length);

@@ -72,7 +72,7 @@ public class VertexFilteredMeshInfo
 			info.normals = (n != null && n.Length > 0) ? n : null;
 		}
 
-		if ((channels & VertexChannels.UV2) != 0)
+		if ((channels & VertexChannels.UVs) != 0)
 		{
 			var u = mesh.uv;
 			info.uvs     = (u != null && u.Length > 0) ? u : null;
@@ -87,7 +87,7 @@ public class VertexFilteredMeshInfo
 
 		if (colors  != null)  channels |= VertexChannels.Colors;
 		if (normals != null)  channels |= VertexChannels.Normals;
-		if (uvs     != null)  channels |= VertexChannels.UV2;
+		if (uvs     != null)  channels |= VertexChannels.UVs;
 
 		return channels;
 	}
@@ -112,7 +112,7 @@ public class VertexFilteredMeshInfo
 
 		if ((channels & VertexChannels.Colors)  != 0) WriteColor32Array(bin, colors);
 		if ((channels & VertexChannels.Normals) != 0) WriteVector3Array(bin, normals);
-		if ((channels & VertexChannels.UV2)     != 0) WriteVector2Array(bin, uvs);
+		if ((channels & VertexChannels.UVs)     != 0) WriteVector2Array(bin, uvs);
 
 		uint end = (uint)bin.BaseStream.Position;
 
@@ -143,7 +143,7 @@ public class VertexFilteredMeshInfo
 		int stride = 12;
 		if ((channels & VertexChannels.Colors)  != 0) stride += 3;
 		if ((channels & VertexChannels.Normals) != 0) stride += 12;
-		if ((channels & VertexChannels.UV2)     != 0) stride += 8;
+		if ((channels & VertexChannels.UVs)     != 0) stride += 8;
 
 		// sanity test
 		int end = (int)start + (indexCount * 2) + (vertexCount * stride) + 14;
@@ -158,7 +158,7 @@ public class VertexFilteredMeshInfo
 
 		if ((channels & VertexChannels.Colors)  != 0) colors  = ReadColor32Array(bin, vertexCount);
 		if ((channels & VertexChannels.Normals) != 0) normals = ReadVector3Array(bin, vertexCount);
-		if ((channels & VertexChannels.UV2)     != 0) uvs     = ReadVector2Array(bin, vertexCount);
+		if ((channels & VertexChannels.UVs)     != 0) uvs     = ReadVector2Array(bin, vertexCount);
 
 		uint pos = (uint)bin.BaseStream.Position;
 		uint tail = bin.ReadUInt32();
