@@ -4,7 +4,7 @@ public class FileCache
     string version;
     string cachePath;
 
-    public FileCache(string name, string version)
+    public FileCache(string name, string version = null)
     {
         this.name = name;
         this.version = version;
