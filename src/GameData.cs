@@ -497,7 +497,7 @@ public class GameData
             if (i == GameData.DEFAULT_COSTUME_PHIL) continue;
             if (i == GameData.DEFAULT_COSTUME_ANITA) continue;
             if (GameData.GetCostumePurchased(i) || GameData.GetCostume(GameData.GetDriver()) == i) continue;
-            if (CostumeInfoSet.instance.GetCostume(i).specialAbility != CostumeItemInfo.SpecialAbility.none) continue;
+            if (CostumeInfoSet.instance.GetCostume(i).specialAbility != CrashEffect.Effect.None) continue;
             if (!CostumeInfoSet.instance.GetCostume(i).available_prizepool) continue;
             if (GameData.GetCostumeUnlocked(i)) continue;
             available.Add(all[i]);

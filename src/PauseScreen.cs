@@ -82,9 +82,9 @@ public class PauseScreen : MonoBehaviour
     {
 		EnableInteraction(false);
 
-        GameManager.instance.Restart(showIntro: false,
-            resume: true,
-            resetMultiplier: false);
+        GameManager.instance.Restart(noAd: false,
+            changeTheme: true,
+            noFade: false);
         AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
 
 		if (!BrakesReplayManager.PlayingReplay())

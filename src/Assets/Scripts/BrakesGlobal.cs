@@ -38,6 +38,7 @@ public class BrakesGlobal : Global {
 		XPromo.xPromoButtonNameDefault  = "XPromotionButtonBrakes";
 		XPromo.xPromoAnalyticsStrDefault    = "FailyBikes";
         XPromo.xPromoCustomMessageDefault = "Check out our other game\nFAILY RIDER!";
+		CodedNotifications ();
 
         BrakesThemeInfo.SetupCallbacks ();
 	}

@@ -438,6 +438,7 @@ public class CostumeScreen : MonoBehaviour {
                 GameData.SetCostumeUnlocked(costumeIndex);
                 GameData.Save();
                 Analytics.CoinsForProductEvent("Purchased", info.GetId());
+                PopulateCostumeCategories();
             }
             UpdateState();
             ToggleTransactionStatusText(true);

@@ -44,7 +44,7 @@ public class VehicleTrialScreen : MonoBehaviour {
 		header.text = Translation.Get("trialscreen.trialthiscar");
 		footer.text = VehicleInfoSet.instance.data[trialVehicle].getVehicleName().ToUpper();
 
-		GameManager.instance.CreatUIVehicle(trialVehicle);
+		GameManager.instance.CreatUIVehicle(trialVehicle, false);
 		if (onTrialOpened != null)
 		onTrialOpened();
 		Gamepad.SetFirstButtonForNavigation(accept);

@@ -4,6 +4,9 @@ using System.Collections.Generic;
 
 [CreateAssetMenu(fileName = "CostumeInfoSet")]
 public class CostumeInfoSet : ScriptableObject {
+	public enum Category { Male, Female, Owned, Count }
+	public const int DEFAULT_COSTUME = GameData.DEFAULT_COSTUME_ANITA;
+
 	public TextAsset[] orderLists;
 
 	[Tooltip("The order of this array is important, and defines the corresponding index. (This is used by the saved game.)")]

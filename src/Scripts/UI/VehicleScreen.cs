@@ -567,6 +567,15 @@ public class VehicleScreen : MonoBehaviour
             {
                 transactionStatusText.text = Translation.Get("coinsforcars.notenough");
             }
+            else
+            {
+                transactionStatusText.text = Translation.Get("iap.purchasesuccessful");
+                GameData.SpendCoinsOnProduct(info.GetCoinsCost());
+                GameData.SetVehicleUnlocked(vehicleIndex);
+                GameData.Save();
+                Analytics.CoinsForProductEvent("Purchased", info.id);
+                PopulateCarCategories();
+            }
             UpdateState();
             ToggleTransactionStatusText(true);
         });

@@ -390,8 +390,6 @@ public class GameManager : MonoBehaviour {
             HUDManager.instance.GoToScreen(HUDManager.Screen.ReviveStart);
         }
 
-        reviving = false;
-
         if (PlayerPrefs.GetInt("RecordReplay", 0) != 0)
         {
             ReplayManager.StartRecording(false);
@@ -405,6 +403,8 @@ public class GameManager : MonoBehaviour {
         {
             DraranorCompass.StartRound();
         }
+
+        reviving = false;
     }
 
     void OnReviveCompleted()

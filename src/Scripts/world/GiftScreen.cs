@@ -108,7 +108,7 @@ public class GiftScreen : MonoBehaviour {
         CostumeItemInfo[] costumes = CostumeInfoSet.instance.data;
         for ( int c = 0; c < costumes.Length; c++ ) {
             if ( c == 0 || c == CostumeInfoSet.DEFAULT_COSTUME || GameData.GetCostumePurchased(c) || GameData.GetCostume(GameData.GetDriver() ) == c
-                || CostumeInfoSet.instance.GetCostume(c).specialAbility != AbilityItem.AbilityType.NONE)
+                || CostumeInfoSet.instance.GetCostume(c).specialAbility != CrashEffect.Effect.None)
             {
                 continue;
             }

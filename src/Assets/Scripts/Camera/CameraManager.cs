@@ -147,7 +147,7 @@ public class CameraManager : MonoBehaviour
 
 	void CliffedState()
 	{
-		if (GameManager.instance.playerVehicle.myDriver.crashEffect != CrashEffect.Ragdoll)
+		if (GameManager.instance.playerVehicle.myDriver.crashEffect != CrashEffect.Effect.None)
 			return;
 
 		currentState = CameraState.CliffZone;

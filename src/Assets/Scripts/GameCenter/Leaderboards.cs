@@ -8,6 +8,7 @@ public static class Leaderboards
     GameCenter_GPGSConfig.Leaderboard lbEntry;
     if(GameCenter_GPGSConfig.instance.leaderboards.TryGetValue(leaderboardId, out lbEntry))
     {
+      UnityEngine.Social.ReportScore(score, lbEntry.gpgsID, onComplete);
     }
   }
 
@@ -16,6 +17,7 @@ public static class Leaderboards
     GameCenter_GPGSConfig.Leaderboard lbEntry;
     if(GameCenter_GPGSConfig.instance.leaderboards.TryGetValue(leaderboardId, out lbEntry))
     {
+      UnityEngine.Social.ReportScore((long)(levelTime * 1000), lbEntry.gpgsID, onComplete);
     }
   }
 
@@ -32,6 +34,24 @@ public static class Leaderboards
       , int skip, int limit 
       , Action<LeaderboardScore[]> onResult)
   {
+    GameCenter_GPGSConfig.Leaderboard lbEntry;
+    if(GameCenter_GPGSConfig.instance.leaderboards.TryGetValue(leaderboardId, out lbEntry))
+    {
+      UnityEngine.Social.LoadScores(lbEntry.gpgsID, scores =>
+      {
+        var result = new System.Collections.Generic.List<LeaderboardScore>();
+        for(int i = skip; i < scores.Length && result.Count < limit; i++)
+        {
+          var score = new LeaderboardScore();
+          score.player.id = scores[i].userID;
+          score.player.displayName = scores[i].userID == UnityEngine.Social.localUser.id ? UnityEngine.Social.localUser.userName : scores[i].userID;
+          score.rank = scores[i].rank;
+          score.value = scores[i].value;
+          result.Add(score);
+        }
+        onResult(result.ToArray());
+      });
+    }
   }
 
 }

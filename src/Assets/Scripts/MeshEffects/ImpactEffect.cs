@@ -45,7 +45,7 @@ public class ImpactEffect : MonoBehaviour {
 						else
 							rotation = Quaternion.FromToRotation( Vector3.up, contact.normal );
 
-						if( fxType != FXManager.FXType.NONE )
+						if( fxType != FXManager.FXType.None )
 						{
 							ParticleSystem ps =	FXManager.instance.CreateFX( fxType, contact.point, rotation );
 
@@ -59,7 +59,7 @@ public class ImpactEffect : MonoBehaviour {
 								BrakesReplayManager.SpawnFx( fxType, contact.point, rotation );
 						}
 
-						if( soundType != AudioManager.SoundType.NONE )
+						if( soundType != AudioManager.SoundType.None )
 							AudioManager.instance.PlaySoundEffect( soundType, true, false, this.transform );
 
 						nextEmitTime = Time.time + maxRate;

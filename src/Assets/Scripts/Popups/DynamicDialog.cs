@@ -15,7 +15,7 @@ public class DynamicDialog {
 
         Transform dialog = popupDialog.transform.Find("Dialog");
         this.headerObj = dialog.Find("Header").gameObject;
-        this.headerTxt = headerObj.GetComponentInChildren<Text>();
+        this.headerTxt = headerObj.GetComponentInChildren<Text>(true);
         this.messageText = dialog.Find("Content/Text").GetComponent<Text>();
         this.messageImg = new ImageField(dialog.Find("Content/ImageField"));
         Transform options = dialog.Find("Options");
@@ -24,7 +24,7 @@ public class DynamicDialog {
         this.buttonTxts = new Text[options.childCount];
         for(int i=0; i < options.childCount; i++){
             buttonObjs[i] = options.GetChild(i).gameObject;
-            buttonTxts[i] = buttonObjs[i].GetComponentInChildren<Text>();
+            buttonTxts[i] = buttonObjs[i].GetComponentInChildren<Text>(true);
         }
     }
 

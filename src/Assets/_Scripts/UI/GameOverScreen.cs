@@ -358,7 +358,7 @@ public class GameOverScreen : MonoBehaviour {
 
 	void OnUserSignedIn (bool signedIn) {
 		if( signedIn && !scoreReported ) {
-			Leaderboards.ReportScore(LEADERBOARD_ID, (long)GameData.travelledDistance);
+			Leaderboards.ReportScore(LEADERBOARD_ID, (long)(GameData.travelledDistance * 1000), true);
 			scoreReported = true;
 		}
 	}
@@ -494,7 +494,7 @@ public class GameOverScreen : MonoBehaviour {
 
 		GameCenter_GPGSManager.SignedInEvent += OnUserSignedIn;
 		if( GameCenter_GPGSManager.UserSignedIn ) {
-			Leaderboards.ReportScore(LEADERBOARD_ID, (long)travelledDistanceLastRound);
+			Leaderboards.ReportScore(LEADERBOARD_ID, (long)(travelledDistanceLastRound * 1000), true);
 			scoreReported = true;
 		}
 
@@ -875,6 +875,7 @@ public class GameOverScreen : MonoBehaviour {
 
 		done = false;
 		ShowSharingFeedback(Translation.Get("onlinereplays.contactingserver"));
+		onSubmitUriReady(Resources.Load<TextAsset>(Global.ResourceRoot + "/ReplayServer").text.Trim());
 		while (!done) {
 			yield return null;
 		}

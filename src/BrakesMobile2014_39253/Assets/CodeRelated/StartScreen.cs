@@ -235,7 +235,7 @@ public class StartScreen : MonoBehaviour
 		{
 			AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
 			EnableInteraction(enable: false);
-			GameManager.instance.LoadVehicleSelectionScene(toLogicia: false);
+			GameManager.instance.LoadVehicleSelectionScene(changeTheme: false);
 			if (ChannelManager.Instance.isSpecialOv)
 			{
 				ChannelManager.Instance.ShowInterstitial();
@@ -249,7 +249,7 @@ public class StartScreen : MonoBehaviour
 			EnableInteraction(enable: false);
 			bannerRoot.gameObject.SetActive(value: false);
 			screenTransitioning = true;
-			Fader.instance.FadeOut(0.25f, setOnTop: true, delegate
+			Fader.instance.FadeOut(0.25f, fadeSound: true, delegate
 			{
 				HUDManager.instance.GoToScreen(HUDManager.Screen.Game);
 				GameManager.instance.StartGameIntro();
@@ -518,7 +518,7 @@ public class StartScreen : MonoBehaviour
 			easterEggTrigger.SetActive(value: false);
 			quickRestart = false;
 		}
-		Fader.instance.FadeIn(0.15f, setOnTop: true, onFadeInOver);
+		Fader.instance.FadeIn(0.15f, fadeSound: true, onFadeInOver);
 	}
 
 	private void Start()
@@ -526,7 +526,7 @@ public class StartScreen : MonoBehaviour
 		Fader.instance.SetFadeLevel(1f);
 		if (GameData.IsTrialComplete() && !BrakesReplayManager.bReplayNext)
 		{
-			GameManager.instance.LoadVehicleSelectionScene(toLogicia: true);
+			GameManager.instance.LoadVehicleSelectionScene(changeTheme: true);
 		}
 		else
 		{
@@ -569,7 +569,7 @@ public class StartScreen : MonoBehaviour
 		}
 		manualThemeChange = true;
 		EnableInteraction(enable: false);
-		GameManager.instance.Restart(killAllPendingORB: true, donateStars: true);
+		GameManager.instance.Restart(noAd: true, changeTheme: true);
 	}
 
 	private void UpdateThemeInfo(int theme)

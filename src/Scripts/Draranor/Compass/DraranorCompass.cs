@@ -12,7 +12,8 @@ public class DraranorCompass : MonoBehaviour
 	{
 		None = 0,
 		Toast = 1,
-		Modal = 2
+		Modal = 2,
+		All = Toast | Modal
 	}
 
 	public static System.Action<bool> onShowHideCompassUI;

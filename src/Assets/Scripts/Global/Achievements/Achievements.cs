@@ -59,6 +59,8 @@ public static class Achievements {
 		foreach (var c  in achievmentConfigs) {
 			if(dirty[c.id] == false)
 				continue;
+
+			Social.ReportProgress(c.gpgsID, progress[c.id] * 100.0, null);
 		}
 	}
 	
