@@ -56,8 +56,8 @@ public class PackScreen : UnityEngine.MonoBehaviour
                     bonusCoins = costume.bonusCoins;
 
                     ItemPreviewSystem.ItemType ipsItemType = costume.driver == 0 ? 
-                                                             ItemPreviewSystem.ItemType.Player1 : 
-                                                             ItemPreviewSystem.ItemType.Player2;
+                                                             ItemPreviewSystem.ItemType.MaleCostume : 
+                                                             ItemPreviewSystem.ItemType.FemaleCostume;
                     itemImage = ItemPreviewSystem.instance.RenderSprite(ipsItemType, itemIndex);
                     IsUnlocked = () => GameData.GetCostumePurchased(itemIndex) || GameData.GetCostumeUnlocked(itemIndex);
                     break;
@@ -126,6 +126,7 @@ public class PackScreen : UnityEngine.MonoBehaviour
 
         itemsView.horizontalNormalizedPosition = itemsView.verticalNormalizedPosition = 0;
         GameManager.onOrientationChanged += UpdateContentOrientation;
+        StoreManager.TransactionUpdateEvent += OnTransactionUpdate;
     }
 
     void UpdateContentOrientation()
@@ -167,6 +168,7 @@ public class PackScreen : UnityEngine.MonoBehaviour
     void OnDisable()
     {
         GameManager.onOrientationChanged -= UpdateContentOrientation;
+        StoreManager.TransactionUpdateEvent -= OnTransactionUpdate;
     }
 
     void Update()
@@ -180,6 +182,8 @@ public class PackScreen : UnityEngine.MonoBehaviour
     public void Show(PurchasePacks.Pack pack)
     {
         currentPack = pack;
+        StoreProduct product = StoreManager.GetCachedProductInfo(pack.productID, DateTime.Now);
+        packPrice = product != null ? product.priceAmountMicros : -1;
 
         if (packContentTabs == null)
             CreatePackContentTabs(allPacksScreen.largestPack);
@@ -374,6 +378,21 @@ public class PackScreen : UnityEngine.MonoBehaviour
         AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
         isTransacting = true;
         EnableInteraction(false);        
+        StoreManager.RequestProductPayment(currentPack.productID);
+    }
+
+    void OnTransactionUpdate(string productIdentifier, StoreManager.SKPaymentTransactionState state)
+    {
+        if (currentPack == null || productIdentifier != currentPack.productID || state == StoreManager.SKPaymentTransactionState.Purchasing)
+            return;
+
+        isTransacting = false;
+        UpdateState();
+        bool purchased = state == StoreManager.SKPaymentTransactionState.Purchased || state == StoreManager.SKPaymentTransactionState.Restored;
+        transactionStatusText.text = Translation.Get(purchased ? "iap.purchasesuccessful" : "iap.purchasefailed");
+        transactionStatus.SetActive(true);
+        if (purchased)
+            UpdateParentScene();
     }
 
     public void UpdateState()

@@ -32,6 +32,14 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
+        // A world point to the viewport (0..1 across the view) and its distance in front of the camera.
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfH = orthographic ? orthographicSize : local.z * (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return new Vector3(0.5f + 0.5f * local.x / (halfH * aspect), 0.5f + 0.5f * local.y / halfH, local.z);
+        }
+
         // A ray from the near plane through the screen point.
         public Ray ScreenPointToRay(Vector3 position)
         {

@@ -30,7 +30,10 @@ public class BrakesGlobal : Global {
 
 		BrakesReplayManager.Create ();
 
+		LoadCodedPacks ();
 		PurchasePacks.LoadAllFromCache ();
+
+		StoreManager.Create ();
 
 		XPromo.xPromotionURLDefault     = string.Empty;
 		XPromo.xPromoGameDefault        = "FAILY RIDER";

@@ -41,11 +41,13 @@ public class GenericRecordingStream<T, X> : BaseRecordingStream
 
     public override void Read(BinaryReader bin)
     {
+        this.ReadTimeStamps(bin, out _, out _);
         this.onRead(bin);
     }
 
     public override void Write(BinaryWriter bin)
     {
+        this.WriteTimeStamps(bin, out _, out _);
         this.onWrite(bin);
     }
 

@@ -530,5 +530,6 @@ public class StoreManager : MonoBehaviour
 
     public void OnActivityResult(string jsonObject)
     {
+        IAB.OnActivityResult(jsonObject);
     }
 }

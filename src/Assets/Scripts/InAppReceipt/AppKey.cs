@@ -33,6 +33,9 @@ internal static class AppKey
         foreach (byte b in n) {
             xorSumModulus ^= b;
         }
+        if (xorSumModulus != xorSumComp) {
+            return false;
+        }
 		/*
 		 * 初始化 RSA 密钥
 		*/

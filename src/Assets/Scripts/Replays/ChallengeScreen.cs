@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.UI;
@@ -101,7 +102,7 @@ public class ChallengeScreen : MonoBehaviour
 
         // Costume
         CostumeItemInfo costume = CostumeInfoSet.instance.GetCostume(replay.costumeID);
-        ItemPreviewSystem.ItemType type = (replay.driverID == 0) ? ItemPreviewSystem.ItemType.Driver : ItemPreviewSystem.ItemType.Costume;
+        ItemPreviewSystem.ItemType type = (replay.driverID == 0) ? ItemPreviewSystem.ItemType.MaleCostume : ItemPreviewSystem.ItemType.FemaleCostume;
         costumeRender.sprite = ItemPreviewSystem.instance.RenderSprite(type, costume.index);
         costumeName.text = costume.label;
 
@@ -214,6 +215,19 @@ public class ChallengeScreen : MonoBehaviour
         SetLoading();
         SetLoadingFeedback(Translation.Get("onlinereplays.gettingmeta"));
         replay_id = id;
+        DraranorHttp.Request("GET", Resources.Load<TextAsset>(Global.ResourceRoot + "/ReplayServer").text.Trim() + id, (byte[])null, (string)null).onResponse = http =>
+        {
+            Dictionary<string, object> metaData = http.text != null ? MiniJSON.Json.Deserialize(http.text) as Dictionary<string, object> : null;
+            if (http.errorMessage != null || metaData == null)
+            {
+                OnReplayDataFetch(null);
+                return;
+            }
+            ReplayMetaData meta = new ReplayMetaData();
+            meta.ParseMeta(metaData);
+            dataURL = meta.dataURL;
+            replayFilesCache.FetchBytes(replay_id, dataURL, OnReplayDataFetch);
+        };
     }
 
     void OnReplayDataFetch(byte[] data)
@@ -365,7 +379,7 @@ public class ChallengeScreen : MonoBehaviour
             StartScreen.quickRestart = true;
             GameManager.instance.Restart(false, true);
             DismissAll();
-            Fader.instance.FadeIn(0.5f);
+            Fader.instance.FadeIn(0.5f, false);
         });
     }
 
@@ -387,6 +401,7 @@ public class ChallengeScreen : MonoBehaviour
     {
         if (object.ReferenceEquals(null, ChallengeScreen.onLoad)) return;
 
+        ChallengeScreen.onLoad(this);
         ChallengeScreen.onLoad = null;
     }
 

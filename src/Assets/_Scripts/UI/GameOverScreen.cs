@@ -516,6 +516,8 @@ public class GameOverScreen : MonoBehaviour {
 		toLeaderboardsItem.SetActive(false);
 
 		GameObject linkShareItem = shareMenuRoot.Find("ShareReplay").gameObject;
+		linkShareItem.GetComponent<Button>().onClick.AddListener(ShareReplayViaLink);
+		EvaluateShareMenu();
 	
 		SetupBanners();
 	}

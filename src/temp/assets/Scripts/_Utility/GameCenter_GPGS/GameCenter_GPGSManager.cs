@@ -47,11 +47,18 @@ public class GameCenter_GPGSManager : MonoBehaviour
 
     public static void SignIn()
     {
-
+        SignInPending = true;
+        Social.localUser.Authenticate(success =>
+        {
+            SignInPending = false;
+            UserSignInComplete = true;
+            UserSignedIn = success;
+            if (SignedInEvent != null) SignedInEvent(success);
+        });
     }
 
     void Awake()
     {
-
+        SignIn();
     }
 }
