@@ -360,6 +360,13 @@ namespace UnityEngine
             }
         }
 
+        // Quits as Unity's player does: OnApplicationQuit to every active script, then every object is destroyed.
+        public static void Quit()
+        {
+            SendApplicationMessage("OnApplicationQuit", null);
+            foreach (GameObject go in GameObject.Roots.ToArray()) go.DestroyTree();
+        }
+
         // Drops every object, coroutine and timer and sets the clock back: a fresh player, for the tests and the host.
         public static void Reset()
         {

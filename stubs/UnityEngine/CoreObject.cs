@@ -271,15 +271,16 @@ namespace UnityEngine
             foreach (Transform child in go.transform.children) MarkInactive(child.gameObject);
         }
 
+        // As in Unity, the whole tree is disabled first (parents before children), then destroyed.
         internal void DestroyTree()
         {
             if (destroyed) return;
-            foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyTree();
             if (activeInHierarchy)
             {
-                wasActive = false;
-                foreach (Component c in components.ToArray()) EngineLoop.OnComponentInactive(c, false);
+                activeSelfValue = false;
+                RefreshActive();
             }
+            foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyTree();
             foreach (Component c in components.ToArray())
             {
                 EngineLoop.OnComponentDestroyed(c);
