@@ -150,6 +150,7 @@ public class RunTests : GameTest
             Node(hud.transform, screen).SetActive(false);
         hud.transform.Find("ReviveStartScreen").gameObject.AddComponent<ReviveStartScreen>();
         hud.AddComponent<HUDManager>();
+        BuildGameScreen(hud.transform.Find("GameScreen"));
         BuildCommonScreen(hud.transform.parent);
 
         WorldBuilder world = BuildWorld(true);
@@ -163,6 +164,11 @@ public class RunTests : GameTest
         BuildIntro();
         foreach (CrashEffect.Effect effect in Enum.GetValues(typeof(CrashEffect.Effect)))
             Resources.Provide("Common/Costumes/CostumeEffects/" + effect, Prefab("Effect" + effect));
+        // the low-gravity effect as its prefab holds it (the editor gives unset strings and curves empty values)
+        LowGravity lowGravity = Prefab("EffectLowGravity", typeof(AudioSource), typeof(LowGravity)).GetComponent<LowGravity>();
+        lowGravity.duration = 3f;
+        lowGravity.pickupMessage = "";
+        lowGravity.liftCurve = new AnimationCurve();
 
         GameManager game = SceneObject<GameManager>("GameManager", g =>
         {
@@ -193,7 +199,7 @@ public class RunTests : GameTest
         Node(c, "CoinRoot", typeof(Animator));
         Node(c, "CoinRoot/Coin/Text", typeof(UnityEngine.UI.Text));
         Node(c, "CoinRoot/CoinGlow");
-        Node(c, "CrashEffectUI", typeof(RectTransform));
+        Node(c, "CrashEffectUI", typeof(RectTransform), typeof(OscillatingMover));
         Node(c, "CrashEffectUI/TimerUI/Timer", typeof(UnityEngine.UI.Image));
         Node(c, "CrashEffectUI/EffectIcon", typeof(UnityEngine.UI.Image));
         Node(c, "CrashEffectName", typeof(Animator));
@@ -201,6 +207,25 @@ public class RunTests : GameTest
         Node(c, "Feedback", typeof(Animator));
         Node(c, "Feedback/Text", typeof(UnityEngine.UI.Text));
         common.AddComponent<CommonScreen>();
+    }
+
+    // The in-run HUD as GameScreen finds it: the ability slots, the armor row, the pickup name and the buttons.
+    static void BuildGameScreen(Transform s)
+    {
+        Type image = typeof(UnityEngine.UI.Image), button = typeof(UnityEngine.UI.Button);
+        Node(s, "Root/ArmorDisplay", typeof(RectTransform));
+        foreach (string a in new[] { "Missile", "Shield", "Armor", "LMG", "Hourglass" })
+        {
+            Node(s, "Root/" + a + "/Image", image);
+            Node(s, "Root/" + a + "/Icon", image, button);
+            Node(s, "Root/" + a, typeof(OscillatingMover));
+        }
+        foreach (string part in new[] { "ArmorDisplay/0", "ArmorDisplay/1", "ArmorDisplay/2", "Camera/Image" }) Node(s, "Root/" + part, image);
+        foreach (string part in new[] { "Root/Camera", "Root/Screenshot", "Pause" }) Node(s, part, image, button);
+        foreach (string part in new[] { "ItemSlot_01", "ItemSlot_02", "ItemSlot_03", "PowerupHint" }) Node(s, "Root/" + part);
+        Node(s, "Root/PickupName/Text", typeof(UnityEngine.UI.Text));
+        Node(s, "Root/PickupName", typeof(Animator));
+        s.gameObject.AddComponent<GameScreen>().cameraPerspectiveBrakes = new Sprite[2];
     }
 
     void BuildVehicle()
@@ -219,6 +244,7 @@ public class RunTests : GameTest
         Node(body, "Props/Crate", typeof(Rigidbody)).GetComponent<Rigidbody>().isKinematic = true;
         body.Find("Props").gameObject.AddComponent<PropEjector>();
         Node(body, "Collision/Crash", typeof(BoxCollider), typeof(CrashTrigger));
+        Node(body, "Collision/COL_Body", typeof(BoxCollider)).layer = LayerMask.NameToLayer("Vehicle");
         foreach (string wheel in new[] { "WheelFL", "WheelFR", "WheelRL", "WheelRR" })
         {
             Transform w = Node(body, "Wheels/" + wheel).transform;
@@ -496,6 +522,44 @@ public class RunTests : GameTest
             GameManager.onGameStarted -= onStarted;
             GameManager.reviving = StartScreen.quickRestart = false;
         }
+    }
+
+    // ---- J9: a crash-effect pickup, applied when the driver is thrown ----
+
+    [Fact]
+    public void APickedUpCrashEffectIsAppliedWhenTheDriverIsEjected()
+    {
+        Vehicle vehicle = StartRun().playerVehicle;
+        Driver driver = vehicle.myDriver;
+        // the road's pickup pool; the crash-effect pickup shows each effect under its Base
+        GameObject coin = Prefab("CoinPickup"), prefab = Prefab("CrashEffectPickup");
+        foreach (CrashEffect.Effect e in Enum.GetValues(typeof(CrashEffect.Effect))) Node(prefab.transform, "Base/" + e);
+        CrashEffectPickup pickup = prefab.AddComponent<CrashEffectPickup>();
+        pickup.collectLayers = 1 << LayerMask.NameToLayer("Vehicle");
+        pickup.effectPulse = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+        Resources.Provide(Global.ResourceRoot + "/CoinPickup_China", coin);
+        SceneObject<PickupPool>("PickupPool", p => { p.gameObject.AddComponent<ObjectPool>(); p.gameObject.AddComponent<PickupManager>(); p.objects = new[] { coin, prefab }; });
+
+        // one spawns at the car showing low gravity (the replay's seed hook picks it), and the car drives through it
+        var seedHook = CrashEffectPickup.onHandleGetSeedForCrashEffectPickup;
+        CrashEffectPickup.onHandleGetSeedForCrashEffectPickup = (ref int seed, int range) => seed = (int)CrashEffect.Effect.LowGravity - 1;
+        PickupPool.instance.SpawnPickup(vehicle.rBody.transform, (int)PickupManager.PickupType.CrashEffectPickup);
+        EngineLoop.Step();
+        CrashEffectPickup.onHandleGetSeedForCrashEffectPickup = seedHook;
+        pickup = UnityEngine.Object.FindObjectOfType<CrashEffectPickup>();
+        pickup.SendMessage("OnTriggerEnter", vehicle.transform.Find("Body/Collision/COL_Body").GetComponent<Collider>());
+        CrashEffect effect = CrashEffect.GetEffectData(CrashEffect.Effect.LowGravity);
+        Assert.Equal(CrashEffect.Effect.LowGravity, driver.crashEffect);
+        Assert.True(GameObject.Find("Canvas/Common/CrashEffectUI/EffectIcon").activeSelf);
+        Assert.False(effect.gameObject.activeSelf);
+
+        // the crash throws the driver: the effect comes on his body and lifts his limbs, its timer runs on the HUD
+        vehicle.GetComponentInChildren<CrashTrigger>().SendMessage("OnTriggerEnter", Ground());
+        EngineLoop.Step(5);
+        Assert.True(effect.gameObject.activeInHierarchy);
+        Assert.Same(driver.mainBody.transform, effect.transform.parent);
+        Assert.All(driver.pelvis.GetComponentsInChildren<Rigidbody>(), limb => Assert.Equal(5f, limb.angularDrag));
+        Assert.InRange(GameObject.Find("Canvas/Common/CrashEffectUI/TimerUI/Timer").GetComponent<UnityEngine.UI.Image>().fillAmount, 0.01f, 0.99f);
     }
 
     // ---- J12: slow motion and cameras ----

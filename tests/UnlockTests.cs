@@ -18,7 +18,9 @@ public class UnlockTests : GameTest
         typeof(GameData).GetField("androidSavePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         GameData.ResetSessionStats();
         GameData.Load();
-        BrakesGlobal.Create();
+        new GameObject("Global").AddComponent<Global>();
+        BrakesGlobal.LoadCodedPacks();          // the packs on offer, as the game's global object loads them
+        PurchasePacks.LoadAllFromCache();
         canvas = new GameObject("Canvas").transform;
         canvas.gameObject.SetActive(false);
         Build(canvas, "EventSystem:EventSystem,DraranorStandaloneInputModule");
@@ -33,10 +35,14 @@ public class UnlockTests : GameTest
                 Build(assets, c.fbxName + "/Body:MeshFilter,MeshRenderer").Find(c.fbxName).gameObject);
     }
 
+    static readonly FieldInfo currentTheme = typeof(ThemeInfo).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static);
+
+    // The game's static state these tests set, back as a fresh start has it.
     public override void Dispose()
     {
         GameManager.instance = null;
         WorldBuilder.instance = null;
+        currentTheme.SetValue(null, null);
         base.Dispose();
     }
 
@@ -377,7 +383,7 @@ public class UnlockTests : GameTest
         Assert.Same(ThemeInfoSet.instance.data[4], ThemeInfo.current);
 
         // Launched again, the game starts on the saved theme; "random" (-1) draws one of the menu's six for a new level.
-        typeof(ThemeInfo).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        currentTheme.SetValue(null, null);
         Assert.Same(ThemeInfoSet.instance.data[4], ThemeInfo.current);
         ThemeInfo.SetThemePreference(-1);
         BrakesThemeInfo.SetupCallbacks();

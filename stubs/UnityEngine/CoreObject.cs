@@ -197,13 +197,15 @@ namespace UnityEngine
         public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return GetComponentsInChildren(type, includeInactive).FirstOrDefault(); }
+        // A component is found only on an active GameObject, unless inactive ones are asked for.
+        public Component GetComponentInChildren(Type type, bool includeInactive) { return includeInactive || activeInHierarchy ? GetComponentsInChildren(type, includeInactive).FirstOrDefault() : null; }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
+        // As in Unity, the object it is called on is always searched; includeInactive decides which children are.
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var list = new List<Component>();
@@ -212,9 +214,9 @@ namespace UnityEngine
         }
         void CollectChildren(Type type, bool includeInactive, List<Component> list)
         {
-            if (!includeInactive && !activeInHierarchy) return;
             list.AddRange(components.Where(type.IsInstanceOfType));
-            foreach (Transform child in transform.children.ToArray()) child.gameObject.CollectChildren(type, includeInactive, list);
+            foreach (Transform child in transform.children.ToArray())
+                if (includeInactive || child.gameObject.activeSelf) child.gameObject.CollectChildren(type, includeInactive, list);
         }
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
