@@ -64,10 +64,11 @@ public static class Host
         Console.WriteLine("Logged: " + UnityEngine.Debug.Logged.Count + " lines");
         Console.WriteLine("Save game: " + (GameData.IsNewSaveGame() ? "new" : "loaded") + "; missions " + (GameServices.Stats != null ? "ready" : "missing"));
 
+        bool started = global != null;
         EngineLoop.Quit();
         Console.WriteLine("Saved on the device:");
         foreach (string file in Directory.GetFiles(Application.DataRoot, "*", SearchOption.AllDirectories).OrderBy(f => f))
             Console.WriteLine("  " + Path.GetRelativePath(Application.DataRoot, file));
-        return global != null ? 0 : 1;
+        return started ? 0 : 1;
     }
 }
