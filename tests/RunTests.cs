@@ -215,16 +215,12 @@ public class RunTests : GameTest
         Type image = typeof(UnityEngine.UI.Image), button = typeof(UnityEngine.UI.Button);
         Node(s, "Root/ArmorDisplay", typeof(RectTransform));
         foreach (string a in new[] { "Missile", "Shield", "Armor", "LMG", "Hourglass" })
-        {
-            Node(s, "Root/" + a + "/Image", image);
-            Node(s, "Root/" + a + "/Icon", image, button);
-            Node(s, "Root/" + a, typeof(OscillatingMover));
-        }
-        foreach (string part in new[] { "ArmorDisplay/0", "ArmorDisplay/1", "ArmorDisplay/2", "Camera/Image" }) Node(s, "Root/" + part, image);
+            Node(s, "Root/" + a + "/Icon", image, button).transform.parent.gameObject.AddComponent<OscillatingMover>();
+        foreach (string part in new[] { "Missile/Image", "Shield/Image", "Armor/Image", "LMG/Image", "Hourglass/Image", "Camera/Image", "ArmorDisplay/0", "ArmorDisplay/1", "ArmorDisplay/2" })
+            Node(s, "Root/" + part, image);
         foreach (string part in new[] { "Root/Camera", "Root/Screenshot", "Pause" }) Node(s, part, image, button);
         foreach (string part in new[] { "ItemSlot_01", "ItemSlot_02", "ItemSlot_03", "PowerupHint" }) Node(s, "Root/" + part);
-        Node(s, "Root/PickupName/Text", typeof(UnityEngine.UI.Text));
-        Node(s, "Root/PickupName", typeof(Animator));
+        Node(s, "Root/PickupName/Text", typeof(UnityEngine.UI.Text)).transform.parent.gameObject.AddComponent<Animator>();
         s.gameObject.AddComponent<GameScreen>().cameraPerspectiveBrakes = new Sprite[2];
     }
 
@@ -530,7 +526,6 @@ public class RunTests : GameTest
     public void APickedUpCrashEffectIsAppliedWhenTheDriverIsEjected()
     {
         Vehicle vehicle = StartRun().playerVehicle;
-        Driver driver = vehicle.myDriver;
         // the road's pickup pool; the crash-effect pickup shows each effect under its Base
         GameObject coin = Prefab("CoinPickup"), prefab = Prefab("CrashEffectPickup");
         foreach (CrashEffect.Effect e in Enum.GetValues(typeof(CrashEffect.Effect))) Node(prefab.transform, "Base/" + e);
@@ -539,7 +534,6 @@ public class RunTests : GameTest
         pickup.effectPulse = AnimationCurve.Linear(0f, 1f, 1f, 1f);
         Resources.Provide(Global.ResourceRoot + "/CoinPickup_China", coin);
         SceneObject<PickupPool>("PickupPool", p => { p.gameObject.AddComponent<ObjectPool>(); p.gameObject.AddComponent<PickupManager>(); p.objects = new[] { coin, prefab }; });
-
         // one spawns at the car showing low gravity (the replay's seed hook picks it), and the car drives through it
         var seedHook = CrashEffectPickup.onHandleGetSeedForCrashEffectPickup;
         CrashEffectPickup.onHandleGetSeedForCrashEffectPickup = (ref int seed, int range) => seed = (int)CrashEffect.Effect.LowGravity - 1;
@@ -549,16 +543,15 @@ public class RunTests : GameTest
         pickup = UnityEngine.Object.FindObjectOfType<CrashEffectPickup>();
         pickup.SendMessage("OnTriggerEnter", vehicle.transform.Find("Body/Collision/COL_Body").GetComponent<Collider>());
         CrashEffect effect = CrashEffect.GetEffectData(CrashEffect.Effect.LowGravity);
-        Assert.Equal(CrashEffect.Effect.LowGravity, driver.crashEffect);
+        Assert.Equal(CrashEffect.Effect.LowGravity, vehicle.myDriver.crashEffect);
         Assert.True(GameObject.Find("Canvas/Common/CrashEffectUI/EffectIcon").activeSelf);
         Assert.False(effect.gameObject.activeSelf);
-
         // the crash throws the driver: the effect comes on his body and lifts his limbs, its timer runs on the HUD
         vehicle.GetComponentInChildren<CrashTrigger>().SendMessage("OnTriggerEnter", Ground());
         EngineLoop.Step(5);
         Assert.True(effect.gameObject.activeInHierarchy);
-        Assert.Same(driver.mainBody.transform, effect.transform.parent);
-        Assert.All(driver.pelvis.GetComponentsInChildren<Rigidbody>(), limb => Assert.Equal(5f, limb.angularDrag));
+        Assert.Same(vehicle.myDriver.mainBody.transform, effect.transform.parent);
+        Assert.All(vehicle.myDriver.pelvis.GetComponentsInChildren<Rigidbody>(), limb => Assert.Equal(5f, limb.angularDrag));
         Assert.InRange(GameObject.Find("Canvas/Common/CrashEffectUI/TimerUI/Timer").GetComponent<UnityEngine.UI.Image>().fillAmount, 0.01f, 0.99f);
     }
 
