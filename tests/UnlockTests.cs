@@ -18,9 +18,7 @@ public class UnlockTests : GameTest
         typeof(GameData).GetField("androidSavePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         GameData.ResetSessionStats();
         GameData.Load();
-        new GameObject("Global").AddComponent<Global>();
-        BrakesGlobal.LoadCodedPacks();          // the packs on offer, as the game's global object loads them
-        PurchasePacks.LoadAllFromCache();
+        BrakesGlobal.Create();
         canvas = new GameObject("Canvas").transform;
         canvas.gameObject.SetActive(false);
         Build(canvas, "EventSystem:EventSystem,DraranorStandaloneInputModule");
@@ -368,15 +366,28 @@ public class UnlockTests : GameTest
     [Fact]
     public void ChosenThemeIsSavedAndTheNextRunUsesIt()
     {
-        GameScene();
+        // The start screen as StartScreen.Awake finds it: splash, main menu, theme menu (six themes and "random").
+        Transform start = GameScene("PackScreen:PackScreen", "AllPacksScreen").Find("StartScreen");
+        Build(start, "Splash/TapIcon/ControllerButton:Button", "Splash/Present/Text:Text", "Main/NotificationArea", "Main/AutoRecordButton",
+            "Main/ThemeName:Animator", "Main/ThemeName/Text:Text", "Main/ThemeButton:Button", "Main/ThemeButton/Icon:SdfImage",
+            "Main/NotificationDialog:PopupDialog", "Main/NotificationDialog/Dialog/Header", "Main/NotificationDialog/Dialog/Content/Text",
+            "Main/NotificationDialog/Dialog/Content/ImageField/Image", "Main/NotificationDialog/Dialog/Content/ImageField/SDF",
+            "Main/NotificationDialog/Dialog/Options");
+        foreach (string part in new[] { "Settings", "Vehicle", "Start", "Costume", "Compass" })
+            Build(start, "Main/" + part + "Button:Button");
+        foreach (string ad in new[] { "Shield", "Missile", "LMG" })
+            Build(start, "Main/BannerSlot/Root/" + ad + "AdBanner:Button");
+        for (int i = 0; i < 7; i++)
+            Build(start, "Main/ThemeMenu/" + i + ":Image", "Main/ThemeMenu/" + i + "/Button:Button,SdfImage");
+        start.Find("Main/ThemeMenu").gameObject.SetActive(false);
+        start.gameObject.AddComponent<StartScreen>();
         canvas.gameObject.SetActive(true);
         EngineLoop.Step();
-        ThemeInfo.SetTheme(0);
 
-        // What StartScreen.SelectTheme does with its menu's fifth theme: preference saved, theme set, game restarted.
-        ThemeInfo.SetThemePreference(4);
-        ThemeInfo.SetTheme(4);
-        GameManager.instance.Restart(noAd: true, changeTheme: true);
+        // The menu's fifth theme: preference saved, theme set, the game restarted into it.
+        start.Find("Main/ThemeButton").GetComponent<Button>().onClick.Invoke();
+        start.Find("Main/ThemeMenu/4/Button").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(4, PlayerPrefs.GetInt("ThemeIndex"));
         for (int frame = 0; frame < 60 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex != 2; frame++)
             EngineLoop.Step();
         Assert.Equal(2, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);

@@ -199,8 +199,8 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        // A component is found only on an active GameObject, unless inactive ones are asked for.
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return includeInactive || activeInHierarchy ? GetComponentsInChildren(type, includeInactive).FirstOrDefault() : null; }
+        // The object it is called on is searched unless it is itself switched off; its children as the plural form.
+        public Component GetComponentInChildren(Type type, bool includeInactive) { return includeInactive || activeSelf ? GetComponentsInChildren(type, includeInactive).FirstOrDefault() : null; }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
