@@ -74,7 +74,6 @@ namespace UnityEngine
         public VelocityOverLifetimeModule velocityOverLifetime { get { return new VelocityOverLifetimeModule(this); } }
 
         public bool isPlaying { get { return playing; } }
-        public int particleCount { get { return particles.Length; } }
 
         // Play, Stop and Clear reach the child systems too unless told otherwise.
         ParticleSystem[] Systems(bool withChildren)

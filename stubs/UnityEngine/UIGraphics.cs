@@ -71,8 +71,6 @@ namespace UnityEngine.UI
         readonly List<Vector4> tangents = new List<Vector4>();
         readonly List<int> indices = new List<int>();
 
-        public int currentVertCount { get { return positions.Count; } }
-        public int currentIndexCount { get { return indices.Count; } }
 
         public void Clear()
         {
