@@ -33,18 +33,6 @@ public class RunTests : GameTest
 
     // ---- building the scene ----
 
-    // Handlers that destroyed objects left on the game's static events are dropped, as a fresh player has none: the
-    // managers on the Global object subscribe for the life of the process, which here ends with every test.
-    static void DropStaleHandlers()
-    {
-        foreach (Type type in typeof(GameManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
-            foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (!typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsInitOnly || !(f.GetValue(null) is Delegate d)) continue;
-                f.SetValue(null, Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is Component c) || (c != null && c.gameObject != null)).ToArray()));
-            }
-    }
-
     static GameObject Node(Transform parent, string path, params Type[] components)
     {
         Transform t = parent;
@@ -127,7 +115,6 @@ public class RunTests : GameTest
     // with its prefabs; the chosen vehicle and driver are prefabs the data names.
     GameManager BuildMainScene()
     {
-        DropStaleHandlers();
         assets = null;
         BrakesGlobal.Create();
         ThemeInfo.SetTheme(0);

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,6 +17,19 @@ public abstract class GameTest : IDisposable
     {
         EngineLoop.Reset();
         Application.DataRoot = deviceFolder;
+        DropStaleHandlers();
+    }
+
+    // Handlers that destroyed objects left on the game's static events are dropped, as a fresh player has none: the
+    // managers on the Global object subscribe for the life of the process, which here ends with every test.
+    static void DropStaleHandlers()
+    {
+        foreach (Type type in typeof(GameManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsInitOnly || !(f.GetValue(null) is Delegate d)) continue;
+                f.SetValue(null, Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is Component c) || (c != null && c.gameObject != null)).ToArray()));
+            }
     }
 
     public virtual void Dispose()

@@ -360,6 +360,13 @@ namespace UnityEngine
                 foreach (object item in (IList)value) copy.Add(CopyValue(item, map, depth + 1));
                 return copy;
             }
+            if (type.IsValueType && type.Assembly != typeof(object).Assembly)
+            {
+                // a struct that may hold references into the tree (a selectable's navigation targets)
+                foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.FieldType.IsValueType) f.SetValue(value, CopyValue(f.GetValue(value), map, depth + 1));
+                return value;
+            }
             if (type.IsClass && type.IsSerializable && type.Assembly != typeof(object).Assembly)
             {
                 object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
