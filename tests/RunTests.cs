@@ -545,6 +545,29 @@ public class RunTests : GameTest
     // ---- J12: slow motion and cameras ----
 
     [Fact]
+    public void KonamiCodeOnTheGamepadGivesTheDriverABigHead()
+    {
+        Driver driver = StartRun().playerVehicle.myDriver;
+        Gamepad.bListenForDraranorSecretCode = true;
+        Input.JoystickNames = new[] { "NVIDIA Corporation NVIDIA Controller v01" };
+        try
+        {
+            foreach (char move in "UUDDLRLR")
+            {
+                Input.Axes["X axis"] = move == 'L' ? -1f : move == 'R' ? 1f : 0f;
+                Input.Axes["Y axis"] = move == 'U' ? -1f : move == 'D' ? 1f : 0f;
+                EngineLoop.Step();
+                Input.Axes["X axis"] = Input.Axes["Y axis"] = 0f;
+                EngineLoop.Step();
+            }
+        }
+        finally { Gamepad.bListenForDraranorSecretCode = false; }
+
+        Assert.True(driver.bBigHead);
+        Assert.True(driver.driversHead.transform.localScale == new Vector3(2f, 2f, 2f));
+    }
+
+    [Fact]
     public void SlowMotionChangesTimeScaleAndBackAndTheCameraViewIsRemembered()
     {
         StartRun();
