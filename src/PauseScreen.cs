@@ -82,6 +82,7 @@ public class PauseScreen : MonoBehaviour
     {
 		EnableInteraction(false);
 
+        StartScreen.quickRestart = true;
         GameManager.instance.Restart(noAd: false,
             changeTheme: true,
             noFade: false);

@@ -149,7 +149,7 @@ public class ReplayTests : GameTest
     // A run: 2.5 s of the body driving down the road, turning and rolling, with the steering swinging.
     static Vector3 BodyAt(float t) { return new Vector3(Mathf.Sin(t) * 3f, 0.5f - 0.2f * t, 12f * t); }
     static Quaternion TurnAt(float t) { return Quaternion.Euler(5f * t, 30f * Mathf.Sin(t), -8f * t); }
-    static float SteeringAt(float t) { return Mathf.Clamp(Mathf.Sin(2f * t), -1f, 1f); }
+    static float SteeringAt(float t) { return Mathf.Clamp(1.5f * Mathf.Sin(2f * t), -1f, 1f); }  // full right from 0.37 s to 1.2 s
 
     BrakesReplay RecordRun(Vehicle player)
     {
@@ -214,7 +214,7 @@ public class ReplayTests : GameTest
         BrakesReplayManager.NotifyOnGameStart();
         float start = Time.time;
         EngineLoop.Step(0.5f);
-        StepUntil(() => Time.time - start >= 1.3f, 0.05f);
+        StepUntil(() => Time.time - start >= 0.8f, 0.05f);
         float at = Time.time - start;
         Vector3 com = player.rBody.worldCenterOfMass;
         Assert.True(Vector3.Distance(BodyAt(at) + TurnAt(at) * player.rBody.centerOfMass, com) < 0.35f, "body at " + com + ", recorded " + BodyAt(at));

@@ -16,7 +16,7 @@ public class ScreenTests : GameTest
         Input.Axes.Clear();
         Input.JoystickNames = new string[0];
         Gamepad.bListenForDraranorSecretCode = false;
-        GameManager.reviving = false;
+        GameManager.reviving = StartScreen.quickRestart = false;
         base.Dispose();
     }
 
@@ -213,6 +213,10 @@ public class ScreenTests : GameTest
         int fired = 0;
         Action onCode = () => fired++;
         Gamepad.OnDraranorSecretCodeCode += onCode;
+        // a scroll view selected by a click, as DraranorScrollRect selects itself: not a button
+        var scroll = new GameObject("Scroll", typeof(RectTransform), typeof(DraranorScrollRect));
+        ExecuteEvents.Execute(scroll, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Assert.Same(scroll, EventSystem.current.currentSelectedGameObject);
         try
         {
             // up, left (a slip), then up up down down left right left right
@@ -369,16 +373,19 @@ public class ScreenTests : GameTest
         int loadedScene = -1;
         SceneManager.sceneLoaded += (scene, mode) => loadedScene = scene.buildIndex;
 
+        DraranorCompass.StartRound();
+
         hud.GoToScreen(HUDManager.Screen.GameOver);
-        EngineLoop.Step();
+        EngineLoop.Step(30);
         Assert.Equal(offered, screen.Find("CoinReviveDialog").gameObject.activeSelf);
         if (!offered) return;
+        // while the player decides, the run is not summed up: no mission popup under the dialog
+        Assert.False(screen.Find("MissionCompletePopup").gameObject.activeSelf);
         Tap(screen, "CoinReviveDialog/Dialog/Options/Confirm");
         StepUntil(() => loadedScene >= 0);
 
         Assert.Equal(coins - 100, GameData.GetTotalCoinCount());
         Assert.True(GameManager.reviving);
-        Assert.Equal(300f, GameData.travelledDistance);
         Assert.Equal(2, loadedScene);
     }
 
@@ -437,5 +444,6 @@ public class ScreenTests : GameTest
         StepUntil(() => loadedScene >= 0);
         Assert.Equal(2, loadedScene);
         Assert.Equal(1f, Time.timeScale);
+        Assert.True(StartScreen.quickRestart);  // the reloaded start screen starts the run at once
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -57,6 +58,31 @@ public class TextTests : GameTest
         Assert.Equal("试驾这辆车！", text.text);
 
         Assert.Matches("^(AF|AN|AS|EU|NA|OC|SA)$", DraranorLocale.GetContinentCode());
+    }
+
+    [Fact]
+    public void EveryListedLanguageHasItsOwnTextsAndNames()
+    {
+        string[] keys = new[] { "Common/Translation/en", Global.ResourceRoot + "/Translation/en", "Common/Translation/Online/en" }
+            .SelectMany(path => JsonDocument.Parse(Resources.Load<TextAsset>(path).text).RootElement.EnumerateObject().Select(p => p.Name))
+            .Where(key => key != "onlinereplays.None").ToArray();
+        new GameObject("Global").AddComponent<BrakesGlobal>();    // the game's Global adds the "Online" table
+        foreach (SystemLanguage language in Enum.GetValues<SystemLanguage>().Where(l => l != SystemLanguage.Unknown))
+        {
+            FreshStart();
+            Application.systemLanguage = language;
+            Assert.All(keys, key => Assert.NotEqual("", Translation.Get(key)));
+            Assert.All(CostumeInfoSet.instance.data, costume => Assert.NotEqual("", costume.label));
+            Assert.All(ThemeInfoSet.instance.data, theme => Assert.NotEqual("", Translation.Get(theme.themeUIname)));
+            if (language != SystemLanguage.English)
+                Assert.NotEqual("Revive?", Translation.Get("gameoverscreen.revive"));
+        }
+
+        FreshStart();
+        Application.systemLanguage = SystemLanguage.German;
+        Assert.Equal("de", Translation.Language);
+        Assert.Equal("Wiederbeleben?", Translation.Get("gameoverscreen.revive"));
+        Assert.Equal("Klassischer Phil", CostumeInfoSet.instance.data[0].label);
     }
 
     [Fact]

@@ -211,6 +211,19 @@ public class UnlockTests : GameTest
         Assert.Equal(100, GameData.GetTotalCoinCount());
     }
 
+    [Fact]
+    public void CostumeScreenOpensWithEveryCostumeOfADriverOwned()
+    {
+        foreach (int c in CostumeInfoSet.instance.driverSet[0])
+            GameData.SetCostumeUnlocked(c);
+        Transform ui = CostumeScene();
+
+        Assert.Equal("1/5", Label(ui, "CostumeName/Order"));    // the owned costumes, Phil's five
+        Assert.False(ui.Find("ToMale").gameObject.activeSelf);
+        Click(ui, "ToFemale");
+        Assert.Equal("1/4", Label(ui, "CostumeName/Order"));
+    }
+
     // A vehicle prefab as Vehicle.Awake finds it.
     static string[] VehicleParts(string name)
     {
@@ -282,6 +295,21 @@ public class UnlockTests : GameTest
         HUDManager.instance.GoToScreen(HUDManager.Screen.Prize);
         Assert.Equal(HUDManager.Screen.GameOver, HUDManager.instance.GetCurrentScreen());
         Assert.Equal(1, Enumerable.Range(0, CostumeInfoSet.instance.data.Length).Count(c => c != 0 && GameData.GetCostumeUnlocked(c)));
+
+        // Two eligible costumes left: each of the three crates still holds one of them, and the pick is unlocked.
+        foreach (CostumeItemInfo c in GameData.GetEligiblePrizeCostumes().Skip(2))
+            GameData.SetCostumeUnlocked(c.index);
+        CostumeItemInfo[] left = GameData.GetEligiblePrizeCostumes();
+        GameData.AddMissionCoins(100);
+        HUDManager.instance.GoToScreen(HUDManager.Screen.Prize);
+        Click(hud, "PrizeScreen/PickPrizeTypeBanner/RewardCostume/Button");
+        crates = PrizeScreenCameraController.instance;
+        offered = crates.prizeInfo.Select(p => p.index).ToArray();
+        Assert.All(offered, c => Assert.Contains(CostumeInfoSet.instance.data[c], left));
+        crates.selectedPrizeIndex = 2;
+        PrizeScreenCameraController.onPrizeSelected();
+        Assert.True(GameData.GetCostumeUnlocked(offered[2]));
+        Assert.Equal(50, GameData.GetTotalCoinCount());
     }
 
     [Fact]
@@ -311,6 +339,7 @@ public class UnlockTests : GameTest
         int[] won = Enumerable.Range(1, CostumeInfoSet.instance.data.Length - 1).Where(GameData.GetCostumeUnlocked).ToArray();
         Assert.Single(won);
         Assert.Equal(CrashEffect.Effect.None, CostumeInfoSet.instance.data[won[0]].specialAbility);
+        Assert.NotEmpty(CostumeInfoSet.instance.data[won[0]].label);
         Assert.Equal(CostumeInfoSet.instance.data[won[0]].label.ToUpper(), Label(hud, "GiftCollectScreen/ResultBanner/Text"));
         Assert.False(GameData.EligibleForPresentForSeason());
         GameData.Load();

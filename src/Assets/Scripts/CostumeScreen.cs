@@ -181,8 +181,8 @@ public class CostumeScreen : MonoBehaviour {
 
         // Find the selection from full selection list
         int[] currentCostume = new int[3];
-        currentCostume[0] = categorySet[0][0];
-        currentCostume[1] = categorySet[1][0];
+        currentCostume[0] = categorySet[0].Length > 0 ? categorySet[0][0] : -1;
+        currentCostume[1] = categorySet[1].Length > 0 ? categorySet[1][0] : -1;
         currentCostume[2] = GameData.GetCostume(GameData.GetDriver());
 
         for (int i = 0; i < CATEGORY_COUNT; i++)

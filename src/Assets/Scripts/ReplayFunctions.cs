@@ -69,7 +69,7 @@ public partial class ReplayFunctions {
     // Signed
     public static void WriteFixedPoint (float v, BinaryWriter bin) {
         v *= 32768f; // 2^16 / 2
-        bin.Write((short)v);
+        bin.Write((short)Mathf.Clamp(v, short.MinValue, short.MaxValue));
     }
 
     public static float ReadFixedPoint (BinaryReader bin) {
@@ -81,7 +81,7 @@ public partial class ReplayFunctions {
     // Unsigned
     public static void WriteUnsignedFixedPoint (float v, BinaryWriter bin) {
         v *= 65536f; // 2^16
-        bin.Write((ushort)v);
+        bin.Write((ushort)Mathf.Clamp(v, 0f, ushort.MaxValue));
     }
 
     public static float ReadUnsignedFixedPoint (BinaryReader bin) {
@@ -322,7 +322,7 @@ public partial class ReplayFunctions {
             Vector3 posoff = positions[i] - poslerp;
             Vector3 ushortsOff = Vector3.Scale(posoff, conversion);
             for (int d = 0; d < 3; ++d)
-                bin.Write((ushort)ushortsOff[d]);
+                bin.Write((ushort)Mathf.Clamp(ushortsOff[d], 0f, ushort.MaxValue));
         }
     }
     public static Vector3[] DecodePositions (BinaryReader bin, float[] timestamps) {
@@ -380,9 +380,9 @@ public partial class ReplayFunctions {
 
         foreach (Vector3 v in velocities) {
             Vector3 ushorts = Vector3.Scale(v - lower, conversion);
-            bin.Write((ushort)ushorts.x);
-            bin.Write((ushort)ushorts.y);
-            bin.Write((ushort)ushorts.z);
+            bin.Write((ushort)Mathf.Clamp(ushorts.x, 0f, ushort.MaxValue));
+            bin.Write((ushort)Mathf.Clamp(ushorts.y, 0f, ushort.MaxValue));
+            bin.Write((ushort)Mathf.Clamp(ushorts.z, 0f, ushort.MaxValue));
         }
     }
     public static Vector3[] DecodeVelocities (BinaryReader bin, int count) {

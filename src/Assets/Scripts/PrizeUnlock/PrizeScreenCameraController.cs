@@ -534,6 +534,7 @@ public class PrizeScreenCameraController : MonoBehaviour
         for( int i = 0; i < PRIZE_COUNT; i++ )
         {
             // Choose a random prize from the list
+            if (availablePrizes.Count == 0) CreatePrizeList();
             int selection = Random.Range(0, availablePrizes.Count);
 
             prizeInfo[i].meshes = availablePrizes[selection].meshes;

@@ -375,7 +375,7 @@ public class GameOverScreen : MonoBehaviour {
 				state = State.Missions;
 			} else {
 				EvaluateRevive();
-				while (reviveDialog.active) {
+				while (reviveDialog.active || coinReviveDialog.active) {
 					yield return null;
 				}
 	

@@ -467,10 +467,11 @@ public class Gamepad : MonoBehaviour
 
             inputModule.DisableMouse();
 
+            UnityEngine.UI.Button selectedButton = EventSystem.current.currentSelectedGameObject == null ? null : EventSystem.current.currentSelectedGameObject.GetComponent<UnityEngine.UI.Button>();
             if (EventSystem.current.currentSelectedGameObject == null ||
                 !EventSystem.current.currentSelectedGameObject.activeSelf ||
-                !EventSystem.current.currentSelectedGameObject.GetComponent<UnityEngine.UI.Button>().interactable ||
-                !EventSystem.current.currentSelectedGameObject.GetComponent<UnityEngine.UI.Button>().isActiveAndEnabled ||
+                selectedButton != null && !selectedButton.interactable ||
+                selectedButton != null && !selectedButton.isActiveAndEnabled ||
                 bHighlightSelected          // Select the first button if requested even if another button is selected.
                 )
             {
