@@ -159,34 +159,41 @@ public class MissionTests : GameTest
             rankStubs.Select(t => t.Find("Info/Goal").GetComponent<Text>().text));
     }
 
-    [Fact]
-    public void ARunSetsAchievementsAndReportsTheChangedOnes()
+    // Each case starts from a fresh player: the service holds none of the other case's progress.
+    [Theory]
+    [InlineData(600f, 100.0, 40.0, 12.0)]
+    [InlineData(300f, 60.0, 20.0, 6.0)]
+    public void ARunSetsAchievementsAndReportsTheChangedOnes(float travelled, double runBronze, double runSilver, double distanceSilver)
     {
         Social.localUser.Authenticate(null);
-        Achievements.Reset();
-        GameData.travelledDistance = 600f;
+        Achievements.Refresh();
+        Assert.Equal(0f, Achievements.GetProgress("runbronze"));
+        GameData.travelledDistance = travelled;
         GameData.ApplySessionStats();
         GameData.ApplyAchievements();
 
         var reported = new Dictionary<string, double>();
         Social.LoadAchievements(list => { foreach (var a in list) reported[a.id] = a.percentCompleted; });
-        Assert.Equal(100.0, reported["achievement_runbronze"], 3);
-        Assert.Equal(40.0, reported["achievement_runsilver"], 3);
-        Assert.Equal(12.0, reported["achievement_distancesilver"], 3);
+        Assert.Equal(runBronze, reported["achievement_runbronze"], 3);
+        Assert.Equal(runSilver, reported["achievement_runsilver"], 3);
+        Assert.Equal(distanceSilver, reported["achievement_distancesilver"], 3);
         Assert.False(reported.ContainsKey("achievement_treebronze"));
-        Assert.Equal(0.4f, Achievements.GetProgress("runsilver"), 3);
+        Assert.Equal(runSilver / 100, Achievements.GetProgress("runsilver"), 3);
     }
 
-    [Fact]
-    public void AReportedScoreComesBackAsAMarkerOnTheRoad()
+    // Each case starts from a fresh player: the other case's score is not on the board.
+    [Theory]
+    [InlineData(1500000, -500f)]
+    [InlineData(1490000, -510f)]
+    public void AReportedScoreComesBackAsAMarkerOnTheRoad(long score, float z)
     {
         Social.localUser.Authenticate(null);
         bool reported = false;
-        Leaderboards.ReportScore("failyleaderboard", 1500000, true, ok => reported = ok);
+        Leaderboards.ReportScore("failyleaderboard", score, true, ok => reported = ok);
         Assert.True(reported);
         LeaderboardScore[] scores = null;
         Leaderboards.GetScores("failyleaderboard", true, GKLeaderboardTimeScope.AllTime, 0, 25, s => scores = s);
-        Assert.Equal(1500000, Assert.Single(scores).value);
+        Assert.Equal(score, Assert.Single(scores).value);
 
         // The marker prefab and the manager, as the game scene holds them.
         var prefab = new GameObject("ScoreMarker");
@@ -212,7 +219,7 @@ public class MissionTests : GameTest
         section.Generate(1);
 
         ScoreMarker marker = Assert.Single(section.GetComponentsInChildren<ScoreMarker>());
-        Assert.Equal(-500f, marker.transform.position.z, 3);
+        Assert.Equal(z, marker.transform.position.z, 3);
         Assert.Equal("Player", marker.transform.Find("Canvas/UserMarker/Text").GetComponent<Text>().text);
     }
 }

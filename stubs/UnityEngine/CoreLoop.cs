@@ -374,6 +374,7 @@ namespace UnityEngine
             pendingStart.Clear(); enabledBehaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear();
             Time.timeNow = Time.unscaledNow = Time.fixedNow = 0f; Time.frameCount = 0; Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f;
             levelLoadTime = 0f;
+            Social.ResetReports(); Screen.width = 1280; Screen.height = 720;
             Input.Touches.Clear(); Input.KeysHeld.Clear(); Input.KeysDown.Clear(); Input.KeysUp.Clear();
             Input.MouseDown.Clear(); Input.MouseUp.Clear(); Input.Axes.Clear();
             SceneManager.ResetScenes();

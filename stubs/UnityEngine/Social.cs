@@ -75,6 +75,9 @@ namespace UnityEngine
 
         public static ILocalUser localUser { get { return user; } }
 
+        // A fresh player's service: nothing reported yet (EngineLoop.Reset).
+        internal static void ResetReports() { achievements.Clear(); scores.Clear(); }
+
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
             bool ok = user.authenticated;

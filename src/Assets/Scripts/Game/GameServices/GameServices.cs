@@ -17,7 +17,7 @@ using UnityEngine;
 
 public static partial class GameServices
 {
-    private const string MissionsFilename = "missions";
+    private const string MissionsFilename = "missions.json";
     private const string UserFileName = "user-missions";
     private static Config config_;
     private static StatsCollection statsCollection_;

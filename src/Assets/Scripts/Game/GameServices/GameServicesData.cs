@@ -395,7 +395,7 @@ public static partial class GameServices
             }
             if (dict.TryGetValue("multiplier", out o))
             {
-                multiplier = Convert.ToDouble(o);
+                multiplier = (double)o;
                 usingRankingMultiplier = true;
             }
         }

@@ -5,11 +5,8 @@ using System.Collections.Generic;
 // stats are refreshed, and then checks the missions and ranks against them.
 public class StatsCollection
 {
-    private readonly Dictionary<string, GameServices.UserStat> stats_;
-
     internal StatsCollection(Dictionary<string, GameServices.UserStat> stats)
     {
-        stats_ = stats;
     }
 
     public void Add(string name, int value)
