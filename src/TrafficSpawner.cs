@@ -30,15 +30,6 @@ public class TrafficSpawner : MonoBehaviour
 
     void OnEnable()
     {
-        int seed = onGetSeed != null ? onGetSeed() : -1;
-        if (seed < 0)
-        {
-            seed = UnityEngine.Random.Range(0, int.MaxValue);
-            if (onSetSeed != null)
-                onSetSeed(seed);
-        }
-
-        rng = new System.Random(seed);
         fillPath = true;
     }
 
@@ -54,6 +45,20 @@ public class TrafficSpawner : MonoBehaviour
     {
         if (cars.Count >= carCount)
             return;
+
+        // The seed is drawn when the path is first filled (a pool's prewarm enables a section without filling it)
+        if (fillPath)
+        {
+            int seed = onGetSeed != null ? onGetSeed() : -1;
+            if (seed < 0)
+            {
+                seed = UnityEngine.Random.Range(0, int.MaxValue);
+                if (onSetSeed != null)
+                    onSetSeed(seed);
+            }
+
+            rng = new System.Random(seed);
+        }
 
         // The first cars are spread over the free nodes of the path, later ones enter at its start
         if (fillPath && nodePath != null)
@@ -88,7 +93,7 @@ public class TrafficSpawner : MonoBehaviour
             pathController.startNodePreset = true;
 
             carXForm.position = path[node].transform.position;
-            carXForm.rotation = Quaternion.LookRotation(path[nextNode].transform.position - path[nextNode - 1].transform.position);
+            carXForm.rotation = nextNode > 0 ? Quaternion.LookRotation(path[nextNode].transform.position - path[nextNode - 1].transform.position) : transform.rotation;
         }
         else
         {

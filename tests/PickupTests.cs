@@ -101,7 +101,6 @@ public class PickupTests : GameTest
         pool.AddComponent<PickupManager>();
         pool.SetActive(true);
 
-        Resources.Provide("Materials/CarPaint", new Material((Shader)null));
         var car = new GameObject("Car");
         car.SetActive(false);
         var vehicle = car.AddComponent<Vehicle>();
@@ -432,8 +431,9 @@ public class PickupTests : GameTest
         return car;
     }
 
-    // A road section's traffic: car prefabs in the spawner's pool, an end trigger and (if any nodes) a node path below it.
-    static TrafficSpawner Traffic(int carCount, Vector3 end, params Vector3[] nodes)
+    // A road section's traffic: car prefabs in the spawner's pool, an end trigger and (if any nodes) a node path below it;
+    // inactive, it is a section prefab.
+    static TrafficSpawner Traffic(int carCount, bool active, Vector3 end, params Vector3[] nodes)
     {
         var root = new GameObject("Traffic");
         root.SetActive(false);
@@ -445,13 +445,13 @@ public class PickupTests : GameTest
         if (nodes.Length > 0)
             Part(root, "Path", typeof(TrafficNodePath));
         Part(root, "End", typeof(BoxCollider), typeof(TrafficEndTrigger)).transform.position = end;
-        root.SetActive(true);
+        root.SetActive(active);
         return spawner;
     }
 
-    static TrafficSpawner Traffic(int carCount, int nodes)
+    static TrafficSpawner Traffic(int carCount, int nodes, bool active = true)
     {
-        return Traffic(carCount, new Vector3(0, 0, 20 * (nodes - 1)), Enumerable.Range(0, nodes).Select(i => new Vector3(0, 0, 20 * i)).ToArray());
+        return Traffic(carCount, active, new Vector3(0, 0, 20 * (nodes - 1)), Enumerable.Range(0, nodes).Select(i => new Vector3(0, 0, 20 * i)).ToArray());
     }
 
     [Fact]
@@ -492,13 +492,20 @@ public class PickupTests : GameTest
             EngineLoop.Step();
         }
         Assert.False(car.gameObject.activeSelf);
+
+        // On a path of one node a car starts on it, facing the spawner's way
+        spawner = Traffic(1, 1);
+        spawner.transform.rotation = Quaternion.Euler(0, 90, 0);
+        EngineLoop.Step();
+        car = Object.FindObjectsOfType<VehicleTraffic>().Single(c => c.mySpawner == spawner);
+        Assert.True(car.transform.rotation == spawner.transform.rotation);
     }
 
     [Fact]
     public void WithoutAPathTheIntroCarDrivesStraightOnToTheEnd()
     {
         GameManager.gameStarted = false;
-        Traffic(1, new Vector3(0, 0, 40));
+        Traffic(1, true, new Vector3(0, 0, 40));
         EngineLoop.Step();
         VehicleTraffic car = Object.FindObjectOfType<VehicleTraffic>();
         Assert.False(car.usingPath);
@@ -522,14 +529,17 @@ public class PickupTests : GameTest
     [Fact]
     public void TheSameSeedGivesTheSameTraffic()
     {
-        // Recording: the spawner makes a seed and hands it on
-        int seed = -1;
-        Action<int> record = s => seed = s;
+        // Recording: the section pool's prewarm enables a new section once; its spawner makes one seed, when it fills
+        // its path, and hands it on
+        var seeds = new List<int>();
+        Action<int> record = seeds.Add;
         TrafficSpawner.onSetSeed += record;
-        Traffic(3, 8);
+        ObjectPool sections = new GameObject("Sections").AddComponent<ObjectPool>();
+        sections.Init(new[] { Traffic(3, 8, false).gameObject }, true);
+        sections.GetObject(0).SetActive(true);
         string recorded = TrafficLayout();
         TrafficSpawner.onSetSeed -= record;
-        Assert.NotEqual(-1, seed);
+        int seed = Assert.Single(seeds);
 
         // Replaying: the seed is handed back and the same cars stand on the same nodes
         EngineLoop.Reset();

@@ -37,7 +37,6 @@ public class ReplayTests : GameTest
         CostumeItemInfo costume = CostumeInfoSet.instance.GetCostume(GameData.GetCostume(0));
         Resources.Provide(Global.ResourceRoot + "/Costumes/" + DriverInfoSet.instance.data[costume.driver].driverFirstName + "/" + costume.fbxName, Node(prefabs, "Costume"));
         Resources.Provide(Global.ResourceRoot + "/Ghosts/GhostBlue_M", Node(prefabs, "GhostDoll"));
-        Resources.Provide("Materials/CarPaint", new Material(Shader.Find("Standard")));
     }
 
     public override void Dispose()

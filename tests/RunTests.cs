@@ -237,7 +237,6 @@ public class RunTests : GameTest
             w.gameObject.AddComponent<WheelCollider>();
             w.gameObject.AddComponent<Wheel>().steeringWheel = wheel.StartsWith("WheelF");
         }
-        Resources.Provide("Materials/CarPaint", new Material((Shader)null));
         v.AddComponent<Vehicle>();
         v.AddComponent<VehicleAbilityManager>();
         VehicleInfo info = VehicleInfoSet.instance.data[GameData.GetVehicle()];
@@ -625,6 +624,7 @@ public class RunTests : GameTest
         for (int i = 1; i < road.Count; i++)
             Assert.True(Vector3.Distance(road[i].GetStartPoint().position, road[i - 1].GetEndPoint().position) < 1e-3f, names[i]);
         Assert.True(world.GetLastSection().GetEndPoint().position.z >= world.minDistanceFromEnd);
+        Assert.Equal(road.Count, road.Select(s => s.GetInstanceID()).Distinct().Count());   // each clone its own id
         // every road section got a tree of the theme's kind from the prop grammar
         GenerationRules props = WorldBuilder.GetPropRules();
         ProductionRule tree;
@@ -643,6 +643,14 @@ public class RunTests : GameTest
         Assert.False(road[0].gameObject.activeSelf);
         Assert.Equal("Section_Pool", road[0].transform.parent.name);
         Assert.Equal(road.Count, Road(world).Count);
+        // driving on to 750 m: sections of every kind are recycled behind, and the live ones keep their props
+        for (float z = driver.position.z; z < 750f; z += 10f)
+        {
+            driver.position = new Vector3(0f, 0f, z);
+            EngineLoop.Step();
+        }
+        foreach (WorldSection s in Road(world).Where(s => RoadSections.Contains(s.name)))
+            Assert.True(s.transform.Find("Meshes/Trees").childCount > 0, s.name + "@" + s.GetStartPoint().position.z);
 
         // the same seed lays the same road
         EngineLoop.Reset();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -25,7 +26,6 @@ public class TextTests : GameTest
 
     public override void Dispose()
     {
-        Application.systemLanguage = SystemLanguage.English;
         FreshStart();
         base.Dispose();
     }
@@ -41,7 +41,12 @@ public class TextTests : GameTest
     [Fact]
     public void TextsComeInThePlayersLanguage()
     {
-        Application.systemLanguage = SystemLanguage.ChineseSimplified;
+        // a Chinese machine: the device starts in its language
+        CultureInfo machine = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("zh-CN");
+        try { EngineLoop.Reset(); }
+        finally { CultureInfo.CurrentCulture = machine; }
+        new GameObject("Global").AddComponent<Global>();
 
         Assert.Equal("zh-CN", Translation.Language);
         Assert.Equal("确定", Translation.Get("popup.okay"));

@@ -25,7 +25,6 @@ public class UnlockTests : GameTest
         // Prefabs the screens load by path: held inactive, as assets are, and handed to Resources.
         assets = new GameObject("Assets").transform;
         assets.gameObject.SetActive(false);
-        Resources.Provide("Materials/CarPaint", new Material(Shader.Find("Standard")));
         foreach (VehicleInfo v in VehicleInfoSet.instance.data)
             Resources.Provide(v.GetPrefabPath(), Build(assets, VehicleParts(v.prefabName)).Find(v.prefabName).gameObject);
         foreach (CostumeItemInfo c in CostumeInfoSet.instance.data)

@@ -46,7 +46,17 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0";
         public static string productName { get; set; } = "Faily Brakes";
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        public static SystemLanguage systemLanguage { get; set; } = CultureLanguage();
+        // The device's language is this machine's culture, as AndroidDevice's locale is (none: English).
+        internal static SystemLanguage CultureLanguage()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            if (string.IsNullOrEmpty(culture.Name)) return SystemLanguage.English;
+            if (culture.TwoLetterISOLanguageName == "zh")
+                return culture.Name.Split('-').Any(p => p == "Hant" || p == "TW" || p == "HK" || p == "MO") ? SystemLanguage.ChineseTraditional : SystemLanguage.ChineseSimplified;
+            string language = new CultureInfo(culture.TwoLetterISOLanguageName).EnglishName.Split(' ')[0];
+            return Enum.TryParse(language, out SystemLanguage value) ? value : SystemLanguage.Unknown;
+        }
         public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
         // Unity can only check that the build is genuine where the store says so; this machine has no store.

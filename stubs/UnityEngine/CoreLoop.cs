@@ -378,6 +378,7 @@ namespace UnityEngine
             Input.Touches.Clear(); Input.KeysHeld.Clear(); Input.KeysDown.Clear(); Input.KeysUp.Clear();
             Input.MouseDown.Clear(); Input.MouseUp.Clear(); Input.Axes.Clear();
             SceneManager.ResetScenes();
+            Application.systemLanguage = Application.CultureLanguage();
         }
     }
 }

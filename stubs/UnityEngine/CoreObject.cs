@@ -15,7 +15,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId = 1;
-        readonly int instanceId = nextId++;
+        int instanceId = nextId++;
         string objName = "";
         internal bool destroyed;
 
@@ -54,7 +54,7 @@ namespace UnityEngine
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null)
             {
-                var copy = (Object)original.MemberwiseClone();
+                var copy = (Object)original.CloneShallow();
                 copy.destroyedReset();
                 copy.name = original.name + "(Clone)";
                 return copy;
@@ -77,7 +77,12 @@ namespace UnityEngine
             return original is GameObject ? clone : (Object)map[original];
         }
         void destroyedReset() { destroyed = false; }
-        internal object CloneShallow() { return MemberwiseClone(); }
+        internal object CloneShallow()
+        {
+            var copy = (Object)MemberwiseClone();
+            copy.instanceId = nextId++;
+            return copy;
+        }
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t)
@@ -340,7 +345,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     f.SetValue(target, CopyValue(f.GetValue(source), map, 0));
         }
-        // Serialized values are copied as Unity copies them: arrays, lists and [Serializable] classes get their own copy.
+        // Serialized values are copied as Unity copies them: arrays, lists, other collections and [Serializable] classes get their own copy.
         static object CopyValue(object value, Dictionary<object, object> map, int depth)
         {
             if (value == null || value is string || value is Delegate || value.GetType().IsPrimitive || value.GetType().IsEnum) return value;
@@ -358,6 +363,22 @@ namespace UnityEngine
             {
                 var copy = (IList)Activator.CreateInstance(type);
                 foreach (object item in (IList)value) copy.Add(CopyValue(item, map, depth + 1));
+                return copy;
+            }
+            Type def = type.IsGenericType ? type.GetGenericTypeDefinition() : null;
+            if (def == typeof(Queue<>) || def == typeof(Stack<>) || def == typeof(HashSet<>) || def == typeof(Dictionary<,>))
+            {
+                // a copy per clone too, with the original's comparer; a stack keeps its order
+                PropertyInfo comparer = type.GetProperty("Comparer");
+                object copy = comparer != null ? Activator.CreateInstance(type, comparer.GetValue(value)) : Activator.CreateInstance(type);
+                if (value is IDictionary dict)
+                    foreach (DictionaryEntry e in dict) ((IDictionary)copy).Add(CopyValue(e.Key, map, depth + 1), CopyValue(e.Value, map, depth + 1));
+                else
+                {
+                    MethodInfo add = type.GetMethod("Add") ?? type.GetMethod("Enqueue") ?? type.GetMethod("Push");
+                    IEnumerable<object> items = ((IEnumerable)value).Cast<object>();
+                    foreach (object item in def == typeof(Stack<>) ? items.Reverse() : items) add.Invoke(copy, new[] { CopyValue(item, map, depth + 1) });
+                }
                 return copy;
             }
             if (type.IsValueType && type.Assembly != typeof(object).Assembly)
