@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,6 +16,7 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;   // the test device speaks English, whatever this machine speaks
         EngineLoop.Reset();
         Application.DataRoot = deviceFolder;
         DropStaleHandlers();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Xunit;
 using TorsaLia;
 
@@ -42,6 +43,19 @@ public class TorsaLiaTests
 
 		Assert.Equal("total: {\"size\":\"big\",\"values\":[30,37.75,true]} 37.75", script.Eval<string>());
 		Assert.Equal(new[] { 31 }, reported);
+	}
+
+	// A float literal means the same on a device whose language writes 37,75 (German).
+	[Fact]
+	public void FloatLiteralsDoNotDependOnTheDeviceLanguage()
+	{
+		CultureInfo machine = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Assert.Equal(37.75f, Compiler.FromSource("return 37.5 + 0.25;").Eval<float>());
+		}
+		finally { CultureInfo.CurrentCulture = machine; }
 	}
 
 	[Theory]

@@ -130,7 +130,7 @@ public class Parser {
             tp++;
         } else if (Char.IsDigit(token[tp][0])) {
             if (token[tp].Contains(".")) {
-                node = AstNode.Float(float.Parse(token[tp]));
+                node = AstNode.Float(float.Parse(token[tp], System.Globalization.CultureInfo.InvariantCulture));
             } else {
                 node = AstNode.Int(Int32.Parse(token[tp]));
             }
