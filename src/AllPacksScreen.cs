@@ -6,6 +6,30 @@ public class AllPacksScreen : MonoBehaviour
 {
     public static event Action<string> onPackDeeplink;
 
+    static bool deeplinkRegistered;
+
+    // failybrakes://pack/<packID> opens the pack: the registry takes each command once
+    void Awake()
+    {
+        if (deeplinkRegistered)
+            return;
+        deeplinkRegistered = true;
+        DeepLinks.RegisterDeeplinkHandler("pack", (path, args) =>
+        {
+            if (onPackDeeplink != null)
+                onPackDeeplink(path);
+        });
+    }
+
+    // the pack picked in the channel's pack list before the scene was loaded
+    void Start()
+    {
+        if (string.IsNullOrEmpty(ChannelManager.Instance.CurrentPackId))
+            return;
+        GoToPack(ChannelManager.Instance.CurrentPackId);
+        ChannelManager.Instance.CurrentPackId = null;
+    }
+
     // the most items any pack holds: the pack screen makes that many item tabs
     public int largestPack
     {

@@ -669,12 +669,13 @@ public class GameData
         var pack = PurchasePacks.GetPackFromPackProductID(product_id);
         if (pack != null)
         {
+            bool recorded = ChannelManager.Instance.ChannelData.PurchasedPack.Contains(product_id);
             foreach (string childpackID in pack.productIDs)
             {
                 if (childpackID.Contains("gold,"))
                 {
                     int GoldCount = int.Parse(childpackID.Split(',')[1]);
-                    if (GameData.current != null)
+                    if (GameData.current != null && !recorded)
                     {
 
                         GameData.AddPresentCoins(GoldCount);
@@ -687,7 +688,10 @@ public class GameData
                 }
             }
 
-            ChannelManager.Instance.ChannelData.PurchasedPack.Add(product_id);
+            if (!recorded)
+            {
+                ChannelManager.Instance.ChannelData.PurchasedPack.Add(product_id);
+            }
         }
         ChannelManager.Instance.SaveChannelData();
 

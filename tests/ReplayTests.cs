@@ -1,5 +1,5 @@
 using System;
-using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -22,8 +22,10 @@ public class ReplayTests : GameTest
 
     public ReplayTests()
     {
-        new GameObject("Global").AddComponent<Global>();
+        // the start as Splash makes it (the save, the global managers), the EventSystem every UI scene holds
         GameData.Load();
+        BrakesGlobal.Create();
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(DraranorStandaloneInputModule));
         GameData.travelledDistance = 0f;
         GameManager.gameStarted = false;
         GameManager.introMode = false;
@@ -126,7 +128,7 @@ public class ReplayTests : GameTest
         // the HUD: its screens and the common overlay that shows the replay's feedback texts
         Transform hud = new GameObject("HUD").transform;
         hud.gameObject.SetActive(false);
-        foreach (string screen in new[] { "StartScreen", "GameScreen", "CrashScreen" })
+        foreach (string screen in new[] { "StartScreen", "GameScreen", "CrashScreen", "GameOverScreen" })
             Node(hud, screen).SetActive(false);
         Node(hud, "EndScreenFade");
         Transform common = Node(hud, "CommonScreen", typeof(Animator)).transform;
@@ -327,41 +329,30 @@ public class ReplayTests : GameTest
         StartServer();
         RecordRun(BuildGameScene());
 
-        // the game-over screen's share parts: its feedback popup, dialog and share button
-        Transform canvas = new GameObject("Canvas").transform;
-        GameObject screenObject = Node(canvas, "GameOverScreen", typeof(CanvasGroup));
-        screenObject.SetActive(false);
-        GameOverScreen screen = screenObject.AddComponent<GameOverScreen>();
-        GameObject feedback = Popup(screenObject.transform, "ShareFeedback");
-        Set(screen, "shareFeedbackPopup", feedback.GetComponent<PopupDialog>());
-        Set(screen, "shareFeedbackText", feedback.GetComponentInChildren<Text>(true));
-        Set(screen, "dynamicDialog", new DynamicDialog(DynamicDialogPopup(canvas)));
-        Set(screen, "shareBtnObj", Node(screenObject.transform, "BottomRowButtons/Share", typeof(Button)));
-
-        IEnumerator share = (IEnumerator)typeof(GameOverScreen).GetMethod("ShareReplayCo", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, null);
-        bool done = false;
-        Global.instance.StartCoroutine(Then(share, () => done = true));
-        StepUntil(() => done);
+        // the run over: the game-over screen (as the HUD holds it) offers the share; its "yes" uploads the run and
+        // opens the share sheet on the link (the device prints the intent)
+        Transform hud = HUDManager.instance.transform;
+        DynamicDialogPopup(hud);
+        Transform screen = ScreenTests.GameOverScreenObjects(HUDManager.instance);
+        HUDManager.instance.GoToScreen(HUDManager.Screen.GameOver);
+        EngineLoop.Step(30);
+        TextWriter console = Console.Out;
+        StringWriter printed = new StringWriter();
+        Console.SetOut(printed);
+        try
+        {
+            screen.Find("BottomRowButtons/Share").GetComponent<Button>().onClick.Invoke();
+            hud.Find("DynamicDialog/Dialog/Options/Ok").GetComponent<Button>().onClick.Invoke();
+            StepUntil(() => printed.ToString().Contains("startActivity"));
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
 
         Assert.Equal(1, server.Count);
-        Assert.Matches("^failybrakes://replay/r[0-9]+$", (string)Get(screen, "replayShareURL"));
-        Assert.False(canvas.Find("DynamicDialog").gameObject.activeSelf);
-    }
-
-    static IEnumerator Then(IEnumerator routine, Action after)
-    {
-        yield return routine;
-        after();
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-    }
-
-    static object Get(object target, string field)
-    {
-        return target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        Assert.Matches("android.intent.extra.TEXT=Check out my score in Faily Brakes! failybrakes://replay/r[0-9]+ ", printed.ToString());
+        Assert.False(hud.Find("DynamicDialog").gameObject.activeSelf);
     }
 
     // The start screen's challenge overlay as the scene holds it, the item preview it renders with, the fader.
@@ -383,8 +374,13 @@ public class ReplayTests : GameTest
         preview.SetActive(false);
         Node(preview.transform, "Camera", typeof(Camera));
         Node(preview.transform, "RenderPosition");
-        for (int i = 0; i < 3; i++)
-            Node(preview.transform, "Pool/Item" + i, typeof(MeshRenderer), typeof(PreviewItem));
+        foreach (string doll in new[] { "MaleCostume", "FemaleCostume" })
+        {
+            Node(preview.transform, "Pool/" + doll + "/Body", typeof(MeshFilter), typeof(MeshRenderer));
+            Node(preview.transform, "Pool/" + doll, typeof(PlayerCostume), typeof(CostumePreviewObject));
+        }
+        Node(preview.transform, "Pool/Vehicle", typeof(VehiclePreviewObject));
+        UnlockTests.ProvideAssets();
         preview.AddComponent<ItemPreviewSystem>();
         preview.SetActive(true);
         new GameObject("Fader").AddComponent<Image>().gameObject.AddComponent<Fader>();
@@ -393,13 +389,6 @@ public class ReplayTests : GameTest
         register.Invoke(RuntimeHelpers.GetUninitializedObject(typeof(StartScreen)), null);
         screenObject.SetActive(true);
         return screen;
-    }
-
-    // the preview pool's items are scene art; rendering one here only records what was asked
-    class PreviewItem : ItemPreviewObject
-    {
-        public int skinned = -1;
-        public override void Skin(int index) { skinned = index; }
     }
 
     static void OpenDeepLink(string link)

@@ -297,7 +297,7 @@ public class ScreenTests : GameTest
         return manager;
     }
 
-    static Transform GameOverScreenObjects(HUDManager hud)
+    internal static Transform GameOverScreenObjects(HUDManager hud)
     {
         Transform screen = hud.transform.Find("GameOverScreen");
         foreach (string path in new[] { "Settings", "Compass", "Home", "Replay", "Leaderboard", "BottomRowButtons/Vehicle",

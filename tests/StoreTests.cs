@@ -11,6 +11,12 @@ using Xunit;
 // recorded purchases restored. J23: with no ad service the bonus-coins offer stays hidden and gives nothing.
 public class StoreTests : GameTest
 {
+    // a start finds the save in this test's device folder
+    public StoreTests()
+    {
+        typeof(GameData).GetField("androidSavePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+
     // Purchases live in GameData's statics for the app's life: a test's purchases end with it.
     public override void Dispose()
     {
@@ -21,6 +27,10 @@ public class StoreTests : GameTest
         }
         typeof(GameData).GetField("coinsFromIAP", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
         typeof(GameData).GetField("piggybankOwned", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        // and the theme, game manager and world builder a scene change leaves
+        typeof(ThemeInfo).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        GameManager.instance = null;
+        WorldBuilder.instance = null;
         base.Dispose();
     }
 
@@ -39,26 +49,25 @@ public class StoreTests : GameTest
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    // a preview object that draws what it holds; the real ones load the vehicle and costume prefabs
-    class PreviewModel : ItemPreviewObject
-    {
-        public override void Skin(int index) { }
-    }
-
-    // the pack screen and its neighbours as the vehicle selection scene holds them
-    static PackScreen BuildPackScreen(out AllPacksScreen allPacks)
+    // the pack screen and its neighbours as the scenes hold them beside their screen, and the item preview (the dolls
+    // and the vehicle holder) it renders the items with
+    internal static PackScreen BuildPackScreen(Transform canvas, out AllPacksScreen allPacks)
     {
         var preview = new GameObject("ItemPreviewSystem");
         preview.SetActive(false);
         Add<Camera>(preview.transform, "Camera");
         Add<Transform>(preview.transform, "RenderPosition");
         var pool = Add<Transform>(preview.transform, "Pool");
-        foreach (string model in new[] { "MaleCostume", "FemaleCostume", "Vehicle" })
-            Add<PreviewModel>(pool, model).gameObject.AddComponent<MeshRenderer>();
+        foreach (string doll in new[] { "MaleCostume", "FemaleCostume" })
+        {
+            var costume = Add<PlayerCostume>(pool, doll);
+            costume.gameObject.AddComponent<CostumePreviewObject>();
+            Add<MeshRenderer>(costume.transform, "Body").gameObject.AddComponent<MeshFilter>();
+        }
+        Add<VehiclePreviewObject>(pool, "Vehicle");
         preview.AddComponent<ItemPreviewSystem>();
         preview.SetActive(true);
 
-        var canvas = new GameObject("Canvas", typeof(RectTransform)).transform;
         var screen = Add<RectTransform>(canvas, "PackScreen");
         screen.gameObject.SetActive(false);
         Add<Button>(screen, "Back");
@@ -88,7 +97,8 @@ public class StoreTests : GameTest
     public void BuyingAPackEndsUnpaidAndGrantsNothing()
     {
         StartGame();
-        var packScreen = BuildPackScreen(out AllPacksScreen allPacks);
+        UnlockTests.ProvideAssets();
+        var packScreen = BuildPackScreen(new GameObject("Canvas", typeof(RectTransform)).transform, out AllPacksScreen allPacks);
         Button back = packScreen.transform.Find("Back").GetComponent<Button>();
         Button buy = packScreen.transform.Find("Buy").GetComponent<Button>();
         GameObject status = packScreen.transform.Find("TransactionStatus").gameObject;
@@ -113,18 +123,73 @@ public class StoreTests : GameTest
     }
 
     [Fact]
+    public void AChannelPackTappedOpensOnTheVehicleScreen()
+    {
+        StartGame();
+        // the main scene as a run leaves it: the game manager, and the start screen's channel pack list with its item
+        // prefab (an asset: held inactive)
+        var game = new GameObject("GameManager");
+        game.SetActive(false);
+        GameManager.instance = game.AddComponent<GameManager>();
+        WorldBuilder.instance = game.AddComponent<WorldBuilder>();
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var list = new GameObject("ChannelPackScreen", typeof(RectTransform));
+        list.SetActive(false);
+        var channel = list.AddComponent<ChannelPackScreen>();
+        channel.ItemPrefab = Add<ChannelPackageItem>(prefabs.transform, "PackItem");
+        channel.ItemPrefab.Button = channel.ItemPrefab.gameObject.AddComponent<Button>();
+        channel.ItemPrefab.Text = Add<Text>(channel.ItemPrefab.transform, "Text");
+        channel.ItemPrefab.Icon = Add<Image>(channel.ItemPrefab.transform, "Icon");
+        channel.Icons = new Sprite[0];
+        channel.root = Add<RectTransform>(list.transform, "Items");
+        channel.popupImageRoot = Add<RectTransform>(list.transform, "PopUp").gameObject;
+        channel.popUpImage = Add<Image>(channel.popupImageRoot.transform, "Image").gameObject.AddComponent<Button>();
+        channel.countDownBg = Add<Image>(channel.popupImageRoot.transform, "CountDown");
+        channel.day = Add<Text>(channel.countDownBg.transform, "Day");
+        channel.hour = Add<Text>(channel.countDownBg.transform, "Hour");
+        channel.minute = Add<Text>(channel.countDownBg.transform, "Minute");
+        channel.second = Add<Text>(channel.countDownBg.transform, "Second");
+        channel.nativeAdButton = Add<Button>(list.transform, "NativeAd");
+        list.SetActive(true);
+
+        // the novice pack tapped in the list: the vehicle scene is loaded and its pack screen opens on that pack
+        string novice = PurchasePacks.instance.Packages.Find(p => p.KEY == "pack.novice").Text;
+        foreach (ChannelPackageItem item in channel.root.GetComponentsInChildren<ChannelPackageItem>())
+            if (item.Text.text == novice)
+                item.Button.onClick.Invoke();
+        EngineLoop.Step();
+        Assert.Equal(3, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        UnlockTests.ProvideAssets();
+        var packScreen = BuildPackScreen(new GameObject("Canvas", typeof(RectTransform)).transform, out _);
+        EngineLoop.Step();
+
+        Assert.True(packScreen.gameObject.activeSelf);
+        Assert.Equal("¥6", packScreen.transform.Find("Buy/BG/Text").GetComponent<Text>().text);
+        Assert.Equal("Matador GT", packScreen.transform.Find("Items/Content/Item(Clone)/Name").GetComponent<Text>().text);
+        Assert.Null(ChannelManager.Instance.CurrentPackId);
+    }
+
+    [Fact]
     public void StartRestoresTheRecordedPurchases()
     {
-        File.WriteAllText(Purchases, "[\"pack.valentine\"]");
+        File.WriteAllText(Purchases, "[\"pack.valentine\",\"pack.novice\"]");
         GameData.Load();
         int coins = GameData.GetTotalCoinCount();
-
-        BrakesGlobal.Create();
-
         VehicleInfo pig = VehicleInfoSet.instance.GetVehicle("car.pig");
-        Assert.True(GameData.GetVehiclePurchased(pig.index));
-        Assert.Equal(coins + pig.bonusCoins, GameData.GetTotalCoinCount());
-        Assert.Contains("pack.valentine", PersistentDataHelper.ReadWithLocalFile<ChannelData>("ChannelPackRecord.json").PurchasedPack);
+
+        // two starts, the game saved in between (as GameManager does on quit): the items each time, the pack's coins once
+        for (int start = 0; start < 2; start++)
+        {
+            GameData.Load();
+            BrakesGlobal.Create();
+            Assert.True(GameData.GetVehiclePurchased(pig.index));
+            Assert.True(GameData.GetVehiclePurchased(VehicleInfoSet.instance.GetIndex("car.matador2")));
+            Assert.Equal(coins + pig.bonusCoins + 300, GameData.GetTotalCoinCount());
+            GameData.Save();
+            EngineLoop.Quit();
+        }
+        Assert.Equal(new[] { "pack.valentine", "pack.novice" }, PersistentDataHelper.ReadWithLocalFile<ChannelData>("ChannelPackRecord.json").PurchasedPack);
     }
 
     [Fact]
@@ -218,12 +283,13 @@ public class StoreTests : GameTest
         root.SetActive(false);
         var dialog = Add<RectTransform>(root.transform, "Dialog");
         Add<Text>(dialog, "Name");
+        // the options in an order other than the answers' (Cancel, Coins, IAP): each answers by its name
         var options = Add<RectTransform>(dialog, "Options");
-        Add<Button>(options, "Cancel");
         Button coins = Add<Button>(options, "Coins");
         Add<Text>(coins.transform, "Text");
         Button iap = Add<Button>(options, "IAP");
         Add<Text>(iap.transform, "Text");
+        Add<Button>(options, "Cancel");
         var purchase = root.AddComponent<PurchaseDialog>();
         int answer = -99;
 

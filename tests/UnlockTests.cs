@@ -17,19 +17,26 @@ public class UnlockTests : GameTest
     {
         typeof(GameData).GetField("androidSavePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         GameData.ResetSessionStats();
+        StartScreen.quickRestart = false;   // as a fresh start has it: the game-over and challenge screens' restarts set it
         GameData.Load();
         BrakesGlobal.Create();
         canvas = new GameObject("Canvas").transform;
         canvas.gameObject.SetActive(false);
         Build(canvas, "EventSystem:EventSystem,DraranorStandaloneInputModule");
-        // Prefabs the screens load by path: held inactive, as assets are, and handed to Resources.
-        assets = new GameObject("Assets").transform;
+        assets = ProvideAssets();
+    }
+
+    // Prefabs the screens load by path: held inactive, as assets are, and handed to Resources.
+    internal static Transform ProvideAssets()
+    {
+        Transform assets = new GameObject("Assets").transform;
         assets.gameObject.SetActive(false);
         foreach (VehicleInfo v in VehicleInfoSet.instance.data)
             Resources.Provide(v.GetPrefabPath(), Build(assets, VehicleParts(v.prefabName)).Find(v.prefabName).gameObject);
         foreach (CostumeItemInfo c in CostumeInfoSet.instance.data)
             Resources.Provide(Global.ResourceRoot + "/Costumes/" + DriverInfoSet.instance.data[c.driver].driverFirstName + "/" + c.fbxName,
                 Build(assets, c.fbxName + "/Body:MeshFilter,MeshRenderer").Find(c.fbxName).gameObject);
+        return assets;
     }
 
     static readonly FieldInfo currentTheme = typeof(ThemeInfo).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static);
@@ -102,7 +109,8 @@ public class UnlockTests : GameTest
             "CarSelection:CarSelection");
         Transform ui = Build(canvas, "Vehicles:VehicleScreen").Find("Vehicles");
         Build(ui, "ThemeNote/BG/Text:Text", "ThemeNote/BG/Icon:Image", "SelectionHighlight:CopyTransform", "SpecialWindow:SpecialWindow",
-            "SpecialWindow/Coins/Text:Text", "CarName:Text", "CarNameBG:Image", "Back:Button", "Next:Button", "Previous:Button",
+            "SpecialWindow/Coins/Text:Text", "SpecialWindow/Missiles", "SpecialWindow/Armor", "SpecialWindow/Shield",
+            "CarName:Text", "CarNameBG:Image", "Back:Button", "Next:Button", "Previous:Button",
             "StandardButton:Button,SelectionCategoryContainer", "PremiumButton:Button,SelectionCategoryContainer",
             "SpecialButton:Button,SelectionCategoryContainer", "MycarsButton:Button,SelectionCategoryContainer",
             "Use:Button", "Buy:Button", "Buy/Text:Text", "Order:Text", "TrialNote", "TrialBanner/Button:Button",
@@ -146,11 +154,14 @@ public class UnlockTests : GameTest
         Assert.False(GameData.GetVehicleAvailable(3));
         Assert.True(ui.Find("Buy").gameObject.activeSelf);
 
-        // A special one: its ability shown.
+        // A special one: its ability's panel shown, the other abilities' hidden.
         Click(ui, "SpecialButton");
+        EngineLoop.Step();
         Assert.Equal("Dragon Wagon", Label(ui, "CarName"));
         Assert.True(ui.Find("SpecialWindow").gameObject.activeSelf);
-        Assert.Equal(Vehicle.Ability.Missiles, SpecialWindow.selectedAbility);
+        Func<string, bool> panel = ability => ui.Find("SpecialWindow/" + ability).gameObject.activeSelf;
+        Assert.True(panel("Missiles"));
+        Assert.False(panel("Armor") || panel("Shield"));
 
         // Use an owned one: chosen and saved.
         Click(ui, "MycarsButton");
@@ -391,11 +402,13 @@ public class UnlockTests : GameTest
         Assert.Equal(offered.index, GameData.GetTrialVehicle());
     }
 
-    [Fact]
-    public void ChosenThemeIsSavedAndTheNextRunUsesIt()
+    // The start screen as StartScreen.Awake finds it (splash, main menu, theme menu of six themes and "random"), beside
+    // the pack screens.
+    Transform StartScene()
     {
-        // The start screen as StartScreen.Awake finds it: splash, main menu, theme menu (six themes and "random").
-        Transform start = GameScene("PackScreen:PackScreen", "AllPacksScreen").Find("StartScreen");
+        Transform hud = GameScene();
+        StoreTests.BuildPackScreen(hud, out _);
+        Transform start = hud.Find("StartScreen");
         Build(start, "Splash/TapIcon/ControllerButton:Button", "Splash/Present/Text:Text", "Main/NotificationArea", "Main/AutoRecordButton",
             "Main/ThemeName:Animator", "Main/ThemeName/Text:Text", "Main/ThemeButton:Button", "Main/ThemeButton/Icon:SdfImage",
             "Main/NotificationDialog:PopupDialog", "Main/NotificationDialog/Dialog/Header", "Main/NotificationDialog/Dialog/Content/Text",
@@ -411,6 +424,13 @@ public class UnlockTests : GameTest
         start.gameObject.AddComponent<StartScreen>();
         canvas.gameObject.SetActive(true);
         EngineLoop.Step();
+        return start;
+    }
+
+    [Fact]
+    public void ChosenThemeIsSavedAndTheNextRunUsesIt()
+    {
+        Transform start = StartScene();
 
         // The menu's fifth theme: preference saved, theme set, the game restarted into it.
         start.Find("Main/ThemeButton").GetComponent<Button>().onClick.Invoke();
@@ -428,6 +448,22 @@ public class UnlockTests : GameTest
         BrakesThemeInfo.SetupCallbacks();
         GameManager.ConfigureNextScene(true);
         Assert.InRange(ThemeInfo.currentIndex, 0, BrakesThemeInfo.MAX_THEMES - 1);
+    }
+
+    [Fact]
+    public void PackLinkOpensThePackOnTheStartScreen()
+    {
+        Transform start = StartScene();
+
+        // The app brought back with failybrakes://pack/pack.novice: the start screen makes way for the pack's screen.
+        AndroidDevice.IntentData = "failybrakes://pack/pack.novice";
+        Global.instance.OnNewIntent("android.intent.action.VIEW");
+        EngineLoop.Step(2);
+        Transform pack = start.parent.Find("PackScreen");
+        Assert.True(pack.gameObject.activeSelf);
+        Assert.False(start.gameObject.activeSelf);
+        Assert.Equal("¥6", Label(pack, "Buy/BG/Text"));
+        Assert.Equal("Matador GT", Label(pack, "Items/Content/Item(Clone)/Name"));
     }
 
     [Fact]

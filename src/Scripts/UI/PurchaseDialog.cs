@@ -18,9 +18,9 @@ public class PurchaseDialog : PopupDialog
     Button iapButton;
     Text iapText;
 
+    // the options answer by name, not by their place under Dialog/Options
     new void Awake()
     {
-        base.Awake();
         Transform options = transform.Find("Dialog/Options");
         nameText = transform.Find("Dialog/Name").GetComponent<Text>();
 
