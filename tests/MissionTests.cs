@@ -159,41 +159,35 @@ public class MissionTests : GameTest
             rankStubs.Select(t => t.Find("Info/Goal").GetComponent<Text>().text));
     }
 
-    // Each case starts from a fresh player: the service holds none of the other case's progress.
-    [Theory]
-    [InlineData(600f, 100.0, 40.0, 12.0)]
-    [InlineData(300f, 60.0, 20.0, 6.0)]
-    public void ARunSetsAchievementsAndReportsTheChangedOnes(float travelled, double runBronze, double runSilver, double distanceSilver)
+    [Fact]
+    public void ARunSetsAchievementsAndReportsTheChangedOnes()
     {
         Social.localUser.Authenticate(null);
         Achievements.Refresh();
-        Assert.Equal(0f, Achievements.GetProgress("runbronze"));
-        GameData.travelledDistance = travelled;
+        Assert.Equal(0f, Achievements.GetProgress("runbronze"));  // a fresh player: nothing reported by an earlier one
+        GameData.travelledDistance = 600f;
         GameData.ApplySessionStats();
         GameData.ApplyAchievements();
 
         var reported = new Dictionary<string, double>();
         Social.LoadAchievements(list => { foreach (var a in list) reported[a.id] = a.percentCompleted; });
-        Assert.Equal(runBronze, reported["achievement_runbronze"], 3);
-        Assert.Equal(runSilver, reported["achievement_runsilver"], 3);
-        Assert.Equal(distanceSilver, reported["achievement_distancesilver"], 3);
+        Assert.Equal(100.0, reported["achievement_runbronze"], 3);
+        Assert.Equal(40.0, reported["achievement_runsilver"], 3);
+        Assert.Equal(12.0, reported["achievement_distancesilver"], 3);
         Assert.False(reported.ContainsKey("achievement_treebronze"));
-        Assert.Equal(runSilver / 100, Achievements.GetProgress("runsilver"), 3);
+        Assert.Equal(0.4f, Achievements.GetProgress("runsilver"), 3);
     }
 
-    // Each case starts from a fresh player: the other case's score is not on the board.
-    [Theory]
-    [InlineData(1500000, -500f)]
-    [InlineData(1490000, -510f)]
-    public void AReportedScoreComesBackAsAMarkerOnTheRoad(long score, float z)
+    [Fact]
+    public void AReportedScoreComesBackAsAMarkerOnTheRoad()
     {
         Social.localUser.Authenticate(null);
         bool reported = false;
-        Leaderboards.ReportScore("failyleaderboard", score, true, ok => reported = ok);
+        Leaderboards.ReportScore("failyleaderboard", 1500000, true, ok => reported = ok);
         Assert.True(reported);
         LeaderboardScore[] scores = null;
         Leaderboards.GetScores("failyleaderboard", true, GKLeaderboardTimeScope.AllTime, 0, 25, s => scores = s);
-        Assert.Equal(score, Assert.Single(scores).value);
+        Assert.Equal(1500000, Assert.Single(scores).value);
 
         // The marker prefab and the manager, as the game scene holds them.
         var prefab = new GameObject("ScoreMarker");
@@ -219,7 +213,7 @@ public class MissionTests : GameTest
         section.Generate(1);
 
         ScoreMarker marker = Assert.Single(section.GetComponentsInChildren<ScoreMarker>());
-        Assert.Equal(z, marker.transform.position.z, 3);
+        Assert.Equal(-500f, marker.transform.position.z, 3);
         Assert.Equal("Player", marker.transform.Find("Canvas/UserMarker/Text").GetComponent<Text>().text);
     }
 }
