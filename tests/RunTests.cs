@@ -470,20 +470,25 @@ public class RunTests : GameTest
     [Fact]
     public void ARevivedRunStartsAtTheRespawnPointAndRaisesGameStartedOnceTheReviveScreenIsDone()
     {
-        GameManager game = StartRun();
-        RespawnPoint respawn = UnityEngine.Object.FindObjectsOfType<RespawnPoint>().OrderBy(r => r.transform.position.z).First();
-        Vector3 respawnPosition = respawn.transform.position;
-        game.playerVehicle.transform.position = respawnPosition + Vector3.forward;
-        EngineLoop.Step();
-
-        // the game-over screen's revive: a quick restart of the main scene, reviving
-        GameManager.reviving = true;
-        StartScreen.quickRestart = true;
+        // The splash's global object hooks the replay manager's world seed; the test then fixes a seed whose first
+        // sections hold a Straight, so the road has a respawn point.
+        BrakesGlobal.Create();
+        Action hook = WorldBuilder.GetRNGSeed;
+        WorldBuilder.GetRNGSeed = () => WorldBuilder.rngSeed = 1234;
         int started = 0;
         Action onStarted = () => started++;
-        GameManager.onGameStarted += onStarted;
         try
         {
+            GameManager game = StartRun();
+            RespawnPoint respawn = UnityEngine.Object.FindObjectsOfType<RespawnPoint>().OrderBy(r => r.transform.position.z).First();
+            Vector3 respawnPosition = respawn.transform.position;
+            game.playerVehicle.transform.position = respawnPosition + Vector3.forward;
+            EngineLoop.Step();
+
+            // the game-over screen's revive: a quick restart of the main scene, reviving
+            GameManager.reviving = true;
+            StartScreen.quickRestart = true;
+            GameManager.onGameStarted += onStarted;
             game.Restart(false, true);
             for (int i = 0; i < 60 && game != null; i++) EngineLoop.Step();
             game = BuildMainScene();
@@ -501,6 +506,7 @@ public class RunTests : GameTest
         }
         finally
         {
+            WorldBuilder.GetRNGSeed = hook;
             GameManager.onGameStarted -= onStarted;
             GameManager.reviving = StartScreen.quickRestart = false;
         }
