@@ -386,6 +386,7 @@ public class ScreenTests : GameTest
 
         Assert.Equal(coins - 100, GameData.GetTotalCoinCount());
         Assert.True(GameManager.reviving);
+        Assert.Equal(300f, GameData.travelledDistance); // the revived run goes on from the distance reached
         Assert.Equal(2, loadedScene);
     }
 

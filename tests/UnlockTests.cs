@@ -451,6 +451,18 @@ public class UnlockTests : GameTest
     }
 
     [Fact]
+    public void SplashCountsTheHoursToTheNextPresent()
+    {
+        // A present collected four hours ago (to the half minute): the next one is two whole hours away.
+        GameData.SetPresentCollected();
+        FieldInfo current = typeof(GameData).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
+        typeof(GameData).GetField("presentLastAwardedTime", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(current.GetValue(null), DateTime.UtcNow.AddHours(-4).AddSeconds(30));
+        Transform start = StartScene();
+        Assert.Equal("Next present in 2h 0m", Label(start, "Splash/Present/Text"));
+    }
+
+    [Fact]
     public void PackLinkOpensThePackOnTheStartScreen()
     {
         Transform start = StartScene();

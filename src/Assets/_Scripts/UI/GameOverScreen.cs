@@ -330,7 +330,7 @@ public class GameOverScreen : MonoBehaviour {
 
 	void Revive () {
 			GameManager.reviving = true;
-			GameData.Revive( travelledDistanceLastRound + thrownDistanceLastRound );
+			GameData.Revive( GameData.travelledDistance + GameData.thrownDistance );
 			timesSinceLastRevive = 0;
 			BrakesReplayManager.NotifyOnGameEnd();
 			BrakesReplayManager.TestDisableRecordingNextRun();
@@ -341,7 +341,7 @@ public class GameOverScreen : MonoBehaviour {
 	
 	void CoinRevive () {
 			GameManager.reviving = true;
-			GameData.Revive( travelledDistanceLastRound + thrownDistanceLastRound );
+			GameData.Revive( GameData.travelledDistance + GameData.thrownDistance );
 			timesSinceLastRevive = 0;
 			BrakesReplayManager.NotifyOnGameEnd();
 			BrakesReplayManager.TestDisableRecordingNextRun();
@@ -505,7 +505,7 @@ public class GameOverScreen : MonoBehaviour {
 			Analytics.GameOver( travelledDistanceLastRound, wasChallengingReplay );
 		}
 		TimeSpan timeToNextPresent = GameData.TimeToNextPresent();
-		presentNextRewardText.text = timeToNextPresent.Minutes > 0? Translation.Format("gameoverscreen.tillnextpresent", timeToNextPresent.Hours, timeToNextPresent.Minutes) : "READY!";
+		presentNextRewardText.text = timeToNextPresent > TimeSpan.Zero? Translation.Format("gameoverscreen.tillnextpresent", timeToNextPresent.Hours, timeToNextPresent.Minutes) : "READY!";
 
 		shareMenuRoot = transform.Find("ShareMenu/Dialog/Options");
 		

@@ -272,7 +272,7 @@ public class StartScreen : MonoBehaviour
 		});
 		TimeSpan timeSpan = GameData.TimeToNextPresent();
 		Text component2 = splashUI.transform.Find("Present/Text").GetComponent<Text>();
-		component2.text = ((timeSpan.Minutes <= 0) ? Translation.Get("common.ready") : Translation.Format("gameoverscreen.tillnextpresent", timeSpan.Hours, timeSpan.Minutes));
+		component2.text = ((timeSpan <= TimeSpan.Zero) ? Translation.Get("common.ready") : Translation.Format("gameoverscreen.tillnextpresent", timeSpan.Hours, timeSpan.Minutes));
 		notificationPopup = new DynamicDialog(transform.Find("NotificationDialog"));
 		compassButton = transform.Find("CompassButton").GetComponent<Button>();
 		compassButton.onClick.AddListener(delegate
