@@ -355,6 +355,17 @@ public class UnlockTests : GameTest
         GameData.Load();
         Assert.Equal(1, GameData.GetPresentsForSeasonCollected());
         Assert.True(GameData.GetCostumeUnlocked(won[0]));
+
+        // Opened again with every costume owned: nothing is left to give, and the screen hands on at once (to the
+        // game-over screen, as today's present is collected).
+        GameData.SetPresentCollected();
+        Click(hud, "GiftCollectScreen/Back");
+        EngineLoop.Step(30);
+        foreach (CostumeItemInfo c in CostumeInfoSet.instance.data)
+            GameData.SetCostumeUnlocked(c.index);
+        HUDManager.instance.GoToScreen(HUDManager.Screen.GiftCollect);
+        EngineLoop.Step(60);
+        Assert.NotEqual(HUDManager.Screen.GiftCollect, HUDManager.instance.GetCurrentScreen());
     }
 
     [Fact]

@@ -114,7 +114,7 @@ public class ChannelPackScreen : MonoBehaviour {
     public void CheckTimeLimitedPack()
     {
         currentTime = DateTime.UtcNow;
-        startTime = DateTime.Today.AddHours(8.0f).AddDays(-(int)currentTime.DayOfWeek);
+        startTime = currentTime.Date.AddHours(8.0f).AddDays(-(int)currentTime.DayOfWeek);
         if (currentTime > startTime && currentTime - startTime <= TimeSpan.FromHours(TOTAL_HOURS))
         {
             packId = "pack.timelimit";

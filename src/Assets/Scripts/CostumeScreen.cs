@@ -335,11 +335,15 @@ public class CostumeScreen : MonoBehaviour {
         if (!string.IsNullOrEmpty(currentCostumeBundleID))
         {
             var time = DateTime.UtcNow;
-            var nextWeekend = DateTime.Today.AddHours(8).AddDays(-(int)time.DayOfWeek);
+            var nextWeekend = time.Date.AddHours(8).AddDays(-(int)time.DayOfWeek);
             if (currentCostumeBundleID != "pack.timelimit" || (time > nextWeekend && time < nextWeekend.AddHours(80)))
             {
                 packTab.transform.Find("Text").GetComponent<Text>().text = Translation.Format("pack.partof", allPacksScreen.GetPackName(currentCostumeBundleID));
                 packTab.SetActive(true);
+            }
+            else
+            {
+                packTab.SetActive(false);
             }
         }
         else
@@ -384,8 +388,8 @@ public class CostumeScreen : MonoBehaviour {
         MeshFilter[] meshes = tempModel.GetComponentsInChildren<MeshFilter>();
         for (int i = 0; i < meshes.Length; i++)
         {
-            driverMeshes[driverIndex][i].sharedMesh = meshes[i].mesh;
-            driverMeshes[driverIndex][i].GetComponent<MeshRenderer>().material.mainTexture = meshes[i].GetComponent<MeshRenderer>().material.mainTexture;
+            driverMeshes[driverIndex][i].sharedMesh = meshes[i].sharedMesh;
+            driverMeshes[driverIndex][i].GetComponent<MeshRenderer>().material.mainTexture = meshes[i].GetComponent<MeshRenderer>().sharedMaterial.mainTexture;
         }
         Destroy(tempModel);
 

@@ -489,7 +489,7 @@ public class VehicleScreen : MonoBehaviour
         if (!string.IsNullOrEmpty(currentVehiclePackID))
         {
             DateTime now = DateTime.UtcNow;
-            DateTime thisWeek = DateTime.Today.AddHours(8).AddDays(-((int)now.DayOfWeek));
+            DateTime thisWeek = now.Date.AddHours(8).AddDays(-((int)now.DayOfWeek));
 
             // Don't show the timed limited pack info if we're not in the current week
             if (currentVehiclePackID != "pack.timelimit" || now > thisWeek && now < thisWeek.AddHours(80))
@@ -623,7 +623,7 @@ public class VehicleScreen : MonoBehaviour
             {
                 id = VehicleInfoSet.instance.GetIndex(path);
             }
-            if (id >= 0 && id < VehicleInfoSet.instance.data.Length)
+            if (id >= 0 && id < VehicleInfoSet.instance.data.Length && (VehicleInfoSet.instance.data[id].available_store || GameData.GetVehicleAvailable(id)))
             {
                 showThisVehicle = id;
                 GameManager.instance.LoadVehicleSelectionScene(false);

@@ -87,7 +87,8 @@ public class GiftScreen : MonoBehaviour {
     }
 
     private bool Init() {
-        collecting = collected = false;
+        collecting = collected = zoomed = false;
+        prizePool.Clear();
 
         Transform spawnPoint = null;
 
@@ -107,7 +108,7 @@ public class GiftScreen : MonoBehaviour {
 
         CostumeItemInfo[] costumes = CostumeInfoSet.instance.data;
         for ( int c = 0; c < costumes.Length; c++ ) {
-            if ( c == 0 || c == CostumeInfoSet.DEFAULT_COSTUME || GameData.GetCostumePurchased(c) || GameData.GetCostume(GameData.GetDriver() ) == c
+            if ( c == 0 || c == CostumeInfoSet.DEFAULT_COSTUME || GameData.GetCostumeAvailable(c) || GameData.GetCostume(GameData.GetDriver() ) == c
                 || CostumeInfoSet.instance.GetCostume(c).specialAbility != CrashEffect.Effect.None)
             {
                 continue;
