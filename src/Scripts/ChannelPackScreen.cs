@@ -170,5 +170,6 @@ public class ChannelPackScreen : MonoBehaviour {
             nativeIcon.sprite = sprite;
             nativeAdContainer.SetActive(true);
         }
+        www.Dispose();
     }
 }

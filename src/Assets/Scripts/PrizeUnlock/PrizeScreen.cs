@@ -137,6 +137,7 @@ public class PrizeScreen : MonoBehaviour {
         if (GameData.GetTotalCoinCount() < 100 || ((costumeInfo.Length + carInfo.Length) == 0))
         {
             OnBackPressed();
+            return;
         }
 
         Gamepad.SetFirstButtonForNavigation(pickCarButton);

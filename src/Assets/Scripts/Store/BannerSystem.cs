@@ -98,7 +98,7 @@ public class BannerSystem : MonoBehaviour {
 					return;
 				Banner banner;
 				banner = banners[indices[lastBannerIndex]];
-				if(banner.eligible){
+				if(banner.eligible && !banner.active){
 					addBanner(banner);
 					bannerTally++;
 					requestedAmount--;
