@@ -465,7 +465,7 @@ public class CostumeScreen : MonoBehaviour {
                 index = CostumeInfoSet.instance.GetIndex(costumeId);
             }
 
-            if (index >= 0 && index < CostumeInfoSet.instance.data.Length)
+            if (index >= 0 && index < CostumeInfoSet.instance.data.Length && (CostumeInfoSet.instance.data[index].available_store || GameData.GetCostumeAvailable(index)))
             {
                 showThisCostume = index;
                 GameManager.instance.LoadCostumeSelectionScene(false);
