@@ -355,6 +355,17 @@ public class UnlockTests : GameTest
         GameData.Load();
         Assert.Equal(1, GameData.GetPresentsForSeasonCollected());
         Assert.True(GameData.GetCostumeUnlocked(won[0]));
+
+        // Opened again with every costume owned: nothing is left to give, and the screen hands on at once (to the
+        // game-over screen, as today's present is collected).
+        GameData.SetPresentCollected();
+        Click(hud, "GiftCollectScreen/Back");
+        EngineLoop.Step(30);
+        foreach (CostumeItemInfo c in CostumeInfoSet.instance.data)
+            GameData.SetCostumeUnlocked(c.index);
+        HUDManager.instance.GoToScreen(HUDManager.Screen.GiftCollect);
+        EngineLoop.Step(60);
+        Assert.NotEqual(HUDManager.Screen.GiftCollect, HUDManager.instance.GetCurrentScreen());
     }
 
     [Fact]
@@ -448,6 +459,18 @@ public class UnlockTests : GameTest
         BrakesThemeInfo.SetupCallbacks();
         GameManager.ConfigureNextScene(true);
         Assert.InRange(ThemeInfo.currentIndex, 0, BrakesThemeInfo.MAX_THEMES - 1);
+    }
+
+    [Fact]
+    public void SplashCountsTheHoursToTheNextPresent()
+    {
+        // A present collected four hours ago (to the half minute): the next one is two whole hours away.
+        GameData.SetPresentCollected();
+        FieldInfo current = typeof(GameData).GetField("current", BindingFlags.NonPublic | BindingFlags.Static);
+        typeof(GameData).GetField("presentLastAwardedTime", BindingFlags.NonPublic | BindingFlags.Instance)
+            .SetValue(current.GetValue(null), DateTime.UtcNow.AddHours(-4).AddSeconds(30));
+        Transform start = StartScene();
+        Assert.Equal("Next present in 2h 0m", Label(start, "Splash/Present/Text"));
     }
 
     [Fact]
