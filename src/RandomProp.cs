@@ -211,7 +211,7 @@ public class RandomProp : MonoBehaviour {
         }
 
         if (randomScale && !noScale) {
-            transform.localScale = Vector3.one * Mathf.Lerp(minScale, maxScale, (float)rng.NextDouble());
+            prefab.transform.localScale = Vector3.one * Mathf.Lerp(minScale, maxScale, (float)rng.NextDouble());
         }
 
         prefab.SetActive(true);

@@ -59,6 +59,31 @@ public class BakeTests : GameTest
     }
 
     [Fact]
+    public void SkinnedMeshesTakePartsWithoutColoursOrNormals()
+    {
+        var bare = new Mesh { name = "Bare" };
+        bare.vertices = new[] { Vector3.zero, Vector3.right, Vector3.forward };
+        bare.SetIndices(new[] { 0, 1, 2 }, MeshTopology.Triangles, 0);
+        var instances = new[]
+        {
+            new CombineInstance { mesh = Triangle("A", Color.red), transform = Matrix4x4.identity },
+            new CombineInstance { mesh = bare, transform = Matrix4x4.identity },
+        };
+
+        Mesh skinned = VertexFilter.CreateSkinnedMesh(instances, 0);
+        Assert.Equal(Color.red, skinned.colors[0]);
+        Assert.Equal(Color.white, skinned.colors[3]);
+        Assert.Equal(1, skinned.boneWeights[3].boneIndex0);
+
+        bare.boneWeights = new BoneWeight[3];
+        bare.bindposes = new[] { Matrix4x4.identity };
+        Mesh combined = VertexFilter.CombineSkinnedMeshes(new[] { skinned, bare }, 0);
+        Assert.Equal(9, combined.vertexCount);
+        Assert.Equal(Color.white, combined.colors[6]);
+        Assert.Equal(2, combined.boneWeights[6].boneIndex0);
+    }
+
+    [Fact]
     public void LodFilterSortsRenderersIntoLodsByName()
     {
         var root = new GameObject("Prop", typeof(LodFilter));

@@ -87,7 +87,11 @@ public class RunTests : GameTest
         {
             GameObject s = Section(name, name == "CurveLeft" ? 16f : 20f, name == "CurveLeft" ? -3f : 0f);
             if (Array.IndexOf(RoadSections, name) >= 0)
-                Node(s.transform, "Meshes/Trees", typeof(RandomProp)).GetComponent<RandomProp>().axiom = "Tree";
+            {
+                RandomProp trees = Node(s.transform, "Meshes/Trees", typeof(RandomProp)).GetComponent<RandomProp>();
+                trees.axiom = "Tree";
+                trees.randomScale = true;
+            }
             if (respawnPoints && name == "Straight")
                 Node(s.transform, "Respawn", typeof(RespawnPoint)).transform.localPosition = new Vector3(0f, 0f, 10f);
             Resources.Provide(Global.ResourceRoot + "/Sections/" + name, s);
@@ -639,7 +643,12 @@ public class RunTests : GameTest
         props.TryGetRule(kind, out tree);
         string[] trees = tree.productions.Select(p => p[0].symbol.TrimStart('*', '^')).ToArray();
         foreach (WorldSection s in road.Where(s => RoadSections.Contains(s.name)))
-            Assert.Contains(s.transform.Find("Meshes/Trees").GetChild(0).name, trees);
+        {
+            Transform spawner = s.transform.Find("Meshes/Trees");
+            Assert.Contains(spawner.GetChild(0).name, trees);
+            Assert.True(spawner.localScale == Vector3.one);   // the tree is scaled, not what spawns it
+            Assert.InRange(spawner.GetChild(0).localScale.x, 1f, 2f);
+        }
 
         // driving on: a new section ahead, and the first one left behind goes back to the pool
         Transform driver = GameObject.Find("Driver").transform;
@@ -661,5 +670,42 @@ public class RunTests : GameTest
         // the same seed lays the same road
         EngineLoop.Reset();
         Assert.Equal(names, BuildRoad(1234, out _, out _));
+    }
+
+    // A section whose few meshes of a bake group lie far apart is baked in pieces along it, none of them empty.
+    [Fact]
+    public void SectionBakesFarApartMeshesInPieces()
+    {
+        ThemeInfo.SetTheme(0);
+        WorldBuilder world = BuildWorld();
+        var material = new Material(Shader.Find("Standard"));
+        world.bakeConfig.bakeGroups = new[]
+        {
+            new VertexBakeConfig.BakeGroup
+            {
+                sources = new[] { new VertexBakeConfig.BakeSource { material = material } },
+                target = new VertexBakeConfig.BakeTarget { material = material, outputColors = true },
+            },
+        };
+        EngineLoop.CallMessage(world.bakeConfig, "OnEnable", null);
+
+        var section = new GameObject("LongSection");
+        section.SetActive(false);
+        Node(section.transform, "StartPoint");
+        Node(section.transform, "EndPoint").transform.localPosition = new Vector3(0f, 0f, 600f);
+        foreach (float z in new[] { 0f, 500f })
+        {
+            GameObject rock = Node(section.transform, "Meshes/Rock" + z, typeof(MeshFilter), typeof(MeshRenderer));
+            rock.transform.localPosition = new Vector3(0f, 0f, z);
+            var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.forward } };
+            mesh.SetIndices(new[] { 0, 1, 2 }, MeshTopology.Triangles, 0);
+            rock.GetComponent<MeshFilter>().sharedMesh = mesh;
+            rock.GetComponent<MeshRenderer>().sharedMaterial = material;
+        }
+        section.AddComponent<WorldSection>();
+        section.SetActive(true);
+
+        Assert.Equal(3, section.transform.Find("Bake_1").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Null(section.transform.Find("Bake_2"));
     }
 }

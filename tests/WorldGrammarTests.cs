@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Xunit;
 
 // J8: the world's road is produced from the grammar in Resources/<root>/rules.
@@ -42,6 +43,16 @@ public class WorldGrammarTests
     }
 
     [Fact]
+    public void RecursiveRulesAreJudgedDeterministicOrNot()
+    {
+        var rules = new GenerationRules();
+        rules.Parse("Road\n\tStraight Road\n\nHills\n\t%1 Hill Hills\n\t%1 Cliff\n\nLevel\n\tRoad\n\nTrip\n\tRoad Hills\n", "inline");
+
+        Assert.True(rules.RuleIsDeterministic("Level"));
+        Assert.False(rules.RuleIsDeterministic("Trip"));
+    }
+
+    [Fact]
     public void WeightedChoiceFollowsProbabilities()
     {
         var rules = new GenerationRules();
@@ -51,5 +62,19 @@ public class WorldGrammarTests
         Assert.Equal(4f, rule.probabilityTotal);
         Assert.Equal("X", rule.GetProduction(0.70f, 0)[0].symbol);
         Assert.Equal("Y", rule.GetProduction(0.80f, 0)[0].symbol);
+    }
+
+    // A weight means the same on a device whose language writes 1,5 (German).
+    [Fact]
+    public void WeightsDoNotDependOnTheDeviceLanguage()
+    {
+        var rules = new GenerationRules();
+        CultureInfo machine = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { rules.Parse("A\n\t%1.5 X\n\t%0.5 Y\n", "inline"); }
+        finally { CultureInfo.CurrentCulture = machine; }
+        rules.TryGetRule("A", out ProductionRule rule);
+
+        Assert.Equal(2f, rule.probabilityTotal);
     }
 }

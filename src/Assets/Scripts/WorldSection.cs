@@ -221,6 +221,7 @@ public class WorldSection : MonoBehaviour
           (max - min) / 150f);
 
         int perMesh = (combine[i].Count + meshCount - 1) / meshCount;
+        meshCount = (combine[i].Count + perMesh - 1) / perMesh;
 
         if (meshes[i] == null) {
           meshes[i] = new Mesh[meshCount];
@@ -248,7 +249,7 @@ public class WorldSection : MonoBehaviour
           }
         }
 
-        if (!allFound) {
+        if (!allFound || forceRebake) {
           cache[key] = meshes[i];
         }
       }

@@ -110,7 +110,7 @@ public class VertexFilter
 
 			if (symbol == "Snow")
 			{
-				applySnow = normals != null;
+				applySnow = normals != null && normals.Length == colors.Length;
 				continue;
 			}
 
@@ -175,9 +175,9 @@ public class VertexFilter
 
 		if (rebakedMeshes == null)
 			rebakedMeshes = new Dictionary<string, Mesh>();
-		else if (rebakedMeshes.ContainsKey(filter.sharedMesh.name + nameSuffix))
+		else if (rebakedMeshes.ContainsKey(filter.sharedMesh.name + nameSuffix + flags))
 		{
-			filter.sharedMesh = rebakedMeshes[filter.sharedMesh.name + nameSuffix];
+			filter.sharedMesh = rebakedMeshes[filter.sharedMesh.name + nameSuffix + flags];
 			return;
 		}
 
@@ -198,7 +198,7 @@ public class VertexFilter
 
 		rebaked.UploadMeshData(false);
 
-		rebakedMeshes.Add(rebaked.name, rebaked);
+		rebakedMeshes.Add(rebaked.name + flags, rebaked);
 		filter.sharedMesh = rebaked;
 	}
 
@@ -370,8 +370,8 @@ public class VertexFilter
 			for(int i=0; i < size; ++i)
 			{
 				verts[baseVert + i]   = mat.MultiplyPoint(vs[i]);
-				normals[baseVert + i] = ns[i];
-				colors [baseVert + i] = cols[i];
+				normals[baseVert + i] = i < ns.Length   ? ns[i]   : Vector3.zero;
+				colors [baseVert + i] = i < cols.Length ? cols[i] : Color.white;
 
 				boneWeights[baseVert + i].boneIndex0 = pass;
 				boneWeights[baseVert + i].weight0 = 1;
@@ -458,8 +458,8 @@ public class VertexFilter
 			for(int i=0; i < size; ++i)
 			{
 				verts[baseVert + i]   = vs[i];
-				normals[baseVert + i] = ns[i];
-				colors [baseVert + i] = cols[i];
+				normals[baseVert + i] = i < ns.Length   ? ns[i]   : Vector3.zero;
+				colors [baseVert + i] = i < cols.Length ? cols[i] : Color.white;
 
 				boneWeights[baseVert + i].boneIndex0 = bw[i].boneIndex0 + baseIDs[pass];
 				boneWeights[baseVert + i].boneIndex1 = bw[i].boneIndex1 + baseIDs[pass];

@@ -244,7 +244,7 @@ public class GenerationRules
 
 					if (symbols[sd][0] == '%')
 					{
-						probability = float.Parse(symbols[sd++].Substring(1));
+						probability = float.Parse(symbols[sd++].Substring(1), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (symbols[sd][0] == '(')
 					{
@@ -357,15 +357,17 @@ public class GenerationRules
 		return result;
 	}
 
-	public bool RuleIsDeterministic(string symbol)
+	public bool RuleIsDeterministic(string symbol, HashSet<string> visited = null)
 	{
 		ProductionRule rule;
 		if (!TryGetRule(symbol, out rule)) return true;
 		if (rule.probabilities != null && rule.probabilities.Length > 1) return false;
+		if (visited == null) visited = new HashSet<string>();
+		if (!visited.Add(symbol)) return true;
 
 		foreach (var prod in rule.productions)
 			foreach (var symbolRange in prod)
-				if (!RuleIsDeterministic(symbolRange.symbol)) return false;
+				if (!RuleIsDeterministic(symbolRange.symbol, visited)) return false;
 
 		return true;
 	}
