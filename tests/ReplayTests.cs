@@ -152,7 +152,7 @@ public class ReplayTests : GameTest
     static Quaternion TurnAt(float t) { return Quaternion.Euler(5f * t, 30f * Mathf.Sin(t), -8f * t); }
     static float SteeringAt(float t) { return Mathf.Clamp(1.5f * Mathf.Sin(2f * t), -1f, 1f); }  // full right from 0.37 s to 1.2 s
 
-    BrakesReplay RecordRun(Vehicle player)
+    BrakesReplay RecordRun(Vehicle player, Action<int> atFrame = null)
     {
         BrakesReplayManager.StartRun();
         BrakesReplayManager.NotifyOnGameStart();
@@ -165,6 +165,8 @@ public class ReplayTests : GameTest
             player.rBody.angularVelocity = new Vector3(0.1f, 0.5f * (float)Math.Cos(t), -0.14f);
             InputManager.steeringInputValue = SteeringAt(t);
             GameData.travelledDistance = 12f * t;
+            if (atFrame != null)
+                atFrame(i);
             EngineLoop.Step(0.05f);
         }
         BrakesReplayManager.NotifyOnGameEnd();
@@ -222,6 +224,49 @@ public class ReplayTests : GameTest
         Assert.True(Quaternion.Angle(TurnAt(at), player.rBody.rotation) < 2f, "rotation off by " + Quaternion.Angle(TurnAt(at), player.rBody.rotation));
         Assert.InRange(player.inputvalue, SteeringAt(at) - 0.12f, SteeringAt(at) + 0.12f);
         Assert.True(player.bGhost);
+    }
+
+    // The car scrapes a bank sloping down to its right: the sparks are shown, recorded as they were and shown again
+    // in the replay. Before the run there is no replay to record them in.
+    [Fact]
+    public void ImpactSparksAreRecordedAndShownAgainInTheReplay()
+    {
+        Vehicle player = BuildGameScene();
+        GameObject fx = Node(prefabs, "FX", typeof(ParticleSystem), typeof(ParticleSystemRenderer));
+        var fxManager = new GameObject("FXManager");
+        fxManager.SetActive(false);
+        FXManager m = fxManager.AddComponent<FXManager>();
+        m.numSmallDustImpact = m.numCoinCollect = m.numFoliage = m.numTreeTrunk = m.numFence = m.numGrass = 1;
+        m.numSparks = m.numWaterSplash = m.numExplosion = m.numPrizeBurst = m.numArmorBurst = m.numSnowballBurst = 1;
+        m.smallDustImpactEffect = m.coinCollectEffect = m.foliageEffect = m.treeTrunkEffect = m.fenceEffect = m.grassEffect = fx;
+        m.sparkEffect = m.waterSplashEffect = m.explosionEffect = m.prizeBurstEffect = m.armorBurstEffect = m.snowballBurstEffect = fx;
+        fxManager.SetActive(true);
+        ImpactEffect impact = player.rBody.gameObject.AddComponent<ImpactEffect>();
+        impact.fxType = FXManager.FXType.Spark;
+        var bank = new GameObject("Bank", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("Ground") };
+        var contact = new ContactPoint { point = new Vector3(1f, 0f, 12f), normal = new Vector3(0.6f, 0.8f, 0f) };
+        var hit = new Collision { collider = bank.GetComponent<Collider>(), relativeVelocity = Vector3.down * 5f, contacts = new[] { contact } };
+        Transform sparks = GameObject.Find("FX_Pool").transform.GetChild((int)FXManager.FXType.Spark - 1);
+
+        EngineLoop.Step();
+        int logged = UnityEngine.Debug.Logged.Count;
+        impact.SendMessage("OnCollisionEnter", hit);
+        Assert.Equal(logged, UnityEngine.Debug.Logged.Count);
+        Assert.True(sparks.position == contact.point);
+        BrakesReplay recorded = RecordRun(player, i => { if (i == 20) impact.SendMessage("OnCollisionEnter", hit); });
+
+        BrakesReplay loaded = new BrakesReplay();
+        Assert.True(loaded.LoadDataFromMemory(recorded.SaveDataToMemory()));
+        sparks.position = Vector3.zero;
+        sparks.rotation = Quaternion.identity;
+        BrakesReplayManager.ViewThisReplayNext(loaded);
+        BrakesReplayManager.StartRun();
+        BrakesReplayManager.NotifyOnGameStart();
+        float start = Time.time;
+        StepUntil(() => Time.time - start >= 1.5f, 0.05f);
+        Assert.True(sparks.position == contact.point);
+        Quaternion scraped = Quaternion.FromToRotation(Vector3.up, contact.normal);
+        Assert.True(Quaternion.Angle(scraped, sparks.rotation) < 0.5f, "sparks turned " + sparks.rotation.eulerAngles + ", recorded " + scraped.eulerAngles);
     }
 
     [Theory]

@@ -126,6 +126,7 @@ public partial class ReplayFunctions {
     public static void WriteQuaternion (Quaternion q, BinaryWriter bin, bool bFixedPoint = true, bool compress = true) {
         if (compress) {
             Vector3 v = ReplayFunctions.QuaternionToFixed(q);
+            if (bFixedPoint) v = (v + Vector3.one) * 0.5f; // fixed point is unsigned: [-1, 1] to [0, 1]
             WriteVector3(v, bin, bFixedPoint);
         } else if (bFixedPoint) {
             WriteFixedPoint(q.x, bin);
@@ -144,6 +145,7 @@ public partial class ReplayFunctions {
         Quaternion q;
         if (compress) {
             Vector3 v = ReadVector3(bin, bFixedPoint);
+            if (bFixedPoint) v = v * 2f - Vector3.one;
             q = ReplayFunctions.FixedToQuaternion(v);
         } else if (bFixedPoint) {
             float xfp = ReadFixedPoint(bin);
@@ -165,7 +167,7 @@ public partial class ReplayFunctions {
     public static void WriteInt8List (List<int> items, BinaryWriter bin) {
         bin.Write((ushort)items.Count);
         for (int i = 0; i < items.Count; ++i) {
-            bin.Write(System.Convert.ToByte((short)items[i]));
+            bin.Write((sbyte)items[i]);
         }
     }
 
@@ -173,7 +175,7 @@ public partial class ReplayFunctions {
         int count = bin.ReadUInt16();
         items.Capacity = count;
         for (int i = 0; i < count; ++i) {
-            items.Add(System.Convert.ToInt16(bin.ReadByte()));
+            items.Add(bin.ReadSByte());
         }
     }
 
@@ -297,7 +299,7 @@ public partial class ReplayFunctions {
     public static void EncodePositions (BinaryWriter bin, float[] timestamps, Vector3[] positions) {
         int numFrames = positions.Length;
         int lastFrame = numFrames - 1;
-        float duration = timestamps[lastFrame] - timestamps[0];
+        float duration = Mathf.Max(timestamps[lastFrame] - timestamps[0], Mathf.Epsilon); // one frame: no NaN
 
         Vector3 min = Vector3.zero;
         Vector3 max = Vector3.zero;
@@ -328,7 +330,7 @@ public partial class ReplayFunctions {
     public static Vector3[] DecodePositions (BinaryReader bin, float[] timestamps) {
         int numFrames = timestamps.Length;
         int lastFrame = numFrames - 1;
-        float duration = timestamps[lastFrame] - timestamps[0];
+        float duration = Mathf.Max(timestamps[lastFrame] - timestamps[0], Mathf.Epsilon); // one frame: no NaN
 
         Vector3 lerp0 = ReadVector3(bin);
         Vector3 lerp1 = ReadVector3(bin);

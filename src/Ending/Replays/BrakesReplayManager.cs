@@ -453,14 +453,14 @@ public class BrakesReplayManager : MonoBehaviour {
     }
 
     public static void SpawnFx(FXManager.FXType fx, Vector3 position, Quaternion rotation) {
-        if (PlayingReplay() || instance.revived) {
+        if (!instance.CurrentIsRecorder() || instance.revived) {
             return;
         }
         instance.current.AddFxItem((int)fx, position, rotation);
     }
 
     public static void SpawnFx(FXManager.FXType fx, Vector3 position, Quaternion rotation, Vector3 velocity) {
-        if (PlayingReplay() || instance.revived) {
+        if (!instance.CurrentIsRecorder() || instance.revived) {
             return;
         }
         instance.current.AddFxItem((int)fx, position, rotation, velocity);

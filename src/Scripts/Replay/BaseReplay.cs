@@ -140,7 +140,7 @@ public class BaseReplay
 
     protected void ReadTimeStamps(BinaryReader bin)
     {
-        this.frameCount = bin.ReadInt16();
+        this.frameCount = bin.ReadUInt16();
         this.frameTimestamps.AddRange(ReplayFunctions.DecodeTimestamps(bin, this.frameCount));
     }
 

@@ -62,7 +62,7 @@ public class FxRecordingSystem
     public void Read(BinaryReader bin)
     {
         bin.ReadUInt16();
-        int length = bin.ReadInt16();
+        int length = bin.ReadUInt16();
         if (length <= 0)
             return;
         float[] timestamps = ReplayFunctions.DecodeTimestamps(bin, length);

@@ -39,7 +39,7 @@ public class ScoreMarkerManager : MonoBehaviour
     }
 
     void OnScoresReceived(LeaderboardScore[] new_scores) {
-        if (new_scores == null || new_scores.Length <= 0) {
+        if (new_scores == null || (new_scores.Length <= 0 && !BrakesReplayManager.ChallengingReplay())) {
             return;
         }
 

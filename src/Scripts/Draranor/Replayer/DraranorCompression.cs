@@ -122,11 +122,10 @@ public class DraranorCompression
 			byte[] outBuffer = new byte[compressedLength];
 			Marshal.Copy(compressed, outBuffer, 0, compressedLength);
 			outStream.Write(outBuffer, 0, outBuffer.Length);
-
-			ZSTD_freeCCtx(cctx);
 		}
 		finally
 		{
+			ZSTD_freeCCtx(cctx);
 			Marshal.FreeHGlobal(uncompressed);
 			Marshal.FreeHGlobal(compressed);
 			Marshal.FreeHGlobal(dictBuffer);
@@ -189,7 +188,7 @@ public class DraranorCompression
 
 	public static MemoryStream Decompress(Stream inStream, byte[] dictionary)
 	{
-		IntPtr compressed = IntPtr.Zero, uncompressed = IntPtr.Zero, dictBuffer = IntPtr.Zero;
+		IntPtr compressed = IntPtr.Zero, uncompressed = IntPtr.Zero, dictBuffer = IntPtr.Zero, dctx = IntPtr.Zero;
 		try
 		{
 			int inLength = (int)inStream.Length;
@@ -205,18 +204,18 @@ public class DraranorCompression
 			dictBuffer = Marshal.AllocHGlobal(dictBufferLength);
 			Marshal.Copy(dictionary, 0, dictBuffer, dictBufferLength);
 
-			IntPtr dctx = ZSTD_createDCtx();
+			dctx = ZSTD_createDCtx();
 			int decompressedLength = ZSTD_decompress_usingDict(dctx, uncompressed, outLength, compressed, inLength, dictBuffer, dictBufferLength);
 
 			byte[] outBuffer = new byte[decompressedLength];
 			Marshal.Copy(uncompressed, outBuffer, 0, decompressedLength);
 			MemoryStream outStream = new MemoryStream(outBuffer);
-			ZSTD_freeDCtx(dctx);
 
 			return outStream;
 		}
 		finally
 		{
+			ZSTD_freeDCtx(dctx);
 			Marshal.FreeHGlobal(compressed);
 			Marshal.FreeHGlobal(uncompressed);
 			Marshal.FreeHGlobal(dictBuffer);
