@@ -166,6 +166,8 @@ public class MissionTests : GameTest
         Achievements.Refresh();
         Assert.Equal(0f, Achievements.GetProgress("runbronze"));  // a fresh player: nothing reported by an earlier one
         GameData.travelledDistance = 600f;
+        GameData.carFlips = 1;
+        Achievements.SetProgress("flipbronze", true);   // raised before the report, set again to the same by the run
         GameData.ApplySessionStats();
         GameData.ApplyAchievements();
 
@@ -174,6 +176,7 @@ public class MissionTests : GameTest
         Assert.Equal(100.0, reported["achievement_runbronze"], 3);
         Assert.Equal(40.0, reported["achievement_runsilver"], 3);
         Assert.Equal(12.0, reported["achievement_distancesilver"], 3);
+        Assert.Equal(100.0, reported["achievement_flipbronze"], 3);
         Assert.False(reported.ContainsKey("achievement_treebronze"));
         Assert.Equal(0.4f, Achievements.GetProgress("runsilver"), 3);
     }

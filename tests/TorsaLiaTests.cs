@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Xunit;
 using TorsaLia;
 
@@ -64,9 +65,18 @@ public class TorsaLiaTests
 	[InlineData("var x = JsonParse(1);", "TypeError: Expected an expression of type String, got Int.")]
 	[InlineData("int x = (1 + 2;", "Mismatched brackets")]
 	[InlineData("int x = 1", "Expected ';'")]
+	[InlineData("var a = {x: 1}; var b = a; bool same = a == b;", "Bad LHS type for operator: ==")]
 	public void ErrorsAreReportedAsTheParserReportsThem(string source, string message)
 	{
 		Assert.Equal(message, Assert.Throws<System.Exception>(() => Compiler.FromSource(source).Eval()).Message);
+	}
+
+	// More constants than an operand byte can number: refused, not run with the wrong ones.
+	[Fact]
+	public void ScriptWithTooManyConstantsIsRefused()
+	{
+		string source = "string s = \"\";" + string.Concat(Enumerable.Range(0, 300).Select(i => " s = s + \"" + i + "\";")) + " return s;";
+		Assert.Equal("'S_CONST' operand out of range.", Assert.Throws<System.Exception>(() => Compiler.FromSource(source)).Message);
 	}
 
 	[Theory]
@@ -75,6 +85,7 @@ public class TorsaLiaTests
 	[InlineData("int one() { return 1; } return one();", 1)]
 	[InlineData("int twice(int x) { return x * 2; } return twice(300) + 1;", 601)]
 	[InlineData("int inc(int x) { return x + 1; } int incTwice(int x) { int y = inc(x); return inc(y); } return incTwice(5);", 7)]
+	[InlineData("void nothing(int x) { if (x > 2) return; x = x + 1; } nothing(5); return 4;", 4)]
 	[InlineData("int fact(int n) { if (n < 2) return 1; return n * fact(n - 1); } return fact(5);", 120)]
 	[InlineData("var v = {a: 1}; v[\"b\"] = 2; return (v[\"a\"] as int) + (v[\"b\"] as int);", 3)]
 	public void OrdinaryScriptsRun(string source, int result)

@@ -200,13 +200,15 @@ public class Parser {
                     op = node.resultType == ValueType.String ? Op.S_EQ :
                         node.resultType == ValueType.Bool   ? Op.B_EQ :
                         node.resultType == ValueType.Int    ? Op.I_EQ :
-                        Op.F_EQ;
+                        node.resultType == ValueType.Float  ? Op.F_EQ :
+                        throw new Exception("Bad LHS type for operator: " + token[tp]);
                     tokenPcd = Precedence.Equality;
                 } else if (token[tp][0] == '!') {
                     op = node.resultType == ValueType.String ? Op.S_EQ :
                         node.resultType == ValueType.Bool   ? Op.B_EQ :
                         node.resultType == ValueType.Int    ? Op.I_EQ :
-                        Op.F_EQ;
+                        node.resultType == ValueType.Float  ? Op.F_EQ :
+                        throw new Exception("Bad LHS type for operator: " + token[tp]);
                     notLogic = true;
                     tokenPcd = Precedence.Equality;
                 } else if (token[tp][0] == '<') {
@@ -607,7 +609,7 @@ public class Parser {
             ParseImportStatement();
         } else if (token[tp] == "return") {
             ++tp;
-            node = ParseExpression(Precedence.None);
+            node = tp < token.Length && token[tp] == ";" ? AstNode.Simple(Op.AST_NONE) : ParseExpression(Precedence.None);
             node = AstNode.Unary(ValueType.Void, Op.RETURN, node);
         } else if (token[tp] == "{") {
             return ParseBlockStatement();

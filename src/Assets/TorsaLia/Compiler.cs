@@ -34,6 +34,9 @@ public class Compiler {
 	}
 	
 	public void AddOpArg(Op opCode, int arg) {
+		if(arg < 0 || arg > 255) {
+			throw new Exception("'" + opCode.ToString() + "' operand out of range.");
+		}
 		op.Add((byte) opCode);
 		op.Add((byte) arg);
 	}

@@ -17,7 +17,7 @@ public static class Achievements {
 	}
 
 	public static void SetProgress(int id, float progress) {
-		dirty[id] = Achievements.progress[id] < progress;
+		dirty[id] = dirty[id] || Achievements.progress[id] < progress;
 		Achievements.progress[id] = progress;
 	}
 
@@ -61,6 +61,7 @@ public static class Achievements {
 				continue;
 
 			Social.ReportProgress(c.gpgsID, progress[c.id] * 100.0, null);
+			dirty[c.id] = false;
 		}
 	}
 	
