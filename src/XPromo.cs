@@ -72,7 +72,8 @@ public class XPromo
         xPromoAnalyticsStr = dict.ContainsKey("xPromoAnalyticsStr") ? dict["xPromoAnalyticsStr"] as string : string.Empty;
         xPromoCustomMessage = dict.ContainsKey("xPromoCustomMessage") ? dict["xPromoCustomMessage"] as string : null;
 
-        DownloadImage(dict["xPromoImageURL"] as string);
+        if (dict.ContainsKey("xPromoImageURL"))
+            DownloadImage(dict["xPromoImageURL"] as string);
 
         if (onUpdatedInfo != null)
             onUpdatedInfo();
@@ -123,7 +124,7 @@ public class XPromo
         UnityWebRequest www = UnityWebRequest.Get(url);
         yield return www.Send();
 
-        if (www.isNetworkError)
+        if (www.isNetworkError || www.isHttpError)
             yield break;
 
         string imageFileName = GetPath() + "image";

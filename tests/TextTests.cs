@@ -63,6 +63,7 @@ public class TextTests : GameTest
         Assert.Equal("试驾这辆车！", text.text);
 
         Assert.Matches("^(AF|AN|AS|EU|NA|OC|SA)$", DraranorLocale.GetContinentCode());
+        Assert.Equal("--", DraranorLocale.GetContinentCode("XK"));   // a code newer than the table
     }
 
     [Fact]
@@ -180,5 +181,39 @@ public class TextTests : GameTest
         FreshStart();
         Assert.Equal("FAILY RIDER", XPromo.instance.xPromoGame);
         Assert.NotNull(XPromo.instance.xPromoSprite);
+
+        // A later promotion with no image of its own is set up, kept and read back at the next start.
+        DraranorMessages.Message.Parse("{\"actions\": [{\"type\": \"xPromo\", \"xPromoGame\": \"FAILY BIKES\"}]}").InvokeActions();
+        FreshStart();
+        Assert.Equal("FAILY BIKES", XPromo.instance.xPromoGame);
+    }
+
+    [Fact]
+    public void AnXPromoImageTheServerCannotFindIsNotKept()
+    {
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        string prefix = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+        port.Stop();
+        using var server = new HttpListener();
+        server.Prefixes.Add(prefix);
+        server.Start();
+        Task served = Task.Run(() =>
+        {
+            HttpListenerContext c = server.GetContext();
+            c.Response.StatusCode = 404;
+            c.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            c.Response.Close();
+        });
+
+        DraranorMessages.Message.Parse("{\"actions\": [{\"type\": \"xPromo\", \"xPromoImageURL\": \"" + prefix + "promo.png\"}]}").InvokeActions();
+        for (int i = 0, after = 0; i < 1000 && after < 50; i++, after += served.IsCompleted ? 1 : 0)
+        {
+            EngineLoop.Step();
+            Thread.Sleep(10);
+        }
+
+        Assert.False(File.Exists(XPromo.instance.GetPath() + "image"));
+        Assert.Null(XPromo.instance.xPromoSprite);
     }
 }

@@ -34,7 +34,8 @@ public class DraranorLocale
 			for (int i = 0; i < pairs.Length; i += 2)
 				country_continent.Add(pairs[i], pairs[i + 1]);
 		}
-		return country_continent[country];
+		string continent;
+		return country_continent.TryGetValue(country, out continent) ? continent : "--";
 	}
 }
 
