@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -141,8 +142,11 @@ public class SaveTests : GameTest
                 try { c = server.EndGetContext(ar); } catch (Exception) { return; }
                 requests++;
                 c.Response.ContentType = "image/png";
-                c.Response.Headers.Add("Cache-Control", "public, max-age=3600");
-                c.Response.ContentLength64 = image.Length;
+                if (c.Request.RawUrl != "/chunked.png")   // that one: no length, sent in chunks, not to be cached
+                {
+                    c.Response.Headers.Add("Cache-Control", "public, max-age=3600");
+                    c.Response.ContentLength64 = image.Length;
+                }
                 c.Response.OutputStream.Write(image, 0, image.Length);
                 c.Response.Close();
                 server.BeginGetContext(Serve, null);
@@ -157,14 +161,55 @@ public class SaveTests : GameTest
             Assert.Equal(1, again.FileCount);
             Assert.Equal(image, Fetch(again, uri));
             Assert.Equal(1, requests);
+
+            // Removed with its meta file; a body of unknown length read whole; a range of an uncached answer.
+            again.RemoveFile(Assert.Single(again.FileNames));
+            Assert.Empty(Directory.GetFiles(again.cachePath));
+            uri = "http://127.0.0.1:" + port + "/chunked.png";
+            Assert.Equal(image, Fetch(again, uri));
+            Assert.Equal(image[10..20], Fetch(again, uri, 10, 19));
+
+            // The same picture asked for twice before it arrives: both get it.
+            Sprite first = null, second = null;
+            again.FetchSprite(uri, s => first = s);
+            again.FetchSprite(uri, s => second = s);
+            for (int i = 0; i < 5000 && second == null; i++)
+            {
+                EngineLoop.Step();
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.NotNull(first);
+            Assert.NotNull(second);
         }
     }
 
-    static byte[] Fetch(DownloadCache cache, string uri)
+    [Fact]
+    public void DownloadCacheWithLessRoomDropsTheOldestFiles()
+    {
+        var cache = new DownloadCache("replays", false, 10, false);
+        string origin = Path.Combine(deviceFolder, "replay");
+        File.WriteAllBytes(origin, new byte[] { 1, 2, 3 });
+        foreach (string name in new[] { "a", "b", "c" })
+            cache.CopyFrom(name, origin);
+        File.SetLastAccessTimeUtc(cache.GetPath("a"), new DateTime(2020, 1, 1));
+        File.SetLastAccessTimeUtc(cache.GetPath("b"), new DateTime(2021, 1, 1));
+        File.SetLastAccessTimeUtc(cache.GetPath("c"), new DateTime(2021, 1, 1));
+
+        // After a restart with room for two: the least recently used goes, the others stay usable.
+        var again = new DownloadCache("replays", false, 2, false);
+        Assert.Equal(new[] { "b", "c" }, again.FileNames.OrderBy(n => n));
+        again.SetFileUsed("b");
+        Assert.Equal(2, again.FileCount);
+    }
+
+    static byte[] Fetch(DownloadCache cache, string uri, int start = 0, int end = 0)
     {
         byte[] result = null;
         bool done = false;
-        cache.FetchBytes(uri, bytes => { result = bytes; done = true; });
+        if (start == 0 && end == 0)
+            cache.FetchBytes(uri, bytes => { result = bytes; done = true; });
+        else
+            cache.FetchBytes(null, uri, start, end, bytes => { result = bytes; done = true; });
         var clock = Stopwatch.StartNew();
         while (!done && clock.Elapsed.TotalSeconds < 10)
         {

@@ -214,8 +214,9 @@ public class DraranorHttp {
 			try {
 				onResponse(this);
 			}
-			catch (Exception) {
+			catch (Exception e) {
 				// Callback error
+				UnityEngine.Debug.LogException(e);
 			}
 		}
 
@@ -298,6 +299,11 @@ public class DraranorHttp {
 						}
 
 						obj.bytes = data;
+					}
+					else if (response.ContentLength < 0) {
+						var data = new MemoryStream();
+						stream.CopyTo(data);
+						obj.bytes = data.ToArray();
 					}
 				}
 			}

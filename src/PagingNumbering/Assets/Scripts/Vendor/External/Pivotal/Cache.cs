@@ -149,7 +149,7 @@ public class DownloadCache
     class DescendedDateComparer : IComparer<System.DateTime> {
         public int Compare (System.DateTime x, System.DateTime y) {
             int result = Comparer<System.DateTime>.Default.Compare(x, y);
-            return -result;
+            return result == 0 ? 1 : -result;
         }
     }
 
@@ -209,7 +209,7 @@ public class DownloadCache
 #if UNITY_ANDROID
         return android.app.Activity.current.getFilesDir();
 #elif UNITY_IOS
-        return UnityEngine.iOS.Device.generation.Generation() == UnityEngine.iOS.DeviceGeneration.iPhoneUnknown ? Application.persistentDataPath: Application.dataPath;
+        return UnityEngine.iOS.Device.generation.Generation() == UnityEngine.iOS.DeviceGeneration.iPhoneUnknown ? Application.persistentDataPath: Application.persistentDataPath;
 #else
         return Application.persistentDataPath;
 #endif
@@ -256,7 +256,7 @@ public class DownloadCache
             }
 
             foreach (var cfi in sorted.Values) {
-                cfi.lruNode = filesLru.AddLast(cfi);
+                cfi.lruNode = filesLru.AddFirst(cfi);
             }
         } catch {
         }
@@ -325,8 +325,8 @@ public class DownloadCache
             if (File.Exists(path)) {
                 File.Delete(path);
             }
-            if (File.Exists(path + ".info")) {
-                File.Delete(path + ".info");
+            if (File.Exists(cachePath + cfi.filename + CacheFileInfo.FILE_EXT)) {
+                File.Delete(cachePath + cfi.filename + CacheFileInfo.FILE_EXT);
             }
         } catch {
         }
@@ -344,8 +344,8 @@ public class DownloadCache
     {
         string dest = GetPath(filename);
         try {
-            if (File.Exists(dest + ".info"))
-                File.Delete(dest + ".info");
+            if (File.Exists(cachePath + filename + CacheFileInfo.FILE_EXT))
+                File.Delete(cachePath + filename + CacheFileInfo.FILE_EXT);
 
             EnsureDirectory();
             File.Copy(origin, dest, true);
@@ -693,7 +693,7 @@ public class DownloadCache
                     byte[] data = null;
 
                     // This would be PartialContent if we updated partial info correctly in TryStoreCacheInfo.
-                    if (filesDict[filename].TryConvertRange(ref start, ref end)) {
+                    if ((GetFileInfo(filename) ?? new CacheFileInfo(filename) { length = http.bytes.Length }).TryConvertRange(ref start, ref end)) {
                         data = new byte[end - start + 1];
                         Array.ConstrainedCopy(http.bytes, start, data, 0, data.Length);
                     }
@@ -772,7 +772,7 @@ public class DownloadCache
 
             var tex = new Texture2D(2, 2);
             tex.LoadImage(bytes);
-            textureCache.Add(uri, new WeakReference(tex, false));
+            textureCache[uri] = new WeakReference(tex, false);
 
             onCompletion(CreateSprite(tex));
         });
