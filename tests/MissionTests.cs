@@ -94,6 +94,22 @@ public class MissionTests : GameTest
         Assert.Equal(20, GameData.GetTotalCoinCount());
     }
 
+    [Fact]
+    public void AMissionsFileOfAnotherVersionStartsAFreshPlayer()
+    {
+        Persist.SaveDataToPath(Path.Combine(Application.persistentDataPath, "user-missions.dat"), s =>
+        {
+            var w = new BinaryWriter(s);
+            w.Write(0xFA117800u);
+            w.Write((byte)2);
+            w.Flush();
+        }, encrypt: true);
+        StartCompass();
+        PlayRound(300f, 60f, 0);
+
+        Assert.Equal(new[] { "first_run" }, completed);
+    }
+
     static T Part<T>(Transform root, string path) where T : Component
     {
         Transform t = root;

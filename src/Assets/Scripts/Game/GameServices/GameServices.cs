@@ -474,7 +474,7 @@ public static partial class GameServices
                                         break;
                                     case Comparison.Less:
                                     case Comparison.LessEqual:
-                                        ratios.Add((userStat.value_ < check.value_) ? 1.0f : 0.0f);
+                                        ratios.Add((check.comparison_ == Comparison.LessEqual ? userStat.value_ <= check.value_ : userStat.value_ < check.value_) ? 1.0f : 0.0f);
                                         break;
                                     case Comparison.NotEqual:
                                         ratios.Add((userStat.value_ != check.value_) ? 1.0f : 0.0f);
@@ -510,7 +510,7 @@ public static partial class GameServices
         DateTime now = DateTime.UtcNow;
         int currentYear = now.Year;
         long currentDayID = now.DayOfYear + (currentYear * 365);
-        long currentWeekID = CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(now, CalendarWeekRule.FirstDay, DayOfWeek.Sunday);
+        long currentWeekID = CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(now, CalendarWeekRule.FirstDay, DayOfWeek.Sunday) + (currentYear * 54);
         long currentMonthID = now.Month + (currentYear * 12);
 
         for (int i = 0, c = config_.achSets_.Count; i < c; ++i)

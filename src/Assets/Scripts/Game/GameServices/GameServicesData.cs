@@ -35,7 +35,7 @@ public static partial class GameServices
             UInt32 magic = reader.ReadUInt32();
             if (magic != Magic)
             {
-                return;
+                throw new InvalidDataException("Not a user file");
             }
             Byte version = reader.ReadByte();
 
@@ -45,7 +45,7 @@ public static partial class GameServices
                 LoadV1(reader);
                 break;
             default:
-                break;
+                throw new InvalidDataException("Unknown user file version " + version);
             }
         }
 
@@ -395,7 +395,7 @@ public static partial class GameServices
             }
             if (dict.TryGetValue("multiplier", out o))
             {
-                multiplier = (double)o;
+                multiplier = Convert.ToDouble(o);
                 usingRankingMultiplier = true;
             }
         }
@@ -411,6 +411,7 @@ public static partial class GameServices
             dict["rewardId"] = rewardId_;
             dict["qty"] = qty_;
             dict["image"] = image_;
+            dict["multiplier"] = multiplier;
             return dict;
         }
     }
