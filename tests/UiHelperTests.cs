@@ -33,9 +33,29 @@ public class UiHelperTests : GameTest
         Assert.Equal(Vector3.one, panel.transform.localScale);
 
         set.Hide();
-        EngineLoop.Step(35);
+        EngineLoop.Step(15);
+        Assert.InRange(panel.transform.localScale.x, 0.4f, 0.6f);
+        EngineLoop.Step(20);
         Assert.Equal(Vector3.zero, panel.transform.localScale);
         Assert.False(set.isShown);
+    }
+
+    [Fact]
+    public void ALoopingTweenPlayedBackwardWrapsToItsEnd()
+    {
+        var panel = new GameObject("Panel");
+        panel.SetActive(false);
+        var tween = panel.AddComponent<TweenScale>();
+        tween.to = Vector3.one;
+        tween.from = Vector3.zero;
+        tween.duration = 0.5f;
+        tween.mode = TweenMode.Loop;
+        tween.playOnAwake = false;
+        panel.SetActive(true);
+
+        tween.ResetAndPlay(false);
+        EngineLoop.Step(35);
+        Assert.InRange(panel.transform.localScale.x, 0.75f, 0.9f);
     }
 
     [Theory]
@@ -50,12 +70,15 @@ public class UiHelperTests : GameTest
         Assert.Equal(scale, canvas.scaleFactor);
     }
 
-    [Fact]
-    public void DynamicGridSizesCellsForItsCount()
+    [Theory]
+    [InlineData(6, 200)]
+    [InlineData(4, 200)]
+    [InlineData(2, 400)]
+    public void DynamicGridSizesCellsForItsCount(int count, float height)
     {
         var grid = new GameObject("Grid", typeof(RectTransform));
         ((RectTransform)grid.transform).sizeDelta = new Vector2(600, 400);
-        for (int i = 0; i < 6; i++) new GameObject("Item" + i, typeof(RectTransform)).transform.SetParent(grid.transform);
+        for (int i = 0; i < count; i++) new GameObject("Item" + i, typeof(RectTransform)).transform.SetParent(grid.transform);
         var layout = grid.AddComponent<GridLayoutGroup>();
         layout.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
         layout.constraintCount = 3;
@@ -63,6 +86,6 @@ public class UiHelperTests : GameTest
 
         EngineLoop.Step();
 
-        Assert.Equal(new Vector2(200, 200), layout.cellSize);
+        Assert.Equal(new Vector2(200, height), layout.cellSize);
     }
 }

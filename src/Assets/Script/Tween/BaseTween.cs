@@ -118,7 +118,7 @@ public abstract class BaseTween : MonoBehaviour
                 
             case TweenMode.Loop:
                 // リピートする時は終端で止めず、時間値をループさせる
-                time = time % duration;
+                time = Mathf.Repeat(time, duration);
                 break;
                 
             case TweenMode.PingPong:
@@ -152,7 +152,7 @@ public abstract class BaseTween : MonoBehaviour
 
         if (randomStart)
             time = UnityEngine.Random.Range(0, duration);
-        else
+        else if (_isForward)
             time = startTime * duration;
 
         _isPlaying = true;

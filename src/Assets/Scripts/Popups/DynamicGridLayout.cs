@@ -44,9 +44,9 @@ public class DynamicGridLayout : MonoBehaviour {
 		int secondary = grid.constraintCount;
 
 		if(grid.constraint == GridLayoutGroup.Constraint.FixedColumnCount){
-			secondary = lastElementCount/primary;
+			secondary = Mathf.CeilToInt((float)lastElementCount/primary);
 		} else if(grid.constraint == GridLayoutGroup.Constraint.FixedRowCount){
-			primary = lastElementCount/secondary;
+			primary = Mathf.CeilToInt((float)lastElementCount/secondary);
 		}
 		grid.cellSize = new Vector2(parent.rect.width/primary, parent.rect.height/secondary);
 	}

@@ -22,7 +22,7 @@ public class DimButtonHierarchy : MonoBehaviour
         {
             startColors[i] = images[i].color;
             Vector3 rgb = new Vector3(startColors[i].r, startColors[i].g, startColors[i].b) * 0.4f;
-            dimmedColors[i] = new Color(rgb.x, rgb.y, rgb.z);
+            dimmedColors[i] = new Color(rgb.x, rgb.y, rgb.z, startColors[i].a);
         }
         parentButton = GetComponent<Button>();
 
