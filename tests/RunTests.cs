@@ -327,9 +327,18 @@ public class RunTests : GameTest
         int started = 0;
         Action onStarted = () => started++;
         GameManager.onGameStarted += onStarted;
+        // a menu the intro hides while it plays and shows again when it ends
+        var menu = new GameObject("Menu");
+        menu.SetActive(false);
+        menu.AddComponent<SetStateOnCutsceneEvent>().theEvent = SetStateOnCutsceneEvent.CutsceneEvent.Started;
+        var show = menu.AddComponent<SetStateOnCutsceneEvent>();
+        show.theEvent = SetStateOnCutsceneEvent.CutsceneEvent.Ended;
+        show.isActive = true;
+        menu.SetActive(true);
         GameManager game;
         try { game = StartRun(); }
         finally { GameManager.onGameStarted -= onStarted; }
+        Assert.True(menu.activeSelf);
 
         Vehicle vehicle = game.playerVehicle;
         Assert.Equal(1, started);
@@ -339,6 +348,27 @@ public class RunTests : GameTest
         Assert.NotNull(game.worldBuilder.GetComponent<WorldBuilder>().GetFirstSection());
         Assert.NotNull(vehicle.transform.Find("Body/Mesh/Body").GetComponentInChildren<ArmorEffectsController>());
         Assert.False(vehicle.crashed);
+    }
+
+    [Fact]
+    public void ATapSkipsASeenIntroAndTheRunStartsOnce()
+    {
+        PlayerPrefs.SetInt("CutsceneSkippable", 1); // the intro was seen on an earlier run
+        int started = 0;
+        Action onStarted = () => started++;
+        GameManager.onGameStarted += onStarted;
+        try
+        {
+            GameManager game = BuildMainScene();
+            EngineLoop.Step();
+            HUDManager.instance.GoToScreen(HUDManager.Screen.Game);
+            game.StartGameIntro();
+            EngineLoop.Step();
+            Input.Touches.Add(new Touch { position = new Vector2(Screen.width * 0.25f, 100f) });
+            EngineLoop.Step(10);
+        }
+        finally { GameManager.onGameStarted -= onStarted; }
+        Assert.Equal(1, started);
     }
 
     // ---- J3: steer ----

@@ -13,7 +13,7 @@ public class SetStateOnCutsceneEvent : MonoBehaviour
 
     public bool isActive;
 
-    void OnEnable() {
+    void Awake() {
         switch (theEvent) {
             case CutsceneEvent.Started:
                 Cutscene.onCutSceneStarted += SetState;
@@ -27,7 +27,7 @@ public class SetStateOnCutsceneEvent : MonoBehaviour
         }
     }
 
-    void OnDisable() {
+    void OnDestroy() {
         switch (theEvent) {
             case CutsceneEvent.Started:
                 Cutscene.onCutSceneStarted -= SetState;

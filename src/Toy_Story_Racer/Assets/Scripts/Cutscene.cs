@@ -208,6 +208,7 @@ public class Cutscene : MonoBehaviour
 
     void CutsceneOver()
     {
+        checkForSkip = false;
         if (onCutSceneEnded != null && !testing)
         {
             onCutSceneEnded();
@@ -242,6 +243,7 @@ public class Cutscene : MonoBehaviour
             {
                 if (PlayerPrefs.HasKey("CutsceneSkippable") && Time.time - timeIntroStarted > 0)
                 {
+                    StopAllCoroutines();
                     for (int s = 0; s < shots.Length; s++)
                     {
                         shots[s].set.SetActive(false);
