@@ -112,6 +112,19 @@ public class ScreenTests : GameTest
         Assert.Equal(new[] { "no", "close", "abort", "close" }, log);
     }
 
+    [Fact]
+    public void AFadeInWithoutSoundLeavesTheVolumeOn()
+    {
+        new GameObject("Global", typeof(Global));
+        var fader = new GameObject("Fader", typeof(Image), typeof(Fader)).GetComponent<Fader>();
+        AudioListener.volume = 1f;
+        bool done = false;
+        fader.FadeIn(0.2f, false, () => done = true);
+        StepUntil(() => done);
+        Assert.True(done);
+        Assert.Equal(1f, AudioListener.volume);
+    }
+
     // ---- J25: notifications
 
     static NotificationStub Stub(Transform parent, string name)

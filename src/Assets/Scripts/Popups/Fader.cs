@@ -38,23 +38,23 @@ public class Fader : MonoBehaviour {
 
 	public Coroutine FadeIn(float fadeTime, bool fadeSound, Action onComplete = null){
 		AbortFadeInProgress();
+		fadeVolume = fadeSound;
 		SetFadeLevel(1f);
 		image.enabled = true;
 		fadeIn = true;
 		onCompleteCB = onComplete;
 		fadeInProgress = true;
-		fadeVolume = fadeSound;
 		return StartCoroutine(FadeCo(fadeTime));
 	}
 
 	public Coroutine FadeOut(float fadeTime, bool fadeSound, Action onComplete = null){
 		AbortFadeInProgress();
+		fadeVolume = fadeSound;
 		SetFadeLevel(0f);
 		image.enabled = true;
 		fadeIn = false;
 		onCompleteCB = onComplete;
 		fadeInProgress = true;
-		fadeVolume = fadeSound;
 		return StartCoroutine(FadeCo(fadeTime));
 	}
 
