@@ -172,6 +172,20 @@ public class PickupTests : GameTest
     }
 
     [Fact]
+    public void ABlingOfSeventyFiveCoinsCountsSeventyFive()
+    {
+        Run();
+        Text counter = GameObject.Find("HUD/Common/CoinRoot/Coin/Text").GetComponent<Text>();
+        int before = int.Parse(counter.text);
+
+        CoinBlinger.instance.SpawnBling(Vector3.zero, 75);
+        EngineLoop.Step(180);
+
+        Assert.Equal(0, CoinBlinger.instance.activeCoins);
+        Assert.Equal(before + 75, int.Parse(counter.text));
+    }
+
+    [Fact]
     public void APowerUpRunsForItsTimeThenRunsOut()
     {
         Vehicle car = Run();

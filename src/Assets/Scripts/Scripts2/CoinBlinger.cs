@@ -189,7 +189,7 @@ public class CoinBlinger : MonoBehaviour
             if (amount > 50)
             {
                 coin.coinValue = 2;
-                if (activeCoins == 75)
+                if (i >= amount - 50)
                 {
                     coin.coinValue = 1;
                 }
