@@ -216,6 +216,35 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
+    public void TheInputModuleWithNoPadKeysSetMovesOnItsAxes()
+    {
+        var events = new GameObject("EventSystem", typeof(EventSystem));
+        events.SetActive(false);
+        events.AddComponent<DraranorStandaloneInputModule>().navigationPad = new KeyCode[0]; // as the editor saves an unset list
+        events.SetActive(true);
+        Button top = NavButton("Top", 100f), bottom = NavButton("Bottom", 0f);
+        top.Select();
+
+        Input.Axes["Vertical"] = -1f;
+        EngineLoop.Step();
+
+        Assert.Same(bottom.gameObject, EventSystem.current.currentSelectedGameObject);
+    }
+
+    [Fact]
+    public void ButtonsOfARowAtTheSamePlaceAreLinkedInTheirOrder()
+    {
+        Button left = NavButton("Left", 0f), middle = NavButton("Middle", 0f), right = NavButton("Right", 0f);
+        right.transform.position = new Vector3(100f, 0f, 0f);
+
+        Gamepad.LinkButtonsHorizontally(new[] { left, middle, right });
+
+        Assert.Same(middle, left.navigation.selectOnRight);
+        Assert.Same(left, middle.navigation.selectOnLeft);
+        Assert.Same(right, middle.navigation.selectOnRight);
+    }
+
+    [Fact]
     public void KonamiCodeOnTheGamepadFiresOnceAfterASlip()
     {
         new GameObject("EventSystem", typeof(EventSystem), typeof(DraranorStandaloneInputModule));

@@ -21,7 +21,7 @@ namespace GameOverBanners
             this.earnReadyAmount = earnBanner.Find("Ready/Coin/Text").GetComponent<Text>();
 
             this.earnClaimButton = earnBanner.GetComponent<Button>();
-            this.earnClaimButton.onClick.AddListener(() => { });
+            this.earnClaimButton.onClick.AddListener(() => { onClick(); });
         }
 
         public void SetEarnt(Action<Transform> ShowBanner, int rewardAmount)

@@ -105,7 +105,7 @@ public class DraranorStandaloneInputModule : StandaloneInputModule
     // --------------------------------------------------------------------------
     MoveDirection GetPadDirection()
     {
-        if (navigationPad == null)
+        if (navigationPad == null || navigationPad.Length < 4)
         {
             return MoveDirection.None;
         }

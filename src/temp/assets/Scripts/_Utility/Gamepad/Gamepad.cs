@@ -707,7 +707,8 @@ public class Gamepad : MonoBehaviour
     public static void LinkButtonsHorizontally(UnityEngine.UI.Button[] buttons)
     {
         // Try and link them based off world position since planning on using standard UI horizontal layout groups
-        SortedList<float, UnityEngine.UI.Button> sortedButtons = new SortedList<float, UnityEngine.UI.Button>(buttons.Length);
+        // (buttons at the same position keep their order)
+        SortedList<float, UnityEngine.UI.Button> sortedButtons = new SortedList<float, UnityEngine.UI.Button>(buttons.Length, Comparer<float>.Create((a, b) => a > b ? 1 : -1));
         for (int i = 0; i < buttons.Length; ++i)
         {
             UnityEngine.UI.Button currentButton = buttons[i];
