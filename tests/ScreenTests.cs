@@ -112,6 +112,19 @@ public class ScreenTests : GameTest
         Assert.Equal(new[] { "no", "close", "abort", "close" }, log);
     }
 
+    [Fact]
+    public void AFadeInWithoutSoundLeavesTheVolumeOn()
+    {
+        new GameObject("Global", typeof(Global));
+        var fader = new GameObject("Fader", typeof(Image), typeof(Fader)).GetComponent<Fader>();
+        AudioListener.volume = 1f;
+        bool done = false;
+        fader.FadeIn(0.2f, false, () => done = true);
+        StepUntil(() => done);
+        Assert.True(done);
+        Assert.Equal(1f, AudioListener.volume);
+    }
+
     // ---- J25: notifications
 
     static NotificationStub Stub(Transform parent, string name)
@@ -200,6 +213,35 @@ public class ScreenTests : GameTest
 
         Assert.Equal(1, pressed);
         Assert.Same(bottom.gameObject, EventSystem.current.currentSelectedGameObject);
+    }
+
+    [Fact]
+    public void TheInputModuleWithNoPadKeysSetMovesOnItsAxes()
+    {
+        var events = new GameObject("EventSystem", typeof(EventSystem));
+        events.SetActive(false);
+        events.AddComponent<DraranorStandaloneInputModule>().navigationPad = new KeyCode[0]; // as the editor saves an unset list
+        events.SetActive(true);
+        Button top = NavButton("Top", 100f), bottom = NavButton("Bottom", 0f);
+        top.Select();
+
+        Input.Axes["Vertical"] = -1f;
+        EngineLoop.Step();
+
+        Assert.Same(bottom.gameObject, EventSystem.current.currentSelectedGameObject);
+    }
+
+    [Fact]
+    public void ButtonsOfARowAtTheSamePlaceAreLinkedInTheirOrder()
+    {
+        Button left = NavButton("Left", 0f), middle = NavButton("Middle", 0f), right = NavButton("Right", 0f);
+        right.transform.position = new Vector3(100f, 0f, 0f);
+
+        Gamepad.LinkButtonsHorizontally(new[] { left, middle, right });
+
+        Assert.Same(middle, left.navigation.selectOnRight);
+        Assert.Same(left, middle.navigation.selectOnLeft);
+        Assert.Same(right, middle.navigation.selectOnRight);
     }
 
     [Fact]
