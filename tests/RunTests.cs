@@ -481,7 +481,10 @@ public class RunTests : GameTest
         {
             GameManager game = StartRun();
             RespawnPoint respawn = UnityEngine.Object.FindObjectsOfType<RespawnPoint>().OrderBy(r => r.transform.position.z).First();
+            respawn.transform.rotation = Quaternion.Euler(0f, 10f, 0f);
             Vector3 respawnPosition = respawn.transform.position;
+            // the car passes it and one placed later just before it in the same frame: the farther one counts
+            Node(null, "Respawn", typeof(RespawnPoint)).transform.position = respawnPosition - 6f * Vector3.forward;
             game.playerVehicle.transform.position = respawnPosition + Vector3.forward;
             EngineLoop.Step();
 
@@ -497,6 +500,7 @@ public class RunTests : GameTest
             game.StartGameIntro();
 
             Assert.Equal(respawnPosition, game.playerVehicle.transform.position);
+            Assert.True(Quaternion.Angle(respawn.transform.rotation, game.playerVehicle.rBody.transform.rotation) < 0.01f);
             Assert.Equal(HUDManager.Screen.ReviveStart, HUDManager.instance.GetCurrentScreen());
             Assert.Equal(0, started);
             EngineLoop.Step(120);
@@ -570,6 +574,24 @@ public class RunTests : GameTest
 
         Assert.True(driver.bBigHead);
         Assert.True(driver.driversHead.transform.localScale == new Vector3(2f, 2f, 2f));
+    }
+
+    [Fact]
+    public void AGhostLeavingTheCrashCamZoneLeavesItOnWhileTheCarIsInside()
+    {
+        GameManager game = StartRun();
+        CrashCamZone zone = SceneObject<CrashCamZone>("CrashCamZone", z => Node(z.transform, "CamXForm"));
+        Collider car = game.playerVehicle.transform.Find("Body/Collision/COL_Body").GetComponent<Collider>();
+        Vehicle ghost = game.CreateGhost(Resources.Load<GameObject>(game.playerVehicle.vehicleInfo.GetPrefabPath())).GetComponent<Vehicle>();
+        ghost.bGhost = true;
+        Collider ghostBody = ghost.transform.Find("Body/Collision/COL_Body").GetComponent<Collider>();
+
+        zone.SendMessage("OnTriggerEnter", car);
+        zone.SendMessage("OnTriggerEnter", ghostBody);
+        zone.SendMessage("OnTriggerExit", ghostBody);
+        Assert.True(CrashCamZone.inCrashCamZone);
+        zone.SendMessage("OnTriggerExit", car);
+        Assert.False(CrashCamZone.inCrashCamZone);
     }
 
     [Fact]

@@ -27,7 +27,7 @@ public class RespawnPoint : MonoBehaviour {
 	        bool isPast = vz >= tz;
 	
 	        if (!wasPast && isPast) {
-	            if (lastTransform == null || vz > lastTransform.position.z) {
+	            if (lastTransform == null || tz > lastTransform.position.z) {
 	                lastTransform = transform;
 	                wasPast = true;
 	            }

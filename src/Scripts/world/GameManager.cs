@@ -378,7 +378,7 @@ public class GameManager : MonoBehaviour {
 
         playerVehicle.GameStarted();
         playerVehicle.transform.position = spawnPos;
-        playerVehicle.MoveVehicle(startPos, Quaternion.identity);
+        playerVehicle.MoveVehicle(startPos, startRot);
         playerVehicle.rBody.velocity = (transform.forward * playerVehicle.startVelocity);
 
         introMode = false;

@@ -37,6 +37,13 @@ public class CrashCamZone : MonoBehaviour
 
 	private void OnTriggerExit(Collider other)
 	{
+		Vehicle vehicle = other.transform.root.GetComponent<Vehicle>();
+		Driver driver = other.transform.root.GetComponent<Driver>();
+		if ((vehicle != null && vehicle.bGhost) || (driver != null && driver.bGhost))
+		{
+			return;
+		}
+
 		inCrashCamZone = false;
 		iAmActive = false;
 	}
