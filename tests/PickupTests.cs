@@ -196,6 +196,49 @@ public class PickupTests : GameTest
     }
 
     [Fact]
+    public void AnOwnedSpecialVehicleDoublesItsPowerUpForEveryUse()
+    {
+        // the player owns the special vehicle whose ability is the missiles: they last twice as long, each time
+        GameData.Load();
+        GameData.SetVehicleUnlocked(Array.Find(VehicleInfoSet.instance.data, v => v.specialAbility == Vehicle.Ability.Missiles).index);
+        Assert.True(GameData.Save());
+        Vehicle car = Run();
+        for (int use = 0; use < 2; use++)
+        {
+            Spawn(PickupManager.PickupType.LauncherPickup, new Vector3(0, 1, 10 + use)).SendMessage("OnTriggerEnter", Body(car));
+            EngineLoop.Step(60 * 29);
+            Assert.True(car.abilityManager.IsAbilityActive(Vehicle.Ability.Missiles));
+            EngineLoop.Step(60 * 2);
+            Assert.False(car.abilityManager.IsAbilityActive(Vehicle.Ability.Missiles));
+        }
+    }
+
+    [Fact]
+    public void AShieldPickedUpInTheLastSecondOfTheOldOneStaysShown()
+    {
+        Vehicle car = Run();
+        // the shield bubble on the car's body, as the vehicle prefab holds it
+        var fx = new GameObject("ShieldFX", typeof(ParticleSystem));
+        fx.SetActive(false);
+        fx.transform.SetParent(car.transform.Find("Body/FX"), false);
+        var shield = fx.AddComponent<ShieldFXController>();
+        shield.fx = fx.GetComponent<ParticleSystem>();
+        shield.mesh = Part(fx, "Mesh", typeof(MeshRenderer));
+        shield.mesh.SetActive(false);
+        fx.SetActive(true);
+
+        Spawn(PickupManager.PickupType.ShieldPickup, new Vector3(0, 1, 10)).SendMessage("OnTriggerEnter", Body(car));
+        EngineLoop.Step(60 * 14 + 30);
+        Assert.True(shield.mesh.transform.localScale.x < 0.9f);
+        Spawn(PickupManager.PickupType.ShieldPickup, new Vector3(0, 1, 12)).SendMessage("OnTriggerEnter", Body(car));
+        EngineLoop.Step(60);
+        Assert.True(car.abilityManager.IsAbilityActive(Vehicle.Ability.Shield));
+        Assert.True(shield.mesh.activeSelf);
+        Assert.Equal(Vector3.one, shield.mesh.transform.localScale);
+        Assert.True(shield.fx.isPlaying);
+    }
+
+    [Fact]
     public void PickupsAreChosenByWeightWithinTheirDistanceLimits()
     {
         Vehicle car = Run();

@@ -95,6 +95,7 @@ public class VehicleAbilityManager : MonoBehaviour
         public float defaultDuration;
         public float duration;
         float currentDuration;
+        bool doublePower;
 
         public VehicleAbility(Vehicle.Ability t, float d)
         {
@@ -118,6 +119,7 @@ public class VehicleAbilityManager : MonoBehaviour
 
         public virtual void DoublePower()
         {
+            doublePower = true;
             duration = defaultDuration * 2f;
         }
 
@@ -166,7 +168,7 @@ public class VehicleAbilityManager : MonoBehaviour
 
         public virtual void Reset()
         {
-            duration = defaultDuration;
+            duration = doublePower ? defaultDuration * 2f : defaultDuration;
             currentDuration = duration;
             active = false;
         }

@@ -105,8 +105,15 @@ public class ShieldFXController : MonoBehaviour
 
         var scale = initScale;
         var current = 0f;
+        var remaining = abilityManager.GetNormalizedTimeRemaining(Vehicle.Ability.Shield);
 
-        while (lerp < scaleDownDuration) {
+        while (lerp < scaleDownDuration && !on) {
+            // a shield picked up in its last second keeps the ability on, with no new status change: it takes over
+            if (abilityManager.IsAbilityActive(Vehicle.Ability.Shield) && abilityManager.GetNormalizedTimeRemaining(Vehicle.Ability.Shield) > remaining) {
+                ToggleShield(Vehicle.Ability.Shield, true);
+                break;
+            }
+
             lerp += Time.deltaTime;
             current = 1 - lerp / scaleDownDuration;
             if (current < 0f) {
@@ -118,9 +125,11 @@ public class ShieldFXController : MonoBehaviour
             yield return 0;
         }
 
-        mesh.SetActive(false);
+        if (!on) {
+            mesh.SetActive(false);
 
-        meshXForm.localScale = initScale;
+            meshXForm.localScale = initScale;
+        }
 
         GameManager.SetPropCollisionsEnabled(true);
     }
