@@ -31,6 +31,8 @@ public class PickupTests : GameTest
 
     static int Layer(string name) { return LayerMask.NameToLayer(name); }
 
+    static readonly Color EffectColor = new Color(0.6f, 0.4f, 0.2f);
+
     // The run as the game scene holds it: FX pools, light and time control, the HUD with its coin counter and
     // blinger, the pickup pool, and the player's car as GameManager holds it (the managers' own start-up is J2's).
     static Vehicle Run()
@@ -44,6 +46,8 @@ public class PickupTests : GameTest
         var fx = fxObject.AddComponent<FXManager>();
         var effect = new GameObject("Effect", typeof(ParticleSystem), typeof(ParticleSystemRenderer));
         effect.SetActive(false);
+        ParticleSystem.MainModule main = effect.GetComponent<ParticleSystem>().main;
+        main.startColor = EffectColor;
         foreach (FieldInfo f in typeof(FXManager).GetFields(BindingFlags.Public | BindingFlags.Instance))
             f.SetValue(fx, f.FieldType == typeof(int) ? (object)1 : effect);
         fxObject.SetActive(true);
@@ -199,6 +203,7 @@ public class PickupTests : GameTest
     public void AnOwnedSpecialVehicleDoublesItsPowerUpForEveryUse()
     {
         // the player owns the special vehicle whose ability is the missiles: they last twice as long, each time
+        typeof(GameData).GetField("androidSavePath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);   // this device's folder
         GameData.Load();
         GameData.SetVehicleUnlocked(Array.Find(VehicleInfoSet.instance.data, v => v.specialAbility == Vehicle.Ability.Missiles).index);
         Assert.True(GameData.Save());
@@ -321,6 +326,8 @@ public class PickupTests : GameTest
             missile.SendMessage("OnTriggerEnter", blasted.GetComponent<Collider>());
             Assert.False(blasted.transform.root.gameObject.activeSelf);
             Assert.False(missile.GetComponent<MeshRenderer>().enabled);
+            // the blast's and the tree's effects come in their authored colour
+            Assert.All(Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying), p => Assert.Equal(EffectColor, p.main.startColor.color));
             Assert.Equal(0, GameData.treesHit);
 
             DestructibleProp hit = Prop("Tree", true, false);
@@ -548,17 +555,20 @@ public class PickupTests : GameTest
     public void WithoutAPathTheIntroCarDrivesStraightOnToTheEnd()
     {
         GameManager.gameStarted = false;
-        Traffic(1, true, new Vector3(0, 0, 40));
+        // the intro's section lies 100 m down the world
+        TrafficSpawner spawner = Traffic(1, false, new Vector3(0, 0, 40));
+        spawner.transform.position = new Vector3(0, 0, 100);
+        spawner.gameObject.SetActive(true);
         EngineLoop.Step();
         VehicleTraffic car = Object.FindObjectOfType<VehicleTraffic>();
         Assert.False(car.usingPath);
-        Assert.Equal(Vector3.zero, car.transform.position);
+        Assert.Equal(new Vector3(0, 0, 100), car.transform.position);
         Assert.Equal(44f, car.rBody.velocity.z, 3);
 
-        car.transform.position = new Vector3(0, 0, 39);
+        car.transform.position = new Vector3(0, 0, 139);
         EngineLoop.Step();
         Assert.True(car.gameObject.activeSelf);
-        car.transform.position = new Vector3(0, 0, 41);
+        car.transform.position = new Vector3(0, 0, 141);
         EngineLoop.Step();
         Assert.False(car.gameObject.activeSelf);
     }

@@ -150,7 +150,7 @@ public class VehicleTraffic : MonoBehaviour
 	{
         if (GameManager.gameStarted == false)
         {
-            if (endPointXForm.parent.TransformPoint(xForm.position).z >= endPointXForm.localPosition.z)
+            if (endPointXForm.parent.InverseTransformPoint(xForm.position).z >= endPointXForm.localPosition.z)
             {
                 EndLife();
             }

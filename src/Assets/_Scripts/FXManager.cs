@@ -119,7 +119,7 @@ public class FXManager : MonoBehaviour {
                 effectPools[i][j].gameObject.transform.parent = parentObj.transform;
             }
 
-            particleStartColors[i] = effectPools[i][0].main.startColor.colorMin;
+            particleStartColors[i] = effectPools[i][0].main.startColor.color;
             particleStartMaterials[i] = effectPools[i][0].GetComponent<ParticleSystemRenderer>().material;
         }
     }
@@ -171,15 +171,15 @@ public class FXManager : MonoBehaviour {
     {
         ParticleSystem.VelocityOverLifetimeModule vol = pSystem.velocityOverLifetime;
 
-        ParticleSystem.MinMaxCurve xCurve = new ParticleSystem.MinMaxCurve();
+        ParticleSystem.MinMaxCurve xCurve = vol.x;
         xCurve.constantMax += velocity.x;
         vol.x = xCurve;
 
-        ParticleSystem.MinMaxCurve yCurve = new ParticleSystem.MinMaxCurve();
+        ParticleSystem.MinMaxCurve yCurve = vol.y;
         yCurve.constantMax += velocity.y;
         vol.y = yCurve;
 
-        ParticleSystem.MinMaxCurve zCurve = new ParticleSystem.MinMaxCurve();
+        ParticleSystem.MinMaxCurve zCurve = vol.z;
         zCurve.constantMax += velocity.z;
         vol.z = zCurve;
     }

@@ -194,7 +194,7 @@ public class DestructibleProp : MonoBehaviour
             ParticleSystem particleSys = FXManager.instance.CreateFX(effect.effect, effect.location.position, effect.useTransformRotation ? Quaternion.identity : effect.location.rotation, fxVelocity);
 
             var main = particleSys.main;
-            main.startColor = main.startColor.colorMin * effect.particleTint;
+            main.startColor = main.startColor.color * effect.particleTint;
 
             if (effect.material != null)
             {
@@ -219,7 +219,7 @@ public class DestructibleProp : MonoBehaviour
             ParticleSystem particleSys = FXManager.instance.CreateFX(effect.effect, effect.location.position, effect.useTransformRotation ? Quaternion.identity : effect.location.rotation);
 
             var main = particleSys.main;
-            main.startColor = main.startColor.colorMin * effect.particleTint;
+            main.startColor = main.startColor.color * effect.particleTint;
 
             if (effect.material != null)
             {
