@@ -44,6 +44,7 @@ public class ThrowingHazardProp : MonoBehaviour
             return;
         vehicle = GameManager.instance.playerVehicle;
         targetXForm = vehicle.comXForm;
+        vehicleCrashed = false;
         xForm.rotation = startRotation;
         fxRoot.gameObject.SetActive(true);
     }

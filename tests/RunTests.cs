@@ -385,6 +385,21 @@ public class RunTests : GameTest
         Assert.Equal(0f, vehicle.steeringAngle);
     }
 
+    [Fact]
+    public void ABikeRiderLeansAllTheWayIntoEachTurn()
+    {
+        Vehicle bike = StartRun().playerVehicle;
+        bike.isBike = true;
+        Animator rider = bike.myDriver.GetComponent<Animator>();
+        foreach (float side in new[] { 0.25f, 0.75f })
+        {
+            Input.Touches.Clear();
+            Input.Touches.Add(new Touch { position = new Vector2(Screen.width * side, 100f) });
+            EngineLoop.Step(60);
+            Assert.Equal(side < 0.5f ? -1f : 1f, rider.GetFloat("RiderPosition"), 2);
+        }
+    }
+
     // ---- J4: crash and end the run ----
 
     [Theory]
@@ -426,7 +441,7 @@ public class RunTests : GameTest
         Assert.Null(crate.transform.parent);
         Assert.False(crate.isKinematic);
         Assert.Contains(Global.instance.GetComponentsInChildren<AudioSource>(), a => a.isPlaying && a.clip.name == "Crash"
-            && a.transform.position == vehicle.rBody.transform.position);
+            && a.transform.position == vehicle.rBody.transform.position && a.spatialBlend == 1f);
         EngineLoop.Step(10);
         Assert.True(Time.timeScale < 1f);
 

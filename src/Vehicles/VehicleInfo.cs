@@ -98,7 +98,7 @@ public class VehicleInfo : ScriptableObject
 	}
 
 	public string getVehicleName () {
-        string t = Translation.Get (label);
+        string t = Translation.Get (string.IsNullOrEmpty(labelKey) ? label : labelKey);
         return !string.IsNullOrEmpty(t) ? t : label;
 	}
 		

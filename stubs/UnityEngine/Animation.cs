@@ -61,6 +61,7 @@ namespace UnityEngine
         public void ResetTrigger(string name) { FindOrAdd(StringToHash(name)).boolValue = false; }
         public bool GetBool(string name) { return Find(StringToHash(name))?.boolValue ?? false; }
         public void SetFloat(string name, float value) { FindOrAdd(StringToHash(name)).floatValue = value; }
+        public float GetFloat(string name) { return Find(StringToHash(name))?.floatValue ?? 0f; }
 
         // Records the state; without a normalized time a state starts from its beginning.
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)

@@ -14,6 +14,7 @@ namespace UnityEngine
         public float volume { get { return volumeValue; } set { volumeValue = System.Math.Clamp(value, 0f, 1f); } }
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
+        public float spatialBlend { get; set; }
         public float time { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying { get; private set; }

@@ -91,6 +91,7 @@ public class AudioManager : MonoBehaviour {
         AudioSource source = sources[index];
         bool placed = spatial && location != null;
         source.transform.position = placed ? location.position : transform.position;
+        source.spatialBlend = placed ? 1.0f : 0.0f;
         followTargets[index] = (placed && attach) ? location : null;
 
         if (AudioSourcePool.instance != null)

@@ -610,7 +610,7 @@ public class Driver : MonoBehaviour
 				{
 					if ( myVehicle.lastInputvalue < 0f )
 						currentRiderBlendValue = Mathf.Lerp( currentRiderBlendValue, -1f, Time.deltaTime * 10f);
-					if ( myVehicle.lastInputvalue > 0f )
+					else if ( myVehicle.lastInputvalue > 0f )
 						currentRiderBlendValue = Mathf.Lerp( currentRiderBlendValue, 1f, Time.deltaTime * 10f);
 					else
 						currentRiderBlendValue = Mathf.Lerp( currentRiderBlendValue, 0f, Time.deltaTime * 5f);

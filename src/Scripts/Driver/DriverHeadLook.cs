@@ -42,7 +42,10 @@ public class DriverHeadLook : MonoBehaviour
 	{
 		// To make sure this doesn't happen in between one of the blended cutscenes...
 		if ( GameManager.gameStarted )
+		{
 			DisableHeadTracking();
+			return;
+		}
 
 		if ( target == null )
 		{

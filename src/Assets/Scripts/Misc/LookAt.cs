@@ -27,6 +27,8 @@ public class Lookat : MonoBehaviour
 	
 	void LateUpdate () 
 	{       
+		if( target == null )
+			return;
         if( useOffset == true )
             xForm.LookAt(target.position + offset);
         else

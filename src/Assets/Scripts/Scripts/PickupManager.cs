@@ -22,7 +22,7 @@ public class PickupManager : MonoBehaviour
 
 		public void Reset()
 		{
-			nextDistanceAllowed = 0;
+			nextDistanceAllowed = Random.Range(rangeLimit / 2, rangeLimit);
 			onField = false;
 		}
 
@@ -157,6 +157,9 @@ public class PickupManager : MonoBehaviour
 				break;
 			}
 		}
+		// a float remainder past the last eligible pickup still picks it
+		if (index == pickups.Length)
+			index = System.Array.LastIndexOf(eligible, true);
 
 		lastSpawnType = pickups[index].type;
 		pickups[index].SetNextSpawnDistance();

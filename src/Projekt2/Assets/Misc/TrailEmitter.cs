@@ -85,6 +85,7 @@ namespace Trails
 					if (alpha <= 0f)
 					{
 						Destroy(trail.obj);
+						Destroy(trail.mesh);
 						trails.RemoveAt(i);
 						continue;
 					}
@@ -140,6 +141,7 @@ namespace Trails
 			foreach (Trail trail in trails)
 			{
 				Destroy(trail.obj);
+				Destroy(trail.mesh);
 			}
 			trails.Clear();
 			current = null;

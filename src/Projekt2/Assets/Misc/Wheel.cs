@@ -210,7 +210,7 @@ public class Wheel : MonoBehaviour
 		}
 
 		// Brake on start and no input yet given
-		if (!GameManager.gameStarted)
+		else if (!GameManager.gameStarted)
 		{
 			this.wheel.brakeTorque = myVehicle.currentBreakTorque;
 		}

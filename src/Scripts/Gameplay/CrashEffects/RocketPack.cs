@@ -53,7 +53,8 @@ public class RocketPack : CrashEffect {
 				t += Time.deltaTime / duration;
 				if (!bGhost) {//don't smash up ghost driver
 					RaycastHit hit;
-					Physics.Raycast (rocketPack.position, -Vector3.up, out hit);
+					if (!Physics.Raycast (rocketPack.position, -Vector3.up, out hit))
+						hit.point = rocketPack.position - Vector3.up * maxHeight; // no ground below: as high as it goes
 					Vector3 jetDirection = rocketPack.transform.up + Vector3.up * ascendInfluence * Mathf.Lerp(1f, -0.5f, Vector3.Distance(rocketPack.position, hit.point)/maxHeight) + new Vector3(-rocketPack.position.x, 0, 0).normalized * centerOnTrackInfluence + Vector3.forward * progressForwardInfluence;
 					backRB.AddForce(jetDirection.normalized * rocketForce * thrustCurve.Evaluate(t), ForceMode.Acceleration);
 					
