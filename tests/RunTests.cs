@@ -531,6 +531,29 @@ public class RunTests : GameTest
         }
     }
 
+    [Fact]
+    public void AllAlongTheRoadTheRespawnPointIsTheLastOnePassed()
+    {
+        BrakesGlobal.Create();
+        Action hook = WorldBuilder.GetRNGSeed;
+        WorldBuilder.GetRNGSeed = () => WorldBuilder.rngSeed = 1234;
+        try
+        {
+            // driving on, the sections behind are placed again ahead, their points with them
+            Vehicle car = StartRun().playerVehicle;
+            for (float z = 10f; z < 800f; z += 5f)
+            {
+                car.transform.position = new Vector3(0f, 0.5f, z);
+                car.rBody.velocity = Vector3.forward * 30f;
+                EngineLoop.Step();
+                float[] passed = UnityEngine.Object.FindObjectsOfType<RespawnPoint>().Select(r => r.transform.position.z).Where(p => p <= car.rBody.transform.position.z).ToArray();
+                if (passed.Length > 0)
+                    Assert.Equal(passed.Max(), RespawnPoint.GetLastPosition().z);
+            }
+        }
+        finally { WorldBuilder.GetRNGSeed = hook; }
+    }
+
     // ---- J9: a crash-effect pickup, applied when the driver is thrown ----
 
     [Fact]

@@ -17,6 +17,11 @@ public class RespawnPoint : MonoBehaviour {
         lastTransform = null;
     }
 
+    // a section placed again ahead brings its point back unpassed
+    void OnEnable() {
+        wasPast = false;
+    }
+
 	void Update () {
         if (lastTransform == null) {
             wasPast = false;
