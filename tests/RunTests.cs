@@ -419,6 +419,21 @@ public class RunTests : GameTest
         Assert.Equal(0f, vehicle.steeringAngle);
     }
 
+    [Fact]
+    public void ABikeRiderLeansAllTheWayIntoEachTurn()
+    {
+        Vehicle bike = StartRun().playerVehicle;
+        bike.isBike = true;
+        Animator rider = bike.myDriver.GetComponent<Animator>();
+        foreach (float side in new[] { 0.25f, 0.75f })
+        {
+            Input.Touches.Clear();
+            Input.Touches.Add(new Touch { position = new Vector2(Screen.width * side, 100f) });
+            EngineLoop.Step(60);
+            Assert.Equal(side < 0.5f ? -1f : 1f, rider.GetFloat("RiderPosition"), 2);
+        }
+    }
+
     // ---- J4: crash and end the run ----
 
     [Theory]
@@ -460,7 +475,7 @@ public class RunTests : GameTest
         Assert.Null(crate.transform.parent);
         Assert.False(crate.isKinematic);
         Assert.Contains(Global.instance.GetComponentsInChildren<AudioSource>(), a => a.isPlaying && a.clip.name == "Crash"
-            && a.transform.position == vehicle.rBody.transform.position);
+            && a.transform.position == vehicle.rBody.transform.position && a.spatialBlend == 1f);
         EngineLoop.Step(10);
         Assert.True(Time.timeScale < 1f);
 
@@ -515,7 +530,10 @@ public class RunTests : GameTest
         {
             GameManager game = StartRun();
             RespawnPoint respawn = UnityEngine.Object.FindObjectsOfType<RespawnPoint>().OrderBy(r => r.transform.position.z).First();
+            respawn.transform.rotation = Quaternion.Euler(0f, 10f, 0f);
             Vector3 respawnPosition = respawn.transform.position;
+            // the car passes it and one placed later just before it in the same frame: the farther one counts
+            Node(null, "Respawn", typeof(RespawnPoint)).transform.position = respawnPosition - 6f * Vector3.forward;
             game.playerVehicle.transform.position = respawnPosition + Vector3.forward;
             EngineLoop.Step();
 
@@ -531,6 +549,7 @@ public class RunTests : GameTest
             game.StartGameIntro();
 
             Assert.Equal(respawnPosition, game.playerVehicle.transform.position);
+            Assert.True(Quaternion.Angle(respawn.transform.rotation, game.playerVehicle.rBody.transform.rotation) < 0.01f);
             Assert.Equal(HUDManager.Screen.ReviveStart, HUDManager.instance.GetCurrentScreen());
             Assert.Equal(0, started);
             EngineLoop.Step(120);
@@ -544,6 +563,29 @@ public class RunTests : GameTest
             GameManager.onGameStarted -= onStarted;
             GameManager.reviving = StartScreen.quickRestart = false;
         }
+    }
+
+    [Fact]
+    public void AllAlongTheRoadTheRespawnPointIsTheLastOnePassed()
+    {
+        BrakesGlobal.Create();
+        Action hook = WorldBuilder.GetRNGSeed;
+        WorldBuilder.GetRNGSeed = () => WorldBuilder.rngSeed = 1234;
+        try
+        {
+            // driving on, the sections behind are placed again ahead, their points with them
+            Vehicle car = StartRun().playerVehicle;
+            for (float z = 10f; z < 800f; z += 5f)
+            {
+                car.transform.position = new Vector3(0f, 0.5f, z);
+                car.rBody.velocity = Vector3.forward * 30f;
+                EngineLoop.Step();
+                float[] passed = UnityEngine.Object.FindObjectsOfType<RespawnPoint>().Select(r => r.transform.position.z).Where(p => p <= car.rBody.transform.position.z).ToArray();
+                if (passed.Length > 0)
+                    Assert.Equal(passed.Max(), RespawnPoint.GetLastPosition().z);
+            }
+        }
+        finally { WorldBuilder.GetRNGSeed = hook; }
     }
 
     // ---- J9: a crash-effect pickup, applied when the driver is thrown ----
@@ -604,6 +646,24 @@ public class RunTests : GameTest
 
         Assert.True(driver.bBigHead);
         Assert.True(driver.driversHead.transform.localScale == new Vector3(2f, 2f, 2f));
+    }
+
+    [Fact]
+    public void AGhostLeavingTheCrashCamZoneLeavesItOnWhileTheCarIsInside()
+    {
+        GameManager game = StartRun();
+        CrashCamZone zone = SceneObject<CrashCamZone>("CrashCamZone", z => Node(z.transform, "CamXForm"));
+        Collider car = game.playerVehicle.transform.Find("Body/Collision/COL_Body").GetComponent<Collider>();
+        Vehicle ghost = game.CreateGhost(Resources.Load<GameObject>(game.playerVehicle.vehicleInfo.GetPrefabPath())).GetComponent<Vehicle>();
+        ghost.bGhost = true;
+        Collider ghostBody = ghost.transform.Find("Body/Collision/COL_Body").GetComponent<Collider>();
+
+        zone.SendMessage("OnTriggerEnter", car);
+        zone.SendMessage("OnTriggerEnter", ghostBody);
+        zone.SendMessage("OnTriggerExit", ghostBody);
+        Assert.True(CrashCamZone.inCrashCamZone);
+        zone.SendMessage("OnTriggerExit", car);
+        Assert.False(CrashCamZone.inCrashCamZone);
     }
 
     [Fact]

@@ -17,6 +17,11 @@ public class RespawnPoint : MonoBehaviour {
         lastTransform = null;
     }
 
+    // a section placed again ahead brings its point back unpassed
+    void OnEnable() {
+        wasPast = false;
+    }
+
 	void Update () {
         if (lastTransform == null) {
             wasPast = false;
@@ -27,7 +32,7 @@ public class RespawnPoint : MonoBehaviour {
 	        bool isPast = vz >= tz;
 	
 	        if (!wasPast && isPast) {
-	            if (lastTransform == null || vz > lastTransform.position.z) {
+	            if (lastTransform == null || tz > lastTransform.position.z) {
 	                lastTransform = transform;
 	                wasPast = true;
 	            }
