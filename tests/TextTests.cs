@@ -144,24 +144,31 @@ public class TextTests : GameTest
         Assert.DoesNotContain(DraranorMessages.GetNotifications(), n => n.id == "NEW_CAR");
     }
 
+    // A server on this machine that answers one request with the given status and body.
+    static Task ServeOnce(HttpListener server, int status, byte[] body, out string prefix)
+    {
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        prefix = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+        port.Stop();
+        server.Prefixes.Add(prefix);
+        server.Start();
+        return Task.Run(() =>
+        {
+            HttpListenerContext c = server.GetContext();
+            c.Response.StatusCode = status;
+            c.Response.OutputStream.Write(body, 0, body.Length);
+            c.Response.Close();
+        });
+    }
+
     [Fact]
     public void AnXPromoMessageSetsUpThePromotion()
     {
         // The promotion's image on a server on this machine: a PNG header for a 4 x 2 image is all the engine reads.
-        var port = new TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        string prefix = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-        port.Stop();
-        using var server = new HttpListener();
-        server.Prefixes.Add(prefix);
-        server.Start();
         byte[] png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, 0x49, 0x48, 0x44, 0x52, 0, 0, 0, 4, 0, 0, 0, 2, 8, 6, 0, 0, 0 };
-        Task.Run(() =>
-        {
-            HttpListenerContext c = server.GetContext();
-            c.Response.OutputStream.Write(png, 0, png.Length);
-            c.Response.Close();
-        });
+        using var server = new HttpListener();
+        ServeOnce(server, 200, png, out string prefix);
 
         DraranorMessages.Message.Parse("{\"actions\": [{\"type\": \"xPromo\", \"xPromotionURL\": \"https://example.com/failyrider\", "
             + "\"xPromoGame\": \"FAILY RIDER\", \"xPromoStudio\": \"Draranor Games\", \"xPromoCustomMessage\": \"Ride on!\", "
@@ -191,20 +198,8 @@ public class TextTests : GameTest
     [Fact]
     public void AnXPromoImageTheServerCannotFindIsNotKept()
     {
-        var port = new TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        string prefix = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-        port.Stop();
         using var server = new HttpListener();
-        server.Prefixes.Add(prefix);
-        server.Start();
-        Task served = Task.Run(() =>
-        {
-            HttpListenerContext c = server.GetContext();
-            c.Response.StatusCode = 404;
-            c.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
-            c.Response.Close();
-        });
+        Task served = ServeOnce(server, 404, new byte[] { 1, 2, 3 }, out string prefix);
 
         DraranorMessages.Message.Parse("{\"actions\": [{\"type\": \"xPromo\", \"xPromoImageURL\": \"" + prefix + "promo.png\"}]}").InvokeActions();
         for (int i = 0, after = 0; i < 1000 && after < 50; i++, after += served.IsCompleted ? 1 : 0)
