@@ -203,7 +203,7 @@ public class BrakesReplay : BaseReplay {
     protected override bool LoadData(BinaryReader bin, ushort versionMajor, ushort versionMinor) {
         bBigHead = bin.ReadBoolean();
         crashTimestamp = bin.ReadSingle();
-        frameCount = bin.ReadInt16();
+        frameCount = bin.ReadUInt16();
         torsoRestedTimestamp = bin.ReadSingle(); //torsoRestedTimestamp
         CrashEffectPickupStartIter = bin.ReadInt16();
         ReplayFunctions.ReadInt32List(trafficSeeds, bin);
