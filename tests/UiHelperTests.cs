@@ -5,17 +5,24 @@ using Xunit;
 // J29: show/hide tweens, the canvas scale for a screen size, the grid cell size for a count.
 public class UiHelperTests : GameTest
 {
-    [Fact]
-    public void TweenSetShowsOverItsTimeAndHidesBack()
+    // Built as the scene holds it: fields set before Awake, on a hidden panel.
+    static TweenScale ScaleTween(TweenMode mode)
     {
-        // Built as the scene holds them: fields set before Awake.
         var panel = new GameObject("Panel");
         panel.SetActive(false);
         var tween = panel.AddComponent<TweenScale>();
         tween.from = Vector3.zero;
         tween.to = Vector3.one;
         tween.duration = 0.5f;
+        tween.mode = mode;
         tween.playOnAwake = false;
+        return tween;
+    }
+
+    [Fact]
+    public void TweenSetShowsOverItsTimeAndHidesBack()
+    {
+        GameObject panel = ScaleTween(TweenMode.Once).gameObject;
         var setObject = new GameObject("Set");
         setObject.SetActive(false);
         var set = setObject.AddComponent<TweenSet>();
@@ -43,14 +50,8 @@ public class UiHelperTests : GameTest
     [Fact]
     public void ALoopingTweenPlayedBackwardWrapsToItsEnd()
     {
-        var panel = new GameObject("Panel");
-        panel.SetActive(false);
-        var tween = panel.AddComponent<TweenScale>();
-        tween.to = Vector3.one;
-        tween.from = Vector3.zero;
-        tween.duration = 0.5f;
-        tween.mode = TweenMode.Loop;
-        tween.playOnAwake = false;
+        TweenScale tween = ScaleTween(TweenMode.Loop);
+        GameObject panel = tween.gameObject;
         panel.SetActive(true);
 
         tween.ResetAndPlay(false);
