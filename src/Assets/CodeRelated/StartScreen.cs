@@ -136,26 +136,26 @@ public class StartScreen : MonoBehaviour
 	{
 		for (int i = 0; i < rewardVideoButtons.Count; i++)
 		{
-			float num = 1f;
+			float scaler = 1f;
 			if (Gamepad.UsingGamepad())
 			{
 				if (Gamepad.GetCurrentlySelected() == rewardVideoButtons[i].button.gameObject)
 				{
-					num = 1.125f;
+					scaler = 1.125f;
 				}
 				else
 				{
-					num = 1f;
+					scaler = 1f;
 				}
 			}
 			else
 			{
-				num = 1f;
+				scaler = 1f;
 			}
-			AdButtonPair value = rewardVideoButtons[i];
-			value.scaler += (num - value.scaler) * 0.45f;
-			rewardVideoButtons[i] = value;
-			rewardVideoButtons[i].parent.transform.localScale = new Vector3(value.scaler, value.scaler, value.scaler);
+			AdButtonPair pair = rewardVideoButtons[i];
+			pair.scaler += (scaler - pair.scaler) * 0.45f;
+			rewardVideoButtons[i] = pair;
+			rewardVideoButtons[i].parent.transform.localScale = new Vector3(pair.scaler, pair.scaler, pair.scaler);
 		}
 	}
 
@@ -169,28 +169,28 @@ public class StartScreen : MonoBehaviour
 		mainUI.SetActive(value: false);
 		splashUI.SetActive(value: true);
 		enterMainButton = base.transform.Find("Splash/TapIcon/ControllerButton").gameObject.GetComponent<Button>();
-		Transform transform = mainUI.transform;
-		notificationArea = transform.Find("NotificationArea").GetComponent<NotificationArea>();
-		settingsButton = transform.Find("SettingsButton").GetComponent<Button>();
+		Transform mainRoot = mainUI.transform;
+		notificationArea = mainRoot.Find("NotificationArea").GetComponent<NotificationArea>();
+		settingsButton = mainRoot.Find("SettingsButton").GetComponent<Button>();
 		settingsButton.onClick.AddListener(delegate
 		{
 			AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
 			HUDManager.instance.GoToScreen(HUDManager.Screen.Settings);
 		});
-		Transform transform2 = transform.Find("AutoRecordButton");
-		transform2.gameObject.SetActive(value: false);
-		themeNameAnimator = transform.Find("ThemeName").GetComponent<Animator>();
+		Transform autoRecordButton = mainRoot.Find("AutoRecordButton");
+		autoRecordButton.gameObject.SetActive(value: false);
+		themeNameAnimator = mainRoot.Find("ThemeName").GetComponent<Animator>();
 		themeNameDisplay = themeNameAnimator.GetComponentInChildren<Text>();
-		themeMenu = transform.Find("ThemeMenu").gameObject;
+		themeMenu = mainRoot.Find("ThemeMenu").gameObject;
 		themeMenuButtons = themeMenu.GetComponentsInChildren<Button>();
 		for (int i = 0; i < themeMenuButtons.Length - 1; i++)
 		{
 			if (i < Mathf.Min(BrakesThemeInfo.GetRandomThemeRange(), ThemeInfoSet.instance.data.Length))
 			{
-				ThemeInfo[] data = ThemeInfoSet.instance.data;
-				Image component = themeMenuButtons[i].transform.parent.GetComponent<Image>();
-				component.color = data[i].themeIconBGColor;
-				themeMenuButtons[i].gameObject.GetComponent<SdfImage>().sprite = data[i].themeIcon;
+				ThemeInfo[] themes = ThemeInfoSet.instance.data;
+				Image iconBackground = themeMenuButtons[i].transform.parent.GetComponent<Image>();
+				iconBackground.color = themes[i].themeIconBGColor;
+				themeMenuButtons[i].gameObject.GetComponent<SdfImage>().sprite = themes[i].themeIcon;
 				themeMenuButtons[i].onClick.AddListener(OnThemeMenuButton(i));
 			}
 			else
@@ -199,7 +199,7 @@ public class StartScreen : MonoBehaviour
 			}
 		}
 		themeMenuButtons[themeMenuButtons.Length - 1].onClick.AddListener(OnThemeMenuButton(-1));
-		themeButton = transform.Find("ThemeButton").GetComponent<Button>();
+		themeButton = mainRoot.Find("ThemeButton").GetComponent<Button>();
 		themeImage = themeButton.GetComponentInChildren<SdfImage>();
 		randomThemeIcon = themeImage.sprite;
 		themeButton.onClick.AddListener(delegate
@@ -210,27 +210,27 @@ public class StartScreen : MonoBehaviour
 			themeMenuOpening = themeMenu.activeSelf;
 			if (Gamepad.UsingGamepad())
 			{
-				int num2 = ThemeInfo.GetThemePreference();
-				if (num2 >= themeMenuButtons.Length - 1)
+				int preferredTheme = ThemeInfo.GetThemePreference();
+				if (preferredTheme >= themeMenuButtons.Length - 1)
 				{
-					num2 = 0;
+					preferredTheme = 0;
 				}
-				if (num2 < 0)
+				if (preferredTheme < 0)
 				{
-					num2 = themeMenuButtons.Length - 1;
+					preferredTheme = themeMenuButtons.Length - 1;
 				}
-				themeMenuButtons[num2].Select();
+				themeMenuButtons[preferredTheme].Select();
 			}
 		});
 		for (int j = 0; j < 6; j++)
 		{
-			int num3 = BrakesThemeInfo.OverrideThemeIndex(j);
-			if (j != num3)
+			int themeIndex = BrakesThemeInfo.OverrideThemeIndex(j);
+			if (j != themeIndex)
 			{
-				ReplaceThemeButtonIndex(num3, j);
+				ReplaceThemeButtonIndex(themeIndex, j);
 			}
 		}
-		vehicleButton = transform.Find("VehicleButton").GetComponent<Button>();
+		vehicleButton = mainRoot.Find("VehicleButton").GetComponent<Button>();
 		vehicleButton.onClick.AddListener(delegate
 		{
 			AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
@@ -241,7 +241,7 @@ public class StartScreen : MonoBehaviour
 				ChannelManager.Instance.ShowInterstitial();
 			}
 		});
-		startButton = transform.Find("StartButton").GetComponent<Button>();
+		startButton = mainRoot.Find("StartButton").GetComponent<Button>();
 		startButton.onClick.AddListener(delegate
 		{
 			easterEggTrigger.SetActive(value: false);
@@ -259,7 +259,7 @@ public class StartScreen : MonoBehaviour
 				ChannelManager.Instance.ShowInterstitial();
 			}
 		});
-		costumeButton = transform.Find("CostumeButton").GetComponent<Button>();
+		costumeButton = mainRoot.Find("CostumeButton").GetComponent<Button>();
 		costumeButton.onClick.AddListener(delegate
 		{
 			AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
@@ -270,18 +270,18 @@ public class StartScreen : MonoBehaviour
 				ChannelManager.Instance.ShowInterstitial();
 			}
 		});
-		TimeSpan timeSpan = GameData.TimeToNextPresent();
-		Text component2 = splashUI.transform.Find("Present/Text").GetComponent<Text>();
-		component2.text = ((timeSpan <= TimeSpan.Zero) ? Translation.Get("common.ready") : Translation.Format("gameoverscreen.tillnextpresent", timeSpan.Hours, timeSpan.Minutes));
-		notificationPopup = new DynamicDialog(transform.Find("NotificationDialog"));
-		compassButton = transform.Find("CompassButton").GetComponent<Button>();
+		TimeSpan timeToPresent = GameData.TimeToNextPresent();
+		Text presentText = splashUI.transform.Find("Present/Text").GetComponent<Text>();
+		presentText.text = ((timeToPresent <= TimeSpan.Zero) ? Translation.Get("common.ready") : Translation.Format("gameoverscreen.tillnextpresent", timeToPresent.Hours, timeToPresent.Minutes));
+		notificationPopup = new DynamicDialog(mainRoot.Find("NotificationDialog"));
+		compassButton = mainRoot.Find("CompassButton").GetComponent<Button>();
 		compassButton.onClick.AddListener(delegate
 		{
 			AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
 			HUDManager.instance.GoToScreen(HUDManager.Screen.Missions);
 		});
 		rewardVideoButtons.Clear();
-		bannerRoot = transform.Find("BannerSlot");
+		bannerRoot = mainRoot.Find("BannerSlot");
 		earnShieldRoot = bannerRoot.Find("Root/ShieldAdBanner");
 		earnShieldButton = earnShieldRoot.GetComponent<Button>();
 		earnShieldButton.onClick.AddListener(delegate
@@ -382,8 +382,8 @@ public class StartScreen : MonoBehaviour
 
 	private void ReplaceThemeButtonIndex(int NEW_INDEX, int OLD_INDEX)
 	{
-		Image componentInChildren = themeMenuButtons[OLD_INDEX].GetComponentInChildren<Image>();
-		componentInChildren.sprite = ThemeInfoSet.instance.data[NEW_INDEX].themeIcon;
+		Image icon = themeMenuButtons[OLD_INDEX].GetComponentInChildren<Image>();
+		icon.sprite = ThemeInfoSet.instance.data[NEW_INDEX].themeIcon;
 		themeMenuButtons[OLD_INDEX].transform.parent.GetComponent<Image>().color = ThemeInfoSet.instance.data[NEW_INDEX].themeIconBGColor;
 	}
 
@@ -582,18 +582,18 @@ public class StartScreen : MonoBehaviour
 	private void UpdateBigHeadEasterEgg()
 	{
 		Vector3 pos = Vector3.zero;
-		bool flag = false;
+		bool tapped = false;
 		if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended)
 		{
 			pos = Input.GetTouch(0).position;
-			flag = true;
+			tapped = true;
 		}
 		if (Input.GetMouseButtonDown(0))
 		{
 			pos = new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0f);
-			flag = true;
+			tapped = true;
 		}
-		if (flag)
+		if (tapped)
 		{
 			Ray ray = UnityEngine.Camera.main.ScreenPointToRay(pos);
 			if (Physics.Raycast(ray, 50f, easterEggMask))
@@ -640,20 +640,20 @@ public class StartScreen : MonoBehaviour
 		}
 		if (Gamepad.UsingGamepad() && themeMenu.activeSelf)
 		{
-			Button component = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
-			bool flag = false;
+			Button selected = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
+			bool onThemeMenu = false;
 			for (int i = 0; i < themeMenuButtons.Length; i++)
 			{
-				if (flag)
+				if (onThemeMenu)
 				{
 					break;
 				}
-				if (component == themeMenuButtons[i])
+				if (selected == themeMenuButtons[i])
 				{
-					flag = true;
+					onThemeMenu = true;
 				}
 			}
-			if (!flag)
+			if (!onThemeMenu)
 			{
 				themeMenu.SetActive(value: false);
 			}

@@ -180,14 +180,14 @@ public class CostumeScreen : MonoBehaviour {
         PopulateCostumeCategories();
 
         // Find the selection from full selection list
-        int[] currentCostume = new int[3];
-        currentCostume[0] = categorySet[0].Length > 0 ? categorySet[0][0] : -1;
-        currentCostume[1] = categorySet[1].Length > 0 ? categorySet[1][0] : -1;
-        currentCostume[2] = GameData.GetCostume(GameData.GetDriver());
+        int[] startCostumes = new int[3];
+        startCostumes[0] = categorySet[0].Length > 0 ? categorySet[0][0] : -1;
+        startCostumes[1] = categorySet[1].Length > 0 ? categorySet[1][0] : -1;
+        startCostumes[2] = GameData.GetCostume(GameData.GetDriver());
 
         for (int i = 0; i < CATEGORY_COUNT; i++)
         {
-            categorySelection[i] = Array.FindIndex(categorySet[i], (int costume) => { return costume == currentCostume[i]; }); // Find index of costume from gamedata
+            categorySelection[i] = Array.FindIndex(categorySet[i], (int costume) => { return costume == startCostumes[i]; }); // Find index of costume from gamedata
         }
 
         // Start menus

@@ -432,9 +432,9 @@ public class VehicleScreen : MonoBehaviour
     public void GoToVehicle(int id)
     {
         VehicleInfo car = VehicleInfoSet.instance.data[id];
-        var anyCategory = GameData.GetVehicleAvailable(id) ? CarCategory.Mycars : (car.special ? CarCategory.Special : (car.premium ? CarCategory.Premium : CarCategory.Standard));
-        categorySelection[(int)anyCategory] = Array.FindIndex(categorySet[(int)anyCategory], idx => idx == id);
-        SetCategory((int)anyCategory, true);
+        var vehicleCategory = GameData.GetVehicleAvailable(id) ? CarCategory.Mycars : (car.special ? CarCategory.Special : (car.premium ? CarCategory.Premium : CarCategory.Standard));
+        categorySelection[(int)vehicleCategory] = Array.FindIndex(categorySet[(int)vehicleCategory], idx => idx == id);
+        SetCategory((int)vehicleCategory, true);
     }
 
     void GoToPack()
@@ -541,11 +541,11 @@ public class VehicleScreen : MonoBehaviour
             bonusCoinsBox.SetActive(false);
         }
 
-        bool buyable = GameData.GetVehicleAvailable(info.index);
+        bool owned = GameData.GetVehicleAvailable(info.index);
         bool purchaseable = info.GetCanPurchaseWithCoins();
-        buyButtonObj.SetActive(!buyable && purchaseable);
-        availabilityNote.SetActive(!buyable && !purchaseable && bShouldShowAvailabilityNote);
-        useButtonObj.SetActive(buyable);
+        buyButtonObj.SetActive(!owned && purchaseable);
+        availabilityNote.SetActive(!owned && !purchaseable && bShouldShowAvailabilityNote);
+        useButtonObj.SetActive(owned);
 
         ToggleTransactionStatusText(false);
     }

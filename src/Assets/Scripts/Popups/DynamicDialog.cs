@@ -50,8 +50,8 @@ public class DynamicDialog {
     }
 
     public void Show(DraranorMessages.Popup popup){
-        string body = popup.GetHead();
-        string text = popup.GetBody();
+        string header = popup.GetHead();
+        string message = popup.GetBody();
         if(!string.IsNullOrEmpty(popup.icon.url)){
 
             DraranorMessages.imageCache.FetchSprite(popup.icon.url, (Sprite sprite) => {
@@ -74,7 +74,7 @@ public class DynamicDialog {
                 popup.onClose();
         };
         string[] texts = Array.ConvertAll(popup.buttonLabels, l => Translation.Str(l));
-        Show(body, text, null, popup.icon.sdf, result, texts);
+        Show(header, message, null, popup.icon.sdf, result, texts);
     }
 
     public void Dismiss(){

@@ -386,7 +386,7 @@ public class PrizeScreenCameraController : MonoBehaviour
         GameManager.onOrientationChanged -= UpdateOrientation;
     }
 
-    IEnumerator PrizeOpeningSequece()
+    IEnumerator PrizeOpeningSequence()
     {
         // Turn the sound emmitters on
         audioSource.SetActive( true );
@@ -549,9 +549,9 @@ public class PrizeScreenCameraController : MonoBehaviour
                 var prefab = (GameObject)Instantiate(costumePrefab);
 
                 var meshes = prefab.GetComponentsInChildren<MeshFilter>();
-                var system = CostumeInfoSet.instance.data[prizeInfo[i].index];
+                var costumeInfo = CostumeInfoSet.instance.data[prizeInfo[i].index];
 
-                var dollObject = Resources.Load<GameObject>(system.GetDollPath());
+                var dollObject = Resources.Load<GameObject>(costumeInfo.GetDollPath());
                 currentUIPrize = Object.Instantiate(dollObject, crateRoot[i].position, crateRoot[i].rotation);
 
                 // Skip meshes that sit under the head
@@ -570,7 +570,7 @@ public class PrizeScreenCameraController : MonoBehaviour
 
                 currentUIPrize.name = ("Doll");
 
-                currentUIPrize.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>(system.GetAnimationPath());
+                currentUIPrize.GetComponent<Animator>().runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>(costumeInfo.GetAnimationPath());
 
                 Destroy(prefab);
             }
@@ -664,7 +664,7 @@ public class PrizeScreenCameraController : MonoBehaviour
             {
                 selectedPrizeIndex = gamepadSelectedPrize;
 
-                StartCoroutine( PrizeOpeningSequece() );
+                StartCoroutine( PrizeOpeningSequence() );
                 winningRoot = crateRoot[selectedPrizeIndex].parent;
 
                 if ( onPrizeSelected != null )
@@ -691,7 +691,7 @@ public class PrizeScreenCameraController : MonoBehaviour
                     if (t != null)
                     {
                         this.selectedPrizeIndex = t.touchID;
-                        StartCoroutine(PrizeOpeningSequece());
+                        StartCoroutine(PrizeOpeningSequence());
                         winningRoot = t.transform.parent;
 
                         if (onPrizeSelected != null)

@@ -283,8 +283,8 @@ public class GameOverScreen : MonoBehaviour {
 			BrakesReplayManager.ChallengeThisReplayNext(BrakesReplayManager.currentReplay);
 		}
 		else if (wasChallengingReplay) {
-			BrakesReplay oldest = (BrakesReplayManager.currentReplay.distance > BrakesReplayManager.ghostReplay.distance) ? BrakesReplayManager.currentReplay : BrakesReplayManager.ghostReplay;
-			BrakesReplayManager.ChallengeThisReplayNext(oldest);
+			BrakesReplay farthest = (BrakesReplayManager.currentReplay.distance > BrakesReplayManager.ghostReplay.distance) ? BrakesReplayManager.currentReplay : BrakesReplayManager.ghostReplay;
+			BrakesReplayManager.ChallengeThisReplayNext(farthest);
 		}
 		
 		Restart(true);
@@ -406,9 +406,9 @@ public class GameOverScreen : MonoBehaviour {
 		
 		bool notReplayingOrChallengingRound = !wasChallengingReplay && !wasWatchingReplay;
 
-		bool hasCoin = ChannelManager.Instance.isRewardVideoADAvailable( string.Empty );
+		bool rewardVideoAvailable = ChannelManager.Instance.isRewardVideoADAvailable( string.Empty );
 
-		showRevive = hasCoin && notReplayingOrChallengingRound && !hasBeenEnabled && !reviveAdQueued && GameData.travelledDistance >= 200;
+		showRevive = rewardVideoAvailable && notReplayingOrChallengingRound && !hasBeenEnabled && !reviveAdQueued && GameData.travelledDistance >= 200;
         if (showRevive && ChannelManager.Instance.IsShowRevive)
         {
             reviveDialog.Show(Translation.Get("gameoverscreen.revive"), Translation.Get("gameoverscreen.revive.popup"),

@@ -26,7 +26,7 @@ namespace GameOverBanners
             }
         }
 
-        public int EvaluateBannerGroup(int bannerCountThusFar, int bannersToFill, int NUM_BANNER_SLOTS, Func<Transform, bool> elibilityCheck, Action<Transform> addBanner)
+        public int EvaluateBannerGroup(int bannerCountThusFar, int bannersToFill, int NUM_BANNER_SLOTS, Func<Transform, bool> eligibilityCheck, Action<Transform> addBanner)
         {
             int startBanner = lastBanner;
 
@@ -34,7 +34,7 @@ namespace GameOverBanners
             {
                 var banner = rotatingBanners[rotatingBannersIters[lastBanner]];
 
-                if (elibilityCheck(banner))
+                if (eligibilityCheck(banner))
                 {
                     addBanner(banner);
                     bannerCountThusFar++;
