@@ -440,7 +440,7 @@ public class ReplayTests : GameTest
     {
         AndroidDevice.IntentData = link;
         Global.instance.OnNewIntent("android.intent.action.VIEW");
-        DeepLinks.DoDeepPendingDeeplinks();
+        DeepLinks.DoPendingDeeplinks();
     }
 
     [Fact]

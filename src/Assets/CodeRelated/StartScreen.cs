@@ -659,7 +659,7 @@ public class StartScreen : MonoBehaviour
 			}
 		}
 		RegisterDeeplinkHandlers();
-		DeepLinks.DoDeepPendingDeeplinks();
+		DeepLinks.DoPendingDeeplinks();
 		if (packScreen.gameObject.activeSelf)
 		{
 			base.gameObject.SetActive(value: false);

@@ -12,7 +12,7 @@ public class DeepLinks
 		bWaitingToCheckForDeeplinks = true;
 	}
 
-	public static void DoDeepPendingDeeplinks()
+	public static void DoPendingDeeplinks()
 	{
 		if ( false == bWaitingToCheckForDeeplinks )
 			return;
