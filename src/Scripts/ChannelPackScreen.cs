@@ -42,7 +42,7 @@ public class ChannelPackScreen : MonoBehaviour {
         instance = this;
         popupImageRoot.SetActive(false);
         tapHint = GetComponent<Animator>();
-        this.CheckPackStatus();
+        CheckPackStatus();
         nativeAdButton.onClick.AddListener(ChannelManager.Instance.OnNativeAdClicked);
         ChannelManager.Instance.RequestToShowNativeAd();
     }
@@ -151,7 +151,7 @@ public class ChannelPackScreen : MonoBehaviour {
     public void ShowNativeAd(string iconUrl, string desc, string btnText)
     {
         StartCoroutine(GetIconSprite(iconUrl));
-        this.nativeDesc.text = desc;
+        nativeDesc.text = desc;
         nativeAdButton.GetComponentInChildren<Text>().text = btnText;
     }
 
@@ -165,7 +165,7 @@ public class ChannelPackScreen : MonoBehaviour {
         }
         else if (www.isDone)
         {
-            Texture2D texture = ((DownloadHandlerTexture)www.downloadHandler).texture as Texture2D;
+            Texture2D texture = ((DownloadHandlerTexture)www.downloadHandler).texture;
             Sprite sprite= Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100.0f);
             nativeIcon.sprite = sprite;
             nativeAdContainer.SetActive(true);

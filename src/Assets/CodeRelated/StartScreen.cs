@@ -222,7 +222,7 @@ public class StartScreen : MonoBehaviour
 				themeMenuButtons[preferredTheme].Select();
 			}
 		});
-		for (int j = 0; j < 6; j++)
+		for (int j = 0; j < BrakesThemeInfo.MAX_THEMES; j++)
 		{
 			int themeIndex = BrakesThemeInfo.OverrideThemeIndex(j);
 			if (j != themeIndex)
@@ -596,17 +596,17 @@ public class StartScreen : MonoBehaviour
 		if (tapped)
 		{
 			Ray ray = UnityEngine.Camera.main.ScreenPointToRay(pos);
-			if (Physics.Raycast(ray, 50f, easterEggMask))
+			if (Physics.Raycast(ray, EGG_RAY_DISTANCE, easterEggMask))
 			{
 				if (Time.unscaledTime > nextTouchTime)
 				{
 					bigHeadTapCount = 0;
 				}
 				bigHeadTapCount++;
-				nextTouchTime = Time.unscaledTime + 0.25f;
+				nextTouchTime = Time.unscaledTime + TAP_TIME_WINDOW;
 			}
 		}
-		if (bigHeadTapCount >= 7)
+		if (bigHeadTapCount >= TAP_COUNT_REQUIRED)
 		{
 			eggHatched = true;
 			if (StartScreen.onEasterEggHatched != null)

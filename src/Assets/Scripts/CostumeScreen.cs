@@ -154,8 +154,7 @@ public class CostumeScreen : MonoBehaviour {
     }
 
     public void UpdateCoinDisplay() {
-        string text = GameData.GetTotalCoinCount().ToString();
-        currentCoinsText.text = text;
+        currentCoinsText.text = GameData.GetTotalCoinCount().ToString();
     }
 
     void OnEnable() {
@@ -254,7 +253,7 @@ public class CostumeScreen : MonoBehaviour {
     void OnUseClicked() {
         AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
 
-        CostumeItemInfo info = costumes.data[categorySet[category].GetValue(selection) as int? ?? 0];
+        CostumeItemInfo info = costumes.data[categorySet[category][selection]];
         GameData.SetCostume(info.driver, info.index);
         GameData.SetDriver(info.driver);
         GameData.Save();
@@ -294,7 +293,7 @@ public class CostumeScreen : MonoBehaviour {
 
     public void GoToCostume(int id) {
         CostumeItemInfo costume = CostumeInfoSet.instance.data[id];
-        int category = GameData.GetCostumeAvailable(id) ? 2 : costume.driver;
+        int category = GameData.GetCostumeAvailable(id) ? (int)CostumeInfoSet.Category.Owned : costume.driver;
         categorySelection[category] = Array.FindIndex(categorySet[category], (int idx) => { return idx == id; }); // For costumes that are owned
         SetCategory(category, true);
     }
@@ -320,7 +319,7 @@ public class CostumeScreen : MonoBehaviour {
         
         // Move to owned when....
         if(!ignoreCategoryHijack && GameData.GetCostumeAvailable(currentCostume) && category != (int)CostumeInfoSet.Category.Owned) {
-            categorySelection[2] = Array.FindIndex(categorySet[2], (int idx) => { return idx == currentCostume; });
+            categorySelection[(int)CostumeInfoSet.Category.Owned] = Array.FindIndex(categorySet[(int)CostumeInfoSet.Category.Owned], (int idx) => { return idx == currentCostume; });
             SetCategory((int)CostumeInfoSet.Category.Owned, true);
             return;
         }

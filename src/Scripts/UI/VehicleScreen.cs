@@ -9,8 +9,8 @@ public class VehicleScreen : MonoBehaviour
 {
     int category = -1;
     int currentVehicle = -1;
-    int[][] categorySet = new int[4][];
-    int[] categorySelection = new int[4];
+    int[][] categorySet = new int[CATEGORY_COUNT][];
+    int[] categorySelection = new int[CATEGORY_COUNT];
 
     Text label;
     GameObject themeNote;
@@ -227,12 +227,11 @@ public class VehicleScreen : MonoBehaviour
 
         // Make new back button always default to the equpped vehicle
         int primaryVehicle = GameData.GetPrimaryVehicle();
-        categorySelection[3] = Array.FindIndex(categorySet[3], idx => idx == primaryVehicle);
+        categorySelection[(int)CarCategory.Mycars] = Array.FindIndex(categorySet[(int)CarCategory.Mycars], idx => idx == primaryVehicle);
 
         GoToVehicle(startingVehicle);
 
-        int count = vehicles.data.Length;
-        prices = new string[count];
+        prices = new string[vehicles.data.Length];
         bShouldShowAvailabilityNote = false;
         if (GameData.HasInAppPurchasedAnything())
         {
@@ -308,13 +307,12 @@ public class VehicleScreen : MonoBehaviour
 
     void EnableInteraction(bool enable)
     {
-        var b = enable;
-        trialButton.interactable = b;
-        buyButton.interactable = b;
-        prevButton.interactable = b;
-        nextButton.interactable = b;
-        backButton.interactable = b;
-        useButton.interactable = b;
+        trialButton.interactable = enable;
+        buyButton.interactable = enable;
+        prevButton.interactable = enable;
+        nextButton.interactable = enable;
+        backButton.interactable = enable;
+        useButton.interactable = enable;
         foreach (var button in categoryButtons)
         {
             button.interactable = enable;
@@ -441,7 +439,7 @@ public class VehicleScreen : MonoBehaviour
     {
         AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
         allPacksScreen.GoToPack(currentVehiclePackID);
-        this.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
 
     public void Refresh()

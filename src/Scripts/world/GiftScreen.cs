@@ -55,7 +55,7 @@ public class GiftScreen : MonoBehaviour {
     }
 
     void OnEnable() {
-        giftUI = (GameObject)Instantiate(giftUIObj);
+        giftUI = Instantiate(giftUIObj);
 
         if ( !Init() ) {
             GameData.SetPresentForSeasonCollected();
@@ -140,7 +140,7 @@ public class GiftScreen : MonoBehaviour {
 
             VehicleInfo vInfo = vehicles[selection];
 
-            gift = (GameObject)Instantiate( Resources.Load<GameObject>( vInfo.GetPrefabPath() ) );
+            gift = Instantiate( Resources.Load<GameObject>( vInfo.GetPrefabPath() ) );
 
             Vehicle v = gift.GetComponent<Vehicle>();
             v.DisableEffects();
@@ -155,7 +155,7 @@ public class GiftScreen : MonoBehaviour {
             selection = prizePool[Random.Range(vehicleCount, prizePool.Count)];
             CostumeItemInfo cItem = costumes[selection];
 
-            gift = cItem.ApplyCostume( (GameObject)Instantiate( Resources.Load<GameObject>( cItem.GetDollPath() ) ) );
+            gift = cItem.ApplyCostume( Instantiate( Resources.Load<GameObject>( cItem.GetDollPath() ) ) );
             gift.GetComponent<Animator>().runtimeAnimatorController = Resources.Load< RuntimeAnimatorController>( cItem.GetAnimationPath() );
 
             giftName = cItem.label;

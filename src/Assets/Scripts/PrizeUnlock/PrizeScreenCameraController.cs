@@ -546,7 +546,7 @@ public class PrizeScreenCameraController : MonoBehaviour
             if (!prizeIsCar)
             {
                 var costumePrefab = CostumeInfoSet.instance.data[prizeInfo[i].index].LoadPrefab();
-                var prefab = (GameObject)Instantiate(costumePrefab);
+                var prefab = Instantiate(costumePrefab);
 
                 var meshes = prefab.GetComponentsInChildren<MeshFilter>();
                 var costumeInfo = CostumeInfoSet.instance.data[prizeInfo[i].index];
@@ -690,7 +690,7 @@ public class PrizeScreenCameraController : MonoBehaviour
 
                     if (t != null)
                     {
-                        this.selectedPrizeIndex = t.touchID;
+                        selectedPrizeIndex = t.touchID;
                         StartCoroutine(PrizeOpeningSequence());
                         winningRoot = t.transform.parent;
 

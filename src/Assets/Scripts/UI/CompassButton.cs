@@ -15,12 +15,12 @@ public class CompassButton : MonoBehaviour
 
     void Start()
     {
-        DraranorCompass.onShowHideCompassUI += new System.Action<bool>(ShowHideCompassButton);
+        DraranorCompass.onShowHideCompassUI += ShowHideCompassButton;
     }
 
     void OnDestroy()
     {
-        DraranorCompass.onShowHideCompassUI -= new System.Action<bool>(ShowHideCompassButton);
+        DraranorCompass.onShowHideCompassUI -= ShowHideCompassButton;
     }
 
     // Show/Hide button on enable based on service - resolves issue of using the button to select replay for share.

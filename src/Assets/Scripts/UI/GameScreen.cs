@@ -219,7 +219,7 @@ public class GameScreen : MonoBehaviour
     void OnStoredAbilityButtonClicked(int index){
         abilityButtons[index].enabled = false;
         abilityIcons[index].raycastTarget = false;
-        if(index == 2){
+        if(index == (int)Vehicle.Ability.Armor){
             StoredPickupAbilityDisplayToggle(Vehicle.Ability.Armor, false);
         }
         GameManager.instance.playerVehicle.abilityManager.UseStoredAbility(index);

@@ -61,8 +61,8 @@ public class GameOverScreen : MonoBehaviour {
 			this.description = description;
 			this.isMission = isMission;
 			
-			string missionType = isMission? "Common/MissionIcons" : "Common/RankIcons";
-			string path = missionType + "/" + iconName;
+			string iconFolder = isMission? MissionScreen.MISSION_ICON_PATH : MissionScreen.RANK_ICON_PATH;
+			string path = iconFolder + "/" + iconName;
 			this.icon = Resources.Load<Sprite>(path);
 		}
 	}
@@ -565,9 +565,8 @@ public class GameOverScreen : MonoBehaviour {
 			}else{
 				if (count > 80)
 				{
-					BannerSystem.Banner b = banner;
 					string desc = Translation.Format("gameoverscreen.tillnextprize", DEFAULT_COIN_AD_REWARD_AMOUNT - count);
-					b.SetFillState(string.Empty, desc);
+					banner.SetFillState(string.Empty, desc);
 					return true;
 				}
 			}
@@ -664,9 +663,8 @@ public class GameOverScreen : MonoBehaviour {
 			GameData.Save();
 			GameManager.DelayInterstitialAd();
 			
-			BannerSystem.Banner b = earnCoinsBanner;
 			string coinContent = Translation.Format("gameoverscreen.adreward", rewardAmount);
-			b.SetFillState(string.Empty, coinContent);
+			earnCoinsBanner.SetFillState(string.Empty, coinContent);
 			
 			CoinBlinger.instance.SpawnBling(CoinBlinger.instance.canvasRect.transform.InverseTransformPoint(earnCoinsBanner.root.position), rewardAmount);
 		}
@@ -754,7 +752,7 @@ public class GameOverScreen : MonoBehaviour {
 				return;
 			}
 
-			DraranorHttp request = DraranorHttp.Request("GET", shareUrl, (byte[])null, (string)null);
+			DraranorHttp request = DraranorHttp.Request("GET", shareUrl, (byte[])null, null);
 			request.onResponse = onInit;
 			done = false;
 		};
