@@ -9,8 +9,8 @@ public class VehicleScreen : MonoBehaviour
 {
     int category = -1;
     int currentVehicle = -1;
-    int[][] categorySet = new int[4][];
-    int[] categorySelection = new int[4];
+    int[][] categorySet = new int[CATEGORY_COUNT][];
+    int[] categorySelection = new int[CATEGORY_COUNT];
 
     Text label;
     GameObject themeNote;
@@ -227,12 +227,11 @@ public class VehicleScreen : MonoBehaviour
 
         // Make new back button always default to the equpped vehicle
         int primaryVehicle = GameData.GetPrimaryVehicle();
-        categorySelection[3] = Array.FindIndex(categorySet[3], idx => idx == primaryVehicle);
+        categorySelection[(int)CarCategory.Mycars] = Array.FindIndex(categorySet[(int)CarCategory.Mycars], idx => idx == primaryVehicle);
 
         GoToVehicle(startingVehicle);
 
-        int count = vehicles.data.Length;
-        prices = new string[count];
+        prices = new string[vehicles.data.Length];
         bShouldShowAvailabilityNote = false;
         if (GameData.HasInAppPurchasedAnything())
         {
@@ -308,13 +307,12 @@ public class VehicleScreen : MonoBehaviour
 
     void EnableInteraction(bool enable)
     {
-        var b = enable;
-        trialButton.interactable = b;
-        buyButton.interactable = b;
-        prevButton.interactable = b;
-        nextButton.interactable = b;
-        backButton.interactable = b;
-        useButton.interactable = b;
+        trialButton.interactable = enable;
+        buyButton.interactable = enable;
+        prevButton.interactable = enable;
+        nextButton.interactable = enable;
+        backButton.interactable = enable;
+        useButton.interactable = enable;
         foreach (var button in categoryButtons)
         {
             button.interactable = enable;
@@ -432,16 +430,16 @@ public class VehicleScreen : MonoBehaviour
     public void GoToVehicle(int id)
     {
         VehicleInfo car = VehicleInfoSet.instance.data[id];
-        var anyCategory = GameData.GetVehicleAvailable(id) ? CarCategory.Mycars : (car.special ? CarCategory.Special : (car.premium ? CarCategory.Premium : CarCategory.Standard));
-        categorySelection[(int)anyCategory] = Array.FindIndex(categorySet[(int)anyCategory], idx => idx == id);
-        SetCategory((int)anyCategory, true);
+        var vehicleCategory = GameData.GetVehicleAvailable(id) ? CarCategory.Mycars : (car.special ? CarCategory.Special : (car.premium ? CarCategory.Premium : CarCategory.Standard));
+        categorySelection[(int)vehicleCategory] = Array.FindIndex(categorySet[(int)vehicleCategory], idx => idx == id);
+        SetCategory((int)vehicleCategory, true);
     }
 
     void GoToPack()
     {
         AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.UI_Select);
         allPacksScreen.GoToPack(currentVehiclePackID);
-        this.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
 
     public void Refresh()
@@ -541,11 +539,11 @@ public class VehicleScreen : MonoBehaviour
             bonusCoinsBox.SetActive(false);
         }
 
-        bool buyable = GameData.GetVehicleAvailable(info.index);
+        bool owned = GameData.GetVehicleAvailable(info.index);
         bool purchaseable = info.GetCanPurchaseWithCoins();
-        buyButtonObj.SetActive(!buyable && purchaseable);
-        availabilityNote.SetActive(!buyable && !purchaseable && bShouldShowAvailabilityNote);
-        useButtonObj.SetActive(buyable);
+        buyButtonObj.SetActive(!owned && purchaseable);
+        availabilityNote.SetActive(!owned && !purchaseable && bShouldShowAvailabilityNote);
+        useButtonObj.SetActive(owned);
 
         ToggleTransactionStatusText(false);
     }
