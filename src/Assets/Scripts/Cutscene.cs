@@ -33,7 +33,7 @@ public class Cutscene : MonoBehaviour
     void OnEnable()
     {
         instance = this;
-        GameManager.onStartCutScene += StartCustScene;
+        GameManager.onStartCutScene += StartCutScene;
         if (GameManager.instance != null) //can be null when in car select testing
         {
             engineSound = GameManager.instance.playerVehicle.runningClip;
@@ -51,11 +51,11 @@ public class Cutscene : MonoBehaviour
 
     void OnDisable()
     {
-        GameManager.onStartCutScene -= StartCustScene;
+        GameManager.onStartCutScene -= StartCutScene;
     }
 
 
-    void StartCustScene()
+    void StartCutScene()
     {
         Fader.instance.FadeIn(0.25f, true);
         if (onCutSceneStarted != null)

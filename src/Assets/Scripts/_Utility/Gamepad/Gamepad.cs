@@ -491,37 +491,37 @@ public class Gamepad : MonoBehaviour
                 {
                     if (currentAxisMapping != null)
                     {
-                        string direction1axis = currentAxisMapping[(int)Axis.L_JOYSTICK_X];
-                        string direction2axis = currentAxisMapping[(int)Axis.L_JOYSTICK_Y];
-                        string direction2Axis = currentAxisMapping[(int)Axis.D_PAD_X];
-                        string direction2_2Axis = currentAxisMapping[(int)Axis.D_PAD_Y];
-                        if (direction1axis != AXIS_NOT_BOUND)
+                        string horizontalAxis = currentAxisMapping[(int)Axis.L_JOYSTICK_X];
+                        string verticalAxis = currentAxisMapping[(int)Axis.L_JOYSTICK_Y];
+                        string horizontalAxis2 = currentAxisMapping[(int)Axis.D_PAD_X];
+                        string verticalAxis2 = currentAxisMapping[(int)Axis.D_PAD_Y];
+                        if (horizontalAxis != AXIS_NOT_BOUND)
                         {
-                            inputModule.horizontalAxis = direction1axis;
+                            inputModule.horizontalAxis = horizontalAxis;
                         }
                         else
                         {
                             inputModule.horizontalAxis = null;
                         }
-                        if (direction2axis != AXIS_NOT_BOUND)
+                        if (verticalAxis != AXIS_NOT_BOUND)
                         {
-                            inputModule.verticalAxis = direction2axis;
+                            inputModule.verticalAxis = verticalAxis;
                         }
                         else
                         {
                             inputModule.verticalAxis = null;
                         }
-                        if (direction2Axis != AXIS_NOT_BOUND)
+                        if (horizontalAxis2 != AXIS_NOT_BOUND)
                         {
-                            inputModule.horizontalAxis2 = direction2Axis;
+                            inputModule.horizontalAxis2 = horizontalAxis2;
                         }
                         else
                         {
                             inputModule.horizontalAxis2 = null;
                         }
-                        if (direction2_2Axis != AXIS_NOT_BOUND)
+                        if (verticalAxis2 != AXIS_NOT_BOUND)
                         {
-                            inputModule.verticalAxis2 = direction2_2Axis;
+                            inputModule.verticalAxis2 = verticalAxis2;
                         }
                         else
                         {
