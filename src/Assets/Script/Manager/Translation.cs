@@ -45,7 +45,7 @@ public class Translation {
 		if (instance.lookupTable == null)
 			return string.Empty;
 
-		string text = string.Empty; ;
+		string text = string.Empty;
 
 		if (instance.lookupTable.TryGetValue(key, out text))
 			return text;

@@ -124,8 +124,7 @@ public class Gamepad : MonoBehaviour
             return BUTTON_NOT_BOUND;
         }
 
-        KeyCode key = currentKeyMapping[(int)button];
-        return key;
+        return currentKeyMapping[(int)button];
     }
 
     // --------------------------------------------------------------------------
