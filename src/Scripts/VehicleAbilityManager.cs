@@ -12,7 +12,7 @@ public class VehicleAbilityManager : MonoBehaviour
         int currentArmor;
         bool doubleArmor;
 
-        public ArmorAbility(Vehicle.Ability t, int max) : base(t, max) { type = t; maxArmor = max; }
+        public ArmorAbility(Vehicle.Ability abilityType, int max) : base(abilityType, max) { type = abilityType; maxArmor = max; }
 
         public override void Activate(int startingArmor)
         {
@@ -97,10 +97,10 @@ public class VehicleAbilityManager : MonoBehaviour
         float currentDuration;
         bool doublePower;
 
-        public VehicleAbility(Vehicle.Ability t, float d)
+        public VehicleAbility(Vehicle.Ability abilityType, float abilityDuration)
         {
-            type = t;
-            defaultDuration = duration = d;
+            type = abilityType;
+            defaultDuration = duration = abilityDuration;
         }
 
         public virtual void Update() {
@@ -229,7 +229,7 @@ public class VehicleAbilityManager : MonoBehaviour
             onStoredPickupStatusChanged.Invoke((Vehicle.Ability)index, true);
     }
 
-    void ClearStoredAbilties()
+    void ClearStoredAbilities()
     {
         for (int i = 0; i < storedAbilityDuration.Length; ++i)
         {
@@ -267,7 +267,7 @@ public class VehicleAbilityManager : MonoBehaviour
 
     public void SetupAbilities()
     {
-        ClearStoredAbilties();
+        ClearStoredAbilities();
 
         //no stored pickups or pickup at start during a replay
         if (BrakesReplayManager.PlayingReplay())
@@ -278,18 +278,18 @@ public class VehicleAbilityManager : MonoBehaviour
         else
             abilities[2].duration = 1;
 
-        var vInt = (int)VehicleInfoSet.instance.data[GameData.GetVehicle()].specialAbility;
-        if (vInt >= 0)
+        var specialAbility = (int)VehicleInfoSet.instance.data[GameData.GetVehicle()].specialAbility;
+        if (specialAbility >= 0)
         {
 			//start armor
-            if (vInt == 2)
+            if (specialAbility == 2)
             {
-                abilities[vInt].Activate(3);
-                BrakesReplayManager.instance.AddClaimedPickupToCurrent((int)PickupManager.pickupTypebyVehicleAbility[vInt], 3);
+                abilities[specialAbility].Activate(3);
+                BrakesReplayManager.instance.AddClaimedPickupToCurrent((int)PickupManager.pickupTypebyVehicleAbility[specialAbility], 3);
             }
             else
             {
-                StoreAbility(vInt, abilities[vInt].duration);
+                StoreAbility(specialAbility, abilities[specialAbility].duration);
             }
         }
 
@@ -383,8 +383,8 @@ public class VehicleAbilityManager : MonoBehaviour
     }
     public int GetCurrentArmorPoints()
     {
-        ArmorAbility aa = abilities[(int)Vehicle.Ability.Armor] as ArmorAbility;
-        return aa.CurrentPoints();
+        ArmorAbility armor = abilities[(int)Vehicle.Ability.Armor] as ArmorAbility;
+        return armor.CurrentPoints();
     }
 
     public float GetAbilityDuration(Vehicle.Ability type)

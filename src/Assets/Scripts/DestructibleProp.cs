@@ -62,9 +62,9 @@ public class DestructibleProp : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        int col = other.gameObject.layer;
+        int layer = other.gameObject.layer;
 
-        if(col == vehicleLayer)
+        if(layer == vehicleLayer)
         {
             if(canStopCar)
             {
@@ -89,18 +89,18 @@ public class DestructibleProp : MonoBehaviour
                 Destruct(other);
             }
         }
-        else if(col == projectileLayer)
+        else if(layer == projectileLayer)
         {
             Destruct(other, true);
         }
-        else if(col == driverLayer || col == destructableLayer)
+        else if(layer == driverLayer || layer == destructableLayer)
         {
             if(!canStopCar)
             {
                 Destruct(other);
             }
         }
-        else if (col == hamsterLayer)
+        else if (layer == hamsterLayer)
         {
             Destruct(other);
         }
@@ -146,10 +146,10 @@ public class DestructibleProp : MonoBehaviour
 
         FXManager.instance.CreateFX(FXManager.FXType.Spark, closestPointOnBounds, Quaternion.identity);
 
-        Vector3 x = col.transform.root.GetComponentInChildren<Rigidbody>().velocity;
-        x = new Vector3(x.x, Mathf.Max(x.y, 5f), x.z);
+        Vector3 velocity = col.transform.root.GetComponentInChildren<Rigidbody>().velocity;
+        velocity = new Vector3(velocity.x, Mathf.Max(velocity.y, 5f), velocity.z);
 
-        FXManager.instance.CreateFX(FXManager.FXType.ArmorBreak, closestPointOnBounds, Quaternion.LookRotation(x.normalized), x);
+        FXManager.instance.CreateFX(FXManager.FXType.ArmorBreak, closestPointOnBounds, Quaternion.LookRotation(velocity.normalized), velocity);
         AudioManager.instance.PlaySoundEffect(AudioManager.SoundType.ArmorHit, true, false, col.transform);
     }
 

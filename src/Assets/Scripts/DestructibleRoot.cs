@@ -14,7 +14,7 @@ public class DestructibleRoot : MonoBehaviour
 
     DestructibleRoot destructibleParent;
 
-    DestructibleRoot FindDestuctibleParent()
+    DestructibleRoot FindDestructibleParent()
     {
         Transform parent = this.transform.parent;
         
@@ -28,7 +28,7 @@ public class DestructibleRoot : MonoBehaviour
             return;
         }
 
-        this.destructibleParent = this.FindDestuctibleParent();
+        this.destructibleParent = this.FindDestructibleParent();
         if (this.destructibleParent != null)
         {
             this.destructibleParent.preDestruct += this.OnDestruct;

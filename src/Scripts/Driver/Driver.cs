@@ -317,9 +317,9 @@ public class Driver : MonoBehaviour
 			if ( costume == null )
 				costume = CostumeInfoSet.instance.GetCostume( myInfo.index == 0 ? 0 : 0);  // default
 
-			var v = VehicleInfoSet.instance.data[GameData.GetVehicle()];
+			var vehicleInfo = VehicleInfoSet.instance.data[GameData.GetVehicle()];
 			
-			newDollGO = Instantiate( costumeID == 0 && v.HasLockedDriver() ? v.LoadLockedDriverPrefab() : costume.LoadPrefab() );
+			newDollGO = Instantiate( costumeID == 0 && vehicleInfo.HasLockedDriver() ? vehicleInfo.LoadLockedDriverPrefab() : costume.LoadPrefab() );
 		}
 		else
 		{
@@ -521,9 +521,9 @@ public class Driver : MonoBehaviour
 	{
 		if ( !starsCreated )
 		{
-			GameObject g = Instantiate( dizzyStars, driversHead.transform.position, Quaternion.identity );
-			DizzyStars d = g.GetComponent<DizzyStars>();
-			d.head = dizzyStarsPos;
+			GameObject starsObject = Instantiate( dizzyStars, driversHead.transform.position, Quaternion.identity );
+			DizzyStars stars = starsObject.GetComponent<DizzyStars>();
+			stars.head = dizzyStarsPos;
 			ChangeExpression( FaceExpression.Relief );
 			starsCreated = true;
 			if ( !bGhost )

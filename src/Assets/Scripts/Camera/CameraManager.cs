@@ -75,7 +75,7 @@ public class CameraManager : MonoBehaviour
 	private float currentHeight;
 	private float currentHorizontal;
 	private Vector3 newPos;
-	private float x;
+	private float clampedX;
 	private Transform currentTarget;
 	private float transitionLerp;
 	private bool transitioning;
@@ -548,7 +548,7 @@ public class CameraManager : MonoBehaviour
 	}
 	void ClampHorizontal()
 	{
-		x = Mathf.Clamp(xForm.position.x, -20.0f, 20.0f);
-		xForm.position = new Vector3(x, xForm.position.y, xForm.position.z);
+		clampedX = Mathf.Clamp(xForm.position.x, -20.0f, 20.0f);
+		xForm.position = new Vector3(clampedX, xForm.position.y, xForm.position.z);
 	}
 }

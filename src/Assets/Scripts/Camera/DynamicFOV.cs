@@ -26,10 +26,10 @@ public class DynamicFOV : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		UpdatFieldOfView();
+		UpdateFieldOfView();
 	}
 
-	private void UpdatFieldOfView()
+	private void UpdateFieldOfView()
 	{
 		Vector3 targetVector = target.position - xForm.position;
 		float depth = Vector3.Dot(targetVector, xForm.forward);

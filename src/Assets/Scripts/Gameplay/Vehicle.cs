@@ -275,12 +275,12 @@ public class Vehicle : MonoBehaviour
 
         if (driverList[driverIndex] == null)
         {
-            Transform p = transform.Find("Body/DriverPosition");
-            DriverInfo d = DriverInfoSet.instance.data[driverIndex];
-            GameObject g = (GameObject)Instantiate(d.prefab, p.position, p.rotation);
-            myDriver = g.GetComponent<Driver>();
+            Transform driverPosition = transform.Find("Body/DriverPosition");
+            DriverInfo driverInfo = DriverInfoSet.instance.data[driverIndex];
+            GameObject driverObject = (GameObject)Instantiate(driverInfo.prefab, driverPosition.position, driverPosition.rotation);
+            myDriver = driverObject.GetComponent<Driver>();
             myDriver.myVehicle = this;
-            myDriver.transform.parent = p;
+            myDriver.transform.parent = driverPosition;
             if (isBike)
             {
                 myDriver.transform.localPosition = Vector3.zero;
@@ -288,7 +288,7 @@ public class Vehicle : MonoBehaviour
             }
             myDriver.leftArmIK.target = steeringWheelRoot.Find("LeftHandAnchor");
             myDriver.rightArmIK.target = steeringWheelRoot.Find("RightHandAnchor");
-            driverList[driverIndex] = g;
+            driverList[driverIndex] = driverObject;
         }
         else
         {

@@ -15,15 +15,15 @@ public class ImpactEffect : MonoBehaviour {
 	private Driver parentDriver;
 
 	private int groundLayer;
-	private int destuctibleLayer;
-	private int destuctibleSmallLayer;
+	private int destructibleLayer;
+	private int destructibleSmallLayer;
 
 	void Awake()
 	{
 		parentDriver = GetComponentInParent<Driver>();
 		groundLayer = LayerMask.NameToLayer("Ground");
-	    destuctibleLayer = LayerMask.NameToLayer("Destructible");
-	    destuctibleSmallLayer = LayerMask.NameToLayer("DestructibleSmall");
+	    destructibleLayer = LayerMask.NameToLayer("Destructible");
+	    destructibleSmallLayer = LayerMask.NameToLayer("DestructibleSmall");
 		rBody = GetComponent<Rigidbody>();
 	}
 
@@ -31,7 +31,7 @@ public class ImpactEffect : MonoBehaviour {
 	{
 		int layer = collision.gameObject.layer;
 
-		if( layer == groundLayer || layer == destuctibleLayer || layer == destuctibleSmallLayer )
+		if( layer == groundLayer || layer == destructibleLayer || layer == destructibleSmallLayer )
 		{
 				if( Time.time > nextEmitTime )
 				{

@@ -11,11 +11,11 @@ public class PickupManager : MonoBehaviour
 
 		private float nextDistanceAllowed;
 
-		public PickupInfo(PickupType n, float c, float r)
+		public PickupInfo(PickupType pickupType, float spawnChance, float range)
 		{
-			type = n;
-			chance = c;
-			rangeLimit = r;
+			type = pickupType;
+			chance = spawnChance;
+			rangeLimit = range;
 
 			nextDistanceAllowed = Random.Range(rangeLimit / 2, rangeLimit);
 		}
