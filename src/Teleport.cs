@@ -4,11 +4,6 @@ public class Teleport : MonoBehaviour
 {
     public Transform refPoint;
 
-    public Teleport()
-    {
-
-    }
-
     void OnTriggerEnter(Collider other)
     {
         if (other.tag == "Player")

@@ -24,11 +24,6 @@ public class ThrowingHazardProp : MonoBehaviour
     int patrolIndex;
     bool vehicleCrashed;
 
-    public ThrowingHazardProp()
-    {
-
-    }
-
     void Awake()
     {
         xForm = transform;

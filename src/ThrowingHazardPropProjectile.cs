@@ -13,11 +13,6 @@ public class ThrowingHazardPropProjectile : MonoBehaviour {
     public ObjectPool pool;
     float startTime, disablingTime;
 
-    public ThrowingHazardPropProjectile()
-    {
-
-    }
-
     // Use this for initialization
     void Awake()
     {

@@ -24,11 +24,6 @@ public class TimeScaleController : MonoBehaviour
     float effectDuration = 1.5f;
     float changeDuration = .25f;
 
-    public TimeScaleController()
-    {
-
-    }
-
     void Awake()
     {
         instance = this;

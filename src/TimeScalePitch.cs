@@ -5,11 +5,6 @@ public class TimeScalePitch : MonoBehaviour {
     AudioSource source;
     float startPitch = 1f;
 
-    public TimeScalePitch()
-    {
-
-    }
-
 	void Awake () {
         source = GetComponent<AudioSource>();
         startPitch = source.pitch;

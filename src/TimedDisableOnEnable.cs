@@ -7,11 +7,6 @@ public class TimedDisableOnEnable : MonoBehaviour
     public ObjectPool pool;
     public float delay = 2;
 
-    public TimedDisableOnEnable()
-    {
-
-    }
-
     void OnEnable()
     {
         StartCoroutine(DelayedDisable());

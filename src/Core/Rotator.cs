@@ -11,7 +11,7 @@ public class Rotator : MonoBehaviour
       
     void Start()
     {
-        xForm = this.transform;
+        xForm = transform;
     }
     void Update()
     {

@@ -273,16 +273,16 @@ public class VehicleAbilityManager : MonoBehaviour
         if (BrakesReplayManager.PlayingReplay())
             return;
 
-        if (abilities[2].HasDoublePower() == true)
-            abilities[2].duration = 2;
+        if (abilities[(int)Vehicle.Ability.Armor].HasDoublePower() == true)
+            abilities[(int)Vehicle.Ability.Armor].duration = 2;
         else
-            abilities[2].duration = 1;
+            abilities[(int)Vehicle.Ability.Armor].duration = 1;
 
         var specialAbility = (int)VehicleInfoSet.instance.data[GameData.GetVehicle()].specialAbility;
         if (specialAbility >= 0)
         {
 			//start armor
-            if (specialAbility == 2)
+            if (specialAbility == (int)Vehicle.Ability.Armor)
             {
                 abilities[specialAbility].Activate(3);
                 BrakesReplayManager.instance.AddClaimedPickupToCurrent((int)PickupManager.pickupTypebyVehicleAbility[specialAbility], 3);

@@ -20,8 +20,8 @@ public class WaterRipplePool : MonoBehaviour
 		ripplePool = new GameObject[numRipples];
 		for(int i=0; i<numRipples; ++i)
 		{
-			ripplePool[i] = GameObject.Instantiate(ripplePrefab, Vector3.zero, Quaternion.identity) as GameObject;
-			ripplePool[i].gameObject.transform.parent = parentPool.transform;
+			ripplePool[i] = GameObject.Instantiate(ripplePrefab, Vector3.zero, Quaternion.identity);
+			ripplePool[i].transform.parent = parentPool.transform;
 		}
 	}
 

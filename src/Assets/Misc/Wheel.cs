@@ -63,7 +63,7 @@ public class Wheel : MonoBehaviour
 
 		// Ground FX effect
 		Transform groundTransform = this.transform.Find("GroundFX");
-		GameObject fxObject = (GameObject) Instantiate(ti.wheelGroundFX, groundTransform.position, groundTransform.rotation);
+		GameObject fxObject = Instantiate(ti.wheelGroundFX, groundTransform.position, groundTransform.rotation);
 		fxObject.transform.parent = groundTransform;
 		fxObject.transform.localPosition = Vector3.zero;
 		fxObject.transform.localEulerAngles = Vector3.zero;
@@ -71,7 +71,7 @@ public class Wheel : MonoBehaviour
 
 		// Water FX effect
 		Transform waterTransform = this.transform.Find("WaterFX");
-		GameObject waterObject = (GameObject) Instantiate(ti.wheelWaterFX, waterTransform.position, waterTransform.rotation);
+		GameObject waterObject = Instantiate(ti.wheelWaterFX, waterTransform.position, waterTransform.rotation);
 		waterObject.transform.parent = waterTransform;
 		waterObject.transform.localPosition = Vector3.zero;
 		waterObject.transform.localEulerAngles = Vector3.zero;
@@ -123,8 +123,7 @@ public class Wheel : MonoBehaviour
 	// Work out the normalised suspension value normally manually because the keyframes in the animation are innacurate
 	public float GetNormalisedRangeValue (float minOutputValue, float maxOutputValue, float inputValue, float minRange, float maxRange)
 	{
-		float val = minOutputValue + ((inputValue - minRange) * (maxOutputValue - minOutputValue) / (maxRange - minRange));
-		return val;
+		return minOutputValue + ((inputValue - minRange) * (maxOutputValue - minOutputValue) / (maxRange - minRange));
 	}
 
 	void Update ()

@@ -55,7 +55,7 @@ public class CoinBlinger : MonoBehaviour
 
         canvasRect = GetComponentInParent<Canvas>().GetComponent<RectTransform>();
         CreateCoinPool();
-        this.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
 
     public void CreateCoinPool()

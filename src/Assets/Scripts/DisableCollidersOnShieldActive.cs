@@ -20,9 +20,9 @@ public class DisableCollidersOnShieldActive : MonoBehaviour
 
     void OnDisable()
     {
-        if (this.collidersDisabled)
+        if (collidersDisabled)
         {
-            this.EnableColliders();
+            EnableColliders();
         }
         colliders = null;
     }
@@ -41,7 +41,7 @@ public class DisableCollidersOnShieldActive : MonoBehaviour
         {
             colliders[i].enabled = false;
         }
-        this.collidersDisabled = true;
+        collidersDisabled = true;
     }
 
     /* EnableColliders
@@ -58,6 +58,6 @@ public class DisableCollidersOnShieldActive : MonoBehaviour
         {
             colliders[i].enabled = true;
         }
-        this.collidersDisabled = false;
+        collidersDisabled = false;
     }
 }

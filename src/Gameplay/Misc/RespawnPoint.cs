@@ -28,7 +28,7 @@ public class RespawnPoint : MonoBehaviour {
         }
 	    if (!wasPast) {
 	        float vz = GameManager.instance.playerVehicle.rBody.transform.position.z;
-	        float tz = this.transform.position.z;
+	        float tz = transform.position.z;
 	        bool isPast = vz >= tz;
 	
 	        if (!wasPast && isPast) {

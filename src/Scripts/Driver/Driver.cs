@@ -154,40 +154,40 @@ public class Driver : MonoBehaviour
 
 	private void Awake()
 	{
-		(base.transform.Find ("Pelvis/MiddleSpine/HeadShadow") as Transform).GetComponent<MeshFilter>().mesh = (base.transform.Find ("Pelvis/MiddleSpine/Head") as Transform).GetComponent<MeshFilter>().mesh;
+		transform.Find ("Pelvis/MiddleSpine/HeadShadow").GetComponent<MeshFilter>().mesh = transform.Find ("Pelvis/MiddleSpine/Head").GetComponent<MeshFilter>().mesh;
 		myAnimator = GetComponent<Animator>();
-		Transform driverTransform = base.transform;
+		Transform driverTransform = transform;
 		limbs = GetComponentsInChildren<Rigidbody>();
-		pelvis = (base.transform.Find ("Pelvis") as Transform).GetComponent<Rigidbody>();
-		mainBody = (base.transform.Find ("Pelvis/MiddleSpine") as Transform).GetComponent<Rigidbody>();
+		pelvis = transform.Find ("Pelvis").GetComponent<Rigidbody>();
+		mainBody = transform.Find ("Pelvis/MiddleSpine").GetComponent<Rigidbody>();
 		headPitchAngle = driversHead.transform.localEulerAngles.x;
 		startBodyAngle = mainBody.transform.localEulerAngles;
 		startPos = mainBody.transform.position;
 		dizzyStarsPos = driversHead.transform.Find("DizzyStarsPos");
 		leftHand = driverTransform.Find("Pelvis/MiddleSpine/UpperArmLeft/LowerArmLeft/HandLeft");
 		rightHand = driverTransform.Find("Pelvis/MiddleSpine/UpperArmRight/LowerArmRight/HandRight");
-		leftArmIK = (driverTransform.Find ("Pelvis/MiddleSpine/UpperArmLeft") as Transform).GetComponent<ArmIK>();
-		rightArmIK = (driverTransform.Find ("Pelvis/MiddleSpine/UpperArmRight") as Transform).GetComponent<ArmIK>();
+		leftArmIK = driverTransform.Find ("Pelvis/MiddleSpine/UpperArmLeft").GetComponent<ArmIK>();
+		rightArmIK = driverTransform.Find ("Pelvis/MiddleSpine/UpperArmRight").GetComponent<ArmIK>();
 		myVehicle = driverTransform.GetComponentInParent<Vehicle>();
 		Transform headTransform = driversHead.transform;
-		happyFace = (headTransform.Find (("Face_Happy")) as Transform).gameObject;
+		happyFace = headTransform.Find ("Face_Happy").gameObject;
 		lastFace = happyFace;
-		shockFace = (headTransform.Find (("Face_Shock")) as Transform).gameObject;
-		winceFace = (headTransform.Find (("Face_Wince")) as Transform).gameObject;
-		reliefFace = (headTransform.Find (("Face_Relief")) as Transform).gameObject;
-		upperLegLeft = (driverTransform.Find("Pelvis/UpperLegLeft") as Transform).GetComponent<MeshFilter>();
-		lowerLegLeft = (driverTransform.Find("Pelvis/UpperLegLeft/LowerLegLeft") as Transform).GetComponent<MeshFilter>();
-		footLeft = (driverTransform.Find("Pelvis/UpperLegLeft/LowerLegLeft/FootLeft") as Transform).GetComponent<MeshFilter>();
-		upperLegRight = (driverTransform.Find("Pelvis/UpperLegRight") as Transform).GetComponent<MeshFilter>();
-		lowerLegRight = (driverTransform.Find("Pelvis/UpperLegRight/LowerLegRight") as Transform).GetComponent<MeshFilter>();
-		footRight = (driverTransform.Find("Pelvis/UpperLegRight/LowerLegRight/FootRight") as Transform).GetComponent<MeshFilter>();
+		shockFace = headTransform.Find ("Face_Shock").gameObject;
+		winceFace = headTransform.Find ("Face_Wince").gameObject;
+		reliefFace = headTransform.Find ("Face_Relief").gameObject;
+		upperLegLeft = driverTransform.Find("Pelvis/UpperLegLeft").GetComponent<MeshFilter>();
+		lowerLegLeft = driverTransform.Find("Pelvis/UpperLegLeft/LowerLegLeft").GetComponent<MeshFilter>();
+		footLeft = driverTransform.Find("Pelvis/UpperLegLeft/LowerLegLeft/FootLeft").GetComponent<MeshFilter>();
+		upperLegRight = driverTransform.Find("Pelvis/UpperLegRight").GetComponent<MeshFilter>();
+		lowerLegRight = driverTransform.Find("Pelvis/UpperLegRight/LowerLegRight").GetComponent<MeshFilter>();
+		footRight = driverTransform.Find("Pelvis/UpperLegRight/LowerLegRight/FootRight").GetComponent<MeshFilter>();
 		bBigHead = false;
 		
 		var meshList = new System.Collections.Generic.List<MeshFilter>();
 		dollMeshes = gameObject.GetComponentsInChildren<MeshFilter>();
 		for ( int meshLoop = 0; meshLoop < dollMeshes.Length; meshLoop++)
 		{
-			if ( (dollMeshes[meshLoop].transform.parent as Transform).name != "Head" && dollMeshes[meshLoop].name != "HeadShadow")
+			if ( dollMeshes[meshLoop].transform.parent.name != "Head" && dollMeshes[meshLoop].name != "HeadShadow")
 			{
 				meshList.Add( dollMeshes[meshLoop] );
 			}
@@ -268,7 +268,7 @@ public class Driver : MonoBehaviour
 		shockFace.SetActive( false );
 		winceFace.SetActive( false );
 		ChangeExpression(FaceExpression.Shock);
-		this.pelvis.transform.localPosition = Vector3.zero;
+		pelvis.transform.localPosition = Vector3.zero;
 		if ( myVehicle.isBike )
 		{
 			myAnimator.enabled = true;
@@ -315,7 +315,7 @@ public class Driver : MonoBehaviour
 
 			costume = CostumeInfoSet.instance.GetCostume( costumeID );
 			if ( costume == null )
-				costume = CostumeInfoSet.instance.GetCostume( myInfo.index == 0 ? 0 : 0);  // default
+				costume = CostumeInfoSet.instance.GetCostume( myInfo.index == 0 ? GameData.DEFAULT_COSTUME_PHIL : GameData.DEFAULT_COSTUME_ANITA);  // default
 
 			var vehicleInfo = VehicleInfoSet.instance.data[GameData.GetVehicle()];
 			

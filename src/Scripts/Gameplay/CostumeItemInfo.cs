@@ -82,7 +82,7 @@ public class CostumeItemInfo : ScriptableObject, ISerializationCallbackReceiver 
 
 	public GameObject ApplyCostume(GameObject doll) {
 		var placeholders = doll.GetComponentsInChildren<MeshFilter>();	
-		GameObject costumeModel = (GameObject)Object.Instantiate(LoadPrefab());
+		GameObject costumeModel = Object.Instantiate(LoadPrefab());
 		var costumeMeshes = costumeModel.GetComponentsInChildren<MeshFilter>();
 		var costumeMeshList = new System.Collections.Generic.List<MeshFilter>();
 

@@ -193,17 +193,17 @@ public class GameManager : MonoBehaviour {
 
             // ARMOR EFFECTS
             Transform armorMount = playerVehicle.transform.Find("Body/Mesh/Body");
-            GameObject armorEffects = (GameObject)Instantiate(armorEffectsPrefab, armorMount.position, armorMount.rotation);
+            GameObject armorEffects = Instantiate(armorEffectsPrefab, armorMount.position, armorMount.rotation);
             armorEffects.GetComponent<ArmorEffectsController>().SetScale(armorMount);
 
             // MISSILE LAUNCHER
             Transform launchMount = playerVehicle.transform.Find("Body/Weapons/Launcher_Ref");
-            GameObject launcher = (GameObject)Instantiate(missileLauncherPrefab, launchMount.position, launchMount.rotation);
+            GameObject launcher = Instantiate(missileLauncherPrefab, launchMount.position, launchMount.rotation);
             launcher.transform.parent = launchMount;
 
             // LMG
             Transform lmgMount = playerVehicle.transform.Find("Body/Weapons/LMG_Ref");
-            GameObject lmg = (GameObject)Instantiate(LMGPrefab, lmgMount.transform.position, lmgMount.transform.rotation);
+            GameObject lmg = Instantiate(LMGPrefab, lmgMount.transform.position, lmgMount.transform.rotation);
             var barrelMounts = lmgMount.GetComponentsInChildren<Transform>();
             foreach (Transform barrelMount in barrelMounts)
             {
@@ -310,11 +310,11 @@ public class GameManager : MonoBehaviour {
     }
 
     public void CreatUIVehicle(int carIndex, bool showCrate) {
-        currentUIVehicleRoot = (GameObject)Instantiate(UIVehiclePrefab, transform.position, transform.rotation);
+        currentUIVehicleRoot = Instantiate(UIVehiclePrefab, transform.position, transform.rotation);
         var uiVehicleMount = currentUIVehicleRoot.transform.Find("VehicleRoot");
 
         GameObject vehicleObj = Resources.Load<GameObject>(VehicleInfoSet.instance.data[carIndex].GetPrefabPath());
-        currentUICar = (GameObject)Instantiate(vehicleObj, uiVehicleMount.position, uiVehicleMount.rotation);
+        currentUICar = Instantiate(vehicleObj, uiVehicleMount.position, uiVehicleMount.rotation);
         currentUICar.transform.parent = uiVehicleMount;
 
         var meshes = currentUICar.GetComponentsInChildren<MeshRenderer>();
@@ -361,7 +361,7 @@ public class GameManager : MonoBehaviour {
         Transform camTarget = playerVehicle.transform.Find("Body/CamTarget");
         playerVehicle.camTarget = camTarget;
         Transform cockpitPos = playerVehicle.transform.Find("Body/CockpitCameraPosition");
-        GameObject cameraManagerObj = (GameObject)Instantiate(cameraManagerPrefab, cameraSpawnPos, cameraSpawnRot);
+        GameObject cameraManagerObj = Instantiate(cameraManagerPrefab, cameraSpawnPos, cameraSpawnRot);
 
         CameraManager cameraManager = cameraManagerObj.GetComponent<CameraManager>();
 

@@ -26,7 +26,7 @@ public class LightMachineGuns : MonoBehaviour {
 
 	public void AttachGunToMount( Transform mount) {
 
-		GameObject gunObject = Instantiate( gunPrefab, mount.position, mount.rotation ) as GameObject;
+		GameObject gunObject = Instantiate( gunPrefab, mount.position, mount.rotation );
 	
 		gunObject.transform.parent = mount;
 		gunObject.GetComponent<AE_DisableObject>().theObject = baseObject;

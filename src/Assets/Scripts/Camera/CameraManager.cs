@@ -360,7 +360,7 @@ public class CameraManager : MonoBehaviour
 		}
 		else
 		{
-			cockpit = false;;
+			cockpit = false;
 			myCameraGO.gameObject.SetActive(true);
 			activeCameraTransform = xForm;
 			activeCamera = drivingCamera;

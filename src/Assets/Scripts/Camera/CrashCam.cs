@@ -126,14 +126,14 @@ public class CrashCam : MonoBehaviour
 		{
 			lookAtRate = restedLookAtRate;
 		}
-		this.targetVector = Vector3.Lerp(this.targetVector, this.target.position + targetOffset, Time.deltaTime * lookAtRate);
-		this.xForm.rotation = Quaternion.LookRotation(this.targetVector - this.xForm.position);
+		targetVector = Vector3.Lerp(targetVector, target.position + targetOffset, Time.deltaTime * lookAtRate);
+		xForm.rotation = Quaternion.LookRotation(targetVector - xForm.position);
 	}
 
 	private void UpdateTrackPos()
 	{
 		float yAdd = BrakesReplayManager.PlayingReplay() ? ghostYOffset : yOffset;
-		Vector3 newPos = new Vector3(this.target.position.x, this.target.position.y + yAdd, this.target.position.z - minTrackDistance);
+		Vector3 newPos = new Vector3(target.position.x, target.position.y + yAdd, target.position.z - minTrackDistance);
 
 		float trackRate = this.trackRate;
 		if (BrakesReplayManager.PlayingReplay())
@@ -144,7 +144,7 @@ public class CrashCam : MonoBehaviour
 		{
 			trackRate = restedTrackRate;
 		}
-		xForm.position = Vector3.Lerp(this.xForm.position, newPos, trackRate * Time.deltaTime);
+		xForm.position = Vector3.Lerp(xForm.position, newPos, trackRate * Time.deltaTime);
 
 		RaycastHit hit;
 		if (Physics.Raycast(xForm.position, Vector3.down, out hit, 250.0f, groundMask))

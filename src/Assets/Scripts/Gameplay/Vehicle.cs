@@ -277,7 +277,7 @@ public class Vehicle : MonoBehaviour
         {
             Transform driverPosition = transform.Find("Body/DriverPosition");
             DriverInfo driverInfo = DriverInfoSet.instance.data[driverIndex];
-            GameObject driverObject = (GameObject)Instantiate(driverInfo.prefab, driverPosition.position, driverPosition.rotation);
+            GameObject driverObject = Instantiate(driverInfo.prefab, driverPosition.position, driverPosition.rotation);
             myDriver = driverObject.GetComponent<Driver>();
             myDriver.myVehicle = this;
             myDriver.transform.parent = driverPosition;
@@ -1052,8 +1052,7 @@ public class Vehicle : MonoBehaviour
     #region Helpers
     public float GetNormalisedRangeValue(float minOutputValue, float maxOutputValue, float inputValue, float minRange, float maxRange)
     {
-        float value = minOutputValue + (inputValue - minRange) * (maxOutputValue - minOutputValue) / (maxRange - minRange);
-        return value;
+        return minOutputValue + (inputValue - minRange) * (maxOutputValue - minOutputValue) / (maxRange - minRange);
     }
     #endregion
 

@@ -61,7 +61,7 @@ public class Pickup : MonoBehaviour
 		{
 			carRB = GameManager.instance.playerVehicle.rBody;
 		}
-		else if(carRB.position.z - xForm.position.z > 25)
+		else if(carRB.position.z - xForm.position.z > PickupPool.pickupDespawnDistance)
 		{
 			ReturnToPool();
 		}
@@ -69,6 +69,6 @@ public class Pickup : MonoBehaviour
 
 	private void ReturnToPool()
 	{
-		PickupPool.instance.ReleasePickup(this.gameObject);
+		PickupPool.instance.ReleasePickup(gameObject);
 	}
 }

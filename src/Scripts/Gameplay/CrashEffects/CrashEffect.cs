@@ -14,9 +14,9 @@ public class CrashEffect : MonoBehaviour {
 	
 	public static void LoadInstances () {
 		int effectCount = System.Enum.GetNames(typeof(CrashEffect.Effect)).Length;
-		crashEffectInstances = new GameObject[effectCount]; ;
+		crashEffectInstances = new GameObject[effectCount];
 		for (int i = 1; i < effectCount; i ++) {
-			crashEffectInstances[i] = (GameObject)Instantiate(Resources.Load<GameObject>("Common/Costumes/CostumeEffects/"+((Effect)i).ToString()));
+			crashEffectInstances[i] = Instantiate(Resources.Load<GameObject>("Common/Costumes/CostumeEffects/"+((Effect)i).ToString()));
 			crashEffectInstances[i].SetActive(false);
 		}
 	}

@@ -20,7 +20,7 @@ public class CoinPickup : Pickup {
 
         if(!isGhost){
             GameData.AddCollectedCoin();
-            Vector3 coinUIPosition = CoinBlinger.instance.canvasRect.WorldToCanvasPosition(CameraManager.instance.activeCamera, this.transform.position);
+            Vector3 coinUIPosition = CoinBlinger.instance.canvasRect.WorldToCanvasPosition(CameraManager.instance.activeCamera, transform.position);
             CoinBlinger.instance.SpawnBling(coinUIPosition, GameData.GetCoinValue());
             if(onCoinCollected != null) {
                 onCoinCollected();
