@@ -833,8 +833,8 @@ public class GameData
 
     void BufferRead(BinaryReader bin, byte[] buffer, int count)
     {
-        int num = bin.Read(buffer, 0, count);
-        if(num < count)
+        int read = bin.Read(buffer, 0, count);
+        if(read < count)
         {
             throw new IOException();
         }

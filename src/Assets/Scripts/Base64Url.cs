@@ -7,11 +7,11 @@ public static class Base64Url {
 	{
 		string base64String = Convert.ToBase64String(data);
 		string base64urlString = base64String.Replace('+', '-').Replace('/', '_');
-		int z = base64urlString.Length;
-		while (z > 0 && base64urlString[z - 1] == '=') z--;
+		int end = base64urlString.Length;
+		while (end > 0 && base64urlString[end - 1] == '=') end--;
 		
 		// base64string = base64string - padding
-		base64urlString = base64urlString.Substring(0, z);
+		base64urlString = base64urlString.Substring(0, end);
 		return base64urlString;
 	}
 	

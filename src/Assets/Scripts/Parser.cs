@@ -429,11 +429,11 @@ public class Parser {
         case "JsonStringify":
             tp++;
             Expect("(");
-            AstNode node1 = ParseExpression(Precedence.None);
-            if (node1.resultType != ValueType.Var) {
-                node1 = AstNode.Unary(ValueType.Var, Op.AST_AS, node1);
+            AstNode argument = ParseExpression(Precedence.None);
+            if (argument.resultType != ValueType.Var) {
+                argument = AstNode.Unary(ValueType.Var, Op.AST_AS, argument);
             }
-            node = AstNode.Unary(ValueType.String, Op.V_TO_JSON, node1);
+            node = AstNode.Unary(ValueType.String, Op.V_TO_JSON, argument);
             node.lhs.ExpectResult(ValueType.Var);
             Expect(")");
             return true;

@@ -275,14 +275,14 @@ public class DraranorMessages
 				buttonActions = new System.Action[btns.Count];
 				for (int i = 0; i < btns.Count; i++)
 				{
-					var browse = btns[i] as Dictionary<string, object>;
-					if (browse == null)
+					var button = btns[i] as Dictionary<string, object>;
+					if (button == null)
 						continue;
 
-					if (browse.TryGetValue("label", out obj))
+					if (button.TryGetValue("label", out obj))
 						buttonLabels[i] = obj as string;
 
-					if (browse.TryGetValue("action", out obj) && obj.GetType() == typeof(Dictionary<string, object>))
+					if (button.TryGetValue("action", out obj) && obj.GetType() == typeof(Dictionary<string, object>))
 						buttonActions[i] = new Action(obj as Dictionary<string, object>).Invoke;
 				}
 			}

@@ -665,7 +665,7 @@ public static partial class GameServices
         }
 
         // find the player's current rank index
-        int v = -1;
+        int currentRank = -1;
         // calculate final rank index due to having earned enough to
         // progress multiple exclusive ranks while inactive
         int finalIndex = -1;
@@ -674,11 +674,11 @@ public static partial class GameServices
             var rank = config_.ranks_[i];
             if (rank.id_ == user_.rankId_)
             {
-                v = i;
+                currentRank = i;
             }
 
             UserStat userStat;
-            if (i > v && user_.stats_.TryGetValue(rank.stat_, out userStat) &&
+            if (i > currentRank && user_.stats_.TryGetValue(rank.stat_, out userStat) &&
                     userStat.value_ >= rank.value_)
             {
                 finalIndex = i;
@@ -686,7 +686,7 @@ public static partial class GameServices
         }
 
         // check we made progress anywhere
-        if (finalIndex > v)
+        if (finalIndex > currentRank)
         {
             var rank = config_.ranks_[finalIndex];
             user_.rankId_ = rank.id_;

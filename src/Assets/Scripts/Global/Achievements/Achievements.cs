@@ -11,9 +11,9 @@ public static class Achievements {
 	}
 
 	public static void Clear() {
-		int num = GameCenter_GPGSConfig.instance.achievements.Count;
-		progress = new float[num];
-		dirty = new bool[num];	
+		int count = GameCenter_GPGSConfig.instance.achievements.Count;
+		progress = new float[count];
+		dirty = new bool[count];	
 	}
 
 	public static void SetProgress(int id, float progress) {
@@ -55,8 +55,8 @@ public static class Achievements {
 	}
 
 	public static void ReportAll() {
-		var achievmentConfigs = GameCenter_GPGSConfig.instance.achievements.Values;
-		foreach (var c  in achievmentConfigs) {
+		var achievementConfigs = GameCenter_GPGSConfig.instance.achievements.Values;
+		foreach (var c  in achievementConfigs) {
 			if(dirty[c.id] == false)
 				continue;
 
@@ -66,8 +66,8 @@ public static class Achievements {
 	}
 	
 	public static GameCenter_GPGSConfig.Achievement GetAchievementFromGPGSID(string idStr) {
-		var achievmentConfigs = GameCenter_GPGSConfig.instance.achievements.Values;
-		foreach (var c  in achievmentConfigs) {
+		var achievementConfigs = GameCenter_GPGSConfig.instance.achievements.Values;
+		foreach (var c  in achievementConfigs) {
 			if(c.gpgsID == idStr) {
 				return c;
 			}
@@ -76,8 +76,8 @@ public static class Achievements {
 	}
 
 	public static GameCenter_GPGSConfig.Achievement GetAchievementFromGCID(string idStr) {
-		var achievmentConfigs = GameCenter_GPGSConfig.instance.achievements.Values;
-		foreach (var c  in achievmentConfigs) {
+		var achievementConfigs = GameCenter_GPGSConfig.instance.achievements.Values;
+		foreach (var c  in achievementConfigs) {
 			if(c.gamecenterID == idStr) {
 				return c;
 			}
