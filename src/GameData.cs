@@ -732,8 +732,7 @@ public class GameData
     public static bool Save()
     {
         string path = GetSaveGamePath() + "/savegame";
-        bool success = Persist.SaveDataWithBackup(path + ".dat", path + ".tmp", path + ".old", current.SaveData, true);
-        return success;
+        return Persist.SaveDataWithBackup(path + ".dat", path + ".tmp", path + ".old", current.SaveData, true);
     }
 
     public static bool Load()

@@ -543,7 +543,7 @@ public class Parser {
         fn.name = functionName;
         fn.resultType = resultType;
         fn.arguments = argTypes.ToArray();
-        fn.localCounts = new int[7];
+        fn.localCounts = new int[(int) ValueType.Count - 1];
         foreach (ValueType type in argTypes) {
             fn.localCounts[(int) type - 1]++;
         }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace TorsaLia {
 public class Compiler {
 	// opcodes from this value on are not compiled
-	private const byte FirstUnsupportedOp = 101;
+	private const byte FirstUnsupportedOp = (byte) Op.AST_SYMBOL;
 
 	// for compile-time constant data
 	public List<int> iConst;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace TorsaLia {
 public class Scope {
 	public Dictionary<string, Symbol> symbols = new Dictionary<string, Symbol>();
-	public int[] localCounts = new int[7];
+	public int[] localCounts = new int[(int) ValueType.Count - 1];
 	public List<Function> functions = new List<Function>();
 	public List<Scope> functionScopes = new List<Scope>();
 	public List<AstNode> functionAsts = new List<AstNode>();

@@ -11,15 +11,11 @@ public class DraranorLocale
 
 	public static string GetCountryCode()
 	{
-		string country = string.Empty;
-
-		country = android.app.Activity.current.jo
+		return android.app.Activity.current.jo
 			.Call<UnityEngine.AndroidJavaObject>("getResources")
 			.Call<UnityEngine.AndroidJavaObject>("getConfiguration")
 			.Get<UnityEngine.AndroidJavaObject>("locale")
 			.Call<string>("getCountry");
-
-		return country;
 	}
 
 	public static string GetContinentCode(string country = null)
@@ -203,10 +199,10 @@ public class DraranorMessages
 				icon.Parse(obj);
 
 			if (dict.TryGetValue("onTap", out obj) && obj.GetType() == typeof(Dictionary<string, object>))
-				onTap = new System.Action(new Action(obj as Dictionary<string, object>).Invoke);
+				onTap = new Action(obj as Dictionary<string, object>).Invoke;
 
 			if (dict.TryGetValue("onDismiss", out obj) && obj.GetType() == typeof(Dictionary<string, object>))
-				onDismiss = new System.Action(new Action(obj as Dictionary<string, object>).Invoke);
+				onDismiss = new Action(obj as Dictionary<string, object>).Invoke;
 
 			autoCancel = dict.ContainsKey("autoCancel");
 			persist = dict.ContainsKey("persist");

@@ -345,7 +345,7 @@ public static partial class GameServices
                     // compute progress towards the required rank
                     long sinceLastRank = userStat.value_ - current.value_;
                     long valueToNext = next.value_ - current.value_;
-                    float progress = (float)sinceLastRank / (float)valueToNext;
+                    float progress = (float)sinceLastRank / valueToNext;
 
                     onCreateStub(currentRank, loc(current.title_), loc(current.desc_), progress, sinceLastRank, valueToNext);
                 }
@@ -435,11 +435,9 @@ public static partial class GameServices
                 {
                     var ach = achSet.achievements_[j];
 
-                    var rewards = new System.String[ach.rewards_.Count];
-                    rewards = Array.ConvertAll(ach.rewards_.ToArray(), a => a.rewardId_);
+                    var rewards = Array.ConvertAll(ach.rewards_.ToArray(), a => a.rewardId_);
 
-                    var qtys = new int[ach.rewards_.Count];
-                    qtys = Array.ConvertAll(ach.rewards_.ToArray(), a => (int)a.qty_);
+                    var qtys = Array.ConvertAll(ach.rewards_.ToArray(), a => (int)a.qty_);
 
                     if (userAchSet != null && userAchSet.achs_.ContainsKey(ach.id_))
                     {
@@ -470,7 +468,7 @@ public static partial class GameServices
                                         break;
                                     case Comparison.Greater:
                                     case Comparison.GreaterEqual:
-                                        ratios.Add((float)userStat.value_ / (float)check.value_);
+                                        ratios.Add((float)userStat.value_ / check.value_);
                                         break;
                                     case Comparison.Less:
                                     case Comparison.LessEqual:
@@ -496,7 +494,7 @@ public static partial class GameServices
                             {
                                 ratio += ratios[k];
                             }
-                            ratio /= (float)ratios.Count;
+                            ratio /= ratios.Count;
                         }
                         onCreateStub(loc(ach.title_), loc(ach.desc_), ratio, rewards, qtys, ach.image_);
                     }

@@ -712,7 +712,6 @@ public static partial class GameServices
         public Localisation(IDictionary<string, object> dict)
         {
             langs_ = new Dictionary<string, Language>();
-            langs_ = new Dictionary<string, Language>();
             foreach (var kv in dict)
             {
                 langs_[kv.Key] = new Language((IDictionary<string, object>)kv.Value);

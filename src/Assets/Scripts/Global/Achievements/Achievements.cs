@@ -41,7 +41,7 @@ public static class Achievements {
 	}
 
 	public static void SetProgress(string id, int progress, int target) {
-		SetProgress (id, Mathf.Clamp01 ((float)progress / (float)target));
+		SetProgress (id, Mathf.Clamp01 ((float)progress / target));
 	}
 
 	public static float GetProgress(string id) {
