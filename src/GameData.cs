@@ -732,8 +732,7 @@ public class GameData
     public static bool Save()
     {
         string path = GetSaveGamePath() + "/savegame";
-        bool success = Persist.SaveDataWithBackup(path + ".dat", path + ".tmp", path + ".old", current.SaveData, true);
-        return success;
+        return Persist.SaveDataWithBackup(path + ".dat", path + ".tmp", path + ".old", current.SaveData, true);
     }
 
     public static bool Load()
@@ -833,8 +832,8 @@ public class GameData
 
     void BufferRead(BinaryReader bin, byte[] buffer, int count)
     {
-        int num = bin.Read(buffer, 0, count);
-        if(num < count)
+        int read = bin.Read(buffer, 0, count);
+        if(read < count)
         {
             throw new IOException();
         }

@@ -11,15 +11,11 @@ public class DraranorLocale
 
 	public static string GetCountryCode()
 	{
-		string country = string.Empty;
-
-		country = android.app.Activity.current.jo
+		return android.app.Activity.current.jo
 			.Call<UnityEngine.AndroidJavaObject>("getResources")
 			.Call<UnityEngine.AndroidJavaObject>("getConfiguration")
 			.Get<UnityEngine.AndroidJavaObject>("locale")
 			.Call<string>("getCountry");
-
-		return country;
 	}
 
 	public static string GetContinentCode(string country = null)
@@ -203,10 +199,10 @@ public class DraranorMessages
 				icon.Parse(obj);
 
 			if (dict.TryGetValue("onTap", out obj) && obj.GetType() == typeof(Dictionary<string, object>))
-				onTap = new System.Action(new Action(obj as Dictionary<string, object>).Invoke);
+				onTap = new Action(obj as Dictionary<string, object>).Invoke;
 
 			if (dict.TryGetValue("onDismiss", out obj) && obj.GetType() == typeof(Dictionary<string, object>))
-				onDismiss = new System.Action(new Action(obj as Dictionary<string, object>).Invoke);
+				onDismiss = new Action(obj as Dictionary<string, object>).Invoke;
 
 			autoCancel = dict.ContainsKey("autoCancel");
 			persist = dict.ContainsKey("persist");
@@ -275,14 +271,14 @@ public class DraranorMessages
 				buttonActions = new System.Action[btns.Count];
 				for (int i = 0; i < btns.Count; i++)
 				{
-					var browse = btns[i] as Dictionary<string, object>;
-					if (browse == null)
+					var button = btns[i] as Dictionary<string, object>;
+					if (button == null)
 						continue;
 
-					if (browse.TryGetValue("label", out obj))
+					if (button.TryGetValue("label", out obj))
 						buttonLabels[i] = obj as string;
 
-					if (browse.TryGetValue("action", out obj) && obj.GetType() == typeof(Dictionary<string, object>))
+					if (button.TryGetValue("action", out obj) && obj.GetType() == typeof(Dictionary<string, object>))
 						buttonActions[i] = new Action(obj as Dictionary<string, object>).Invoke;
 				}
 			}
