@@ -89,8 +89,8 @@ public class VehicleTrafficPathController : MonoBehaviour
             currentNode = pathNodes[currentNodeIndex];
         }
 
-        Vector3 l = currentNode.xForm.position - xForm.position;
-        float angle = Vector3.Angle(l, xForm.forward);
+        Vector3 toNode = currentNode.xForm.position - xForm.position;
+        float angle = Vector3.Angle(toNode, xForm.forward);
         if (xForm.InverseTransformPoint(currentNode.xForm.position).x < 0) {
             angle *= -1;
         }

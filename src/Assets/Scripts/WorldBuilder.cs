@@ -199,9 +199,9 @@ public class WorldBuilder : MonoBehaviour
     prefabs[0] = Resources.LoadAll<GameObject>("Common/Props");
     prefabs[1] = Resources.LoadAll<GameObject>(Global.ResourceRoot + "/Props");
 
-    GameObject gameObject = new GameObject();
-    gameObject.name = "Prop_Pool";
-    propsPool = gameObject.AddComponent<ObjectPool>();
+    GameObject propPoolObject = new GameObject();
+    propPoolObject.name = "Prop_Pool";
+    propsPool = propPoolObject.AddComponent<ObjectPool>();
     propsPool.Init(prefabs, true);
 
     if (sectionsPool != null && sectionsPoolTheme != ThemeInfo.currentIndex) {
@@ -218,12 +218,12 @@ public class WorldBuilder : MonoBehaviour
     }
 
     if (sectionsPool == null) {
-      GameObject[] prefabs2 = Resources.LoadAll<GameObject>(Global.ResourceRoot + "/Sections");
-      GameObject gameObject2 = new GameObject();
-      DontDestroyOnLoad(gameObject2);
-      gameObject2.name = "Section_Pool";
-      sectionsPool = gameObject2.AddComponent<ObjectPool>();
-      sectionsPool.Init(prefabs2, true);
+      GameObject[] sectionPrefabs = Resources.LoadAll<GameObject>(Global.ResourceRoot + "/Sections");
+      GameObject sectionPoolObject = new GameObject();
+      DontDestroyOnLoad(sectionPoolObject);
+      sectionPoolObject.name = "Section_Pool";
+      sectionsPool = sectionPoolObject.AddComponent<ObjectPool>();
+      sectionsPool.Init(sectionPrefabs, true);
       sectionsPoolTheme = ThemeInfo.currentIndex;
     }
 

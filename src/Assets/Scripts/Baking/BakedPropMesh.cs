@@ -108,16 +108,16 @@ public class BakedPropMesh : MonoBehaviour
 			{
 				continue;
 			}
-			for (int k = 0; k < this.bakeConfig.bakeGroups.Length; k++)
+			for (int groupIndex = 0; groupIndex < this.bakeConfig.bakeGroups.Length; groupIndex++)
 			{
-				if (combineGroups[k].Count <= 0)
+				if (combineGroups[groupIndex].Count <= 0)
 				{
 					continue;
 				}
 				Mesh mesh = null;
-				VertexBakeConfig.BakeGroup bakeGroup = this.bakeConfig.bakeGroups[k];
+				VertexBakeConfig.BakeGroup bakeGroup = this.bakeConfig.bakeGroups[groupIndex];
 				VertexChannels outputChannels = bakeGroup.GetOutputChannels();
-				mesh = VertexFilter.BakeMesh(combineGroups[k].ToArray(), bakeGroup.sources, outputChannels, flags, null, mesh);
+				mesh = VertexFilter.BakeMesh(combineGroups[groupIndex].ToArray(), bakeGroup.sources, outputChannels, flags, null, mesh);
 				if (mesh == null)
 				{
 					continue;
@@ -127,7 +127,7 @@ public class BakedPropMesh : MonoBehaviour
 				{
 					meshes = new Mesh[lodRenderers.Length * this.bakeConfig.bakeGroups.Length];
 				}
-				int meshIndex = levelOfDetailIndex * this.bakeConfig.bakeGroups.Length + k;
+				int meshIndex = levelOfDetailIndex * this.bakeConfig.bakeGroups.Length + groupIndex;
 				meshes[meshIndex] = mesh;
 			}
 		}
@@ -136,18 +136,18 @@ public class BakedPropMesh : MonoBehaviour
 			this.bakeConfig.AddMeshes(ThemeInfo.current.name, name, meshes);
 		}
 		Renderer[][] bakedRenderers = new Renderer[lodRenderers.Length][];
-		for (int l = 0; l < lodRenderers.Length; l++)
+		for (int levelOfDetailIndex = 0; levelOfDetailIndex < lodRenderers.Length; levelOfDetailIndex++)
 		{
-			bakedRenderers[l] = new Renderer[this.bakeConfig.bakeGroups.Length];
-			for (int m = 0; m < this.bakeConfig.bakeGroups.Length; m++)
+			bakedRenderers[levelOfDetailIndex] = new Renderer[this.bakeConfig.bakeGroups.Length];
+			for (int groupIndex = 0; groupIndex < this.bakeConfig.bakeGroups.Length; groupIndex++)
 			{
-				int bakedIndex = l * this.bakeConfig.bakeGroups.Length + m;
+				int bakedIndex = levelOfDetailIndex * this.bakeConfig.bakeGroups.Length + groupIndex;
 				if (!(meshes[bakedIndex] == null))
 				{
-					Material material = this.bakeConfig.bakeGroups[m].target.material;
-					string rendererName = material.name + "_LOD" + l;
+					Material material = this.bakeConfig.bakeGroups[groupIndex].target.material;
+					string rendererName = material.name + "_LOD" + levelOfDetailIndex;
 					MeshRenderer bakedRenderer = SetupBakedMeshRenderer(meshes[bakedIndex], material, rendererName);
-					bakedRenderers[l][m] = bakedRenderer;
+					bakedRenderers[levelOfDetailIndex][groupIndex] = bakedRenderer;
 				}
 			}
 		}
@@ -155,9 +155,9 @@ public class BakedPropMesh : MonoBehaviour
 		{
 			return;
 		}
-		for (int n = 0; n < lods.Length; n++)
+		for (int levelOfDetailIndex = 0; levelOfDetailIndex < lods.Length; levelOfDetailIndex++)
 		{
-			lods[n].renderers = bakedRenderers[n];
+			lods[levelOfDetailIndex].renderers = bakedRenderers[levelOfDetailIndex];
 		}
 		lodGroup.SetLODs(lods);
 	}

@@ -249,9 +249,9 @@ public class VertexFilter
 				Vector2[] us = instance.mesh.uv;
 				if (sources[instance.subMeshIndex].offsetUVs)
 				{
-					var mat2 = sources[instance.subMeshIndex].material;
-					Vector2 offset = mat2.mainTextureOffset;
-					Vector2 scale  = mat2.mainTextureScale;
+					var material = sources[instance.subMeshIndex].material;
+					Vector2 offset = material.mainTextureOffset;
+					Vector2 scale  = material.mainTextureScale;
 					for(int i=0; i < us.Length; ++i)
 					{
 						us[i].Scale(scale);
