@@ -6,11 +6,6 @@ public class ThemeEnableObject : ThemeSelectObject {
 
     public GameObject target;
 
-    public ThemeEnableObject()
-    {
-
-    }
-
 	void Awake ()
     {
         if (target == null)

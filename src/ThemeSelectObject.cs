@@ -5,27 +5,15 @@ public class ThemeSelectObject : MonoBehaviour
     [System.Serializable]
     public class ThemeSelectGameObjectArray : ThemeObjectSelector<GameObject[]>
     {
-        public ThemeSelectGameObjectArray()
-        {
-
-        }
     }
     [System.Serializable]
     public class ThemeSelectBool : ThemeObjectSelector<bool>
     {
-        public ThemeSelectBool()
-        {
-
-        }
     }
 
     [System.Serializable]
     public class ThemeSelectString : ThemeObjectSelector<string>
     {
-        public ThemeSelectString()
-        {
-
-        }
     }
 
     public class ThemeObjectSelector<T>

@@ -9,11 +9,6 @@ public class ThemeSpawnObject : ThemeSelectObject {
     private bool spawned = false;
     public Transform spawnParent;
 
-    public ThemeSpawnObject()
-    {
-
-    }
-
     void OnEnable()
     {
         if (spawnOnEnable) Spawn();

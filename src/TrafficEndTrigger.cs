@@ -5,11 +5,6 @@ public class TrafficEndTrigger : MonoBehaviour {
     [System.NonSerialized]
     public TrafficSpawner mySpawner;
 
-    public TrafficEndTrigger()
-    {
-
-    }
-
     void OnTriggerEnter(Collider other)
     {
         mySpawner.EndTriggerReached(other.gameObject);

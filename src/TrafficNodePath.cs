@@ -5,11 +5,6 @@ public class TrafficNodePath : MonoBehaviour
     [System.NonSerialized]
     public PathNode[] path;
 
-    public TrafficNodePath()
-    {
-
-    }
-
     void Awake()
     {
         path = GetComponentsInChildren<PathNode>();

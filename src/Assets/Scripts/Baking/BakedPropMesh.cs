@@ -54,7 +54,7 @@ public class BakedPropMesh : MonoBehaviour
 		if (lodGroup != null)
 		{
 			lods = lodGroup.GetLODs();
-			lodRenderers = Array.ConvertAll<LOD, Renderer[]>(lods, (LOD lod) => lod.renderers);
+			lodRenderers = Array.ConvertAll(lods, lod => lod.renderers);
 		}
 		else
 		{
@@ -80,7 +80,7 @@ public class BakedPropMesh : MonoBehaviour
 			}
 			foreach (Renderer renderer in renderers)
 			{
-				if (!(renderer != null))
+				if (renderer == null)
 				{
 					continue;
 				}
@@ -114,10 +114,9 @@ public class BakedPropMesh : MonoBehaviour
 				{
 					continue;
 				}
-				Mesh mesh = null;
 				VertexBakeConfig.BakeGroup bakeGroup = this.bakeConfig.bakeGroups[groupIndex];
 				VertexChannels outputChannels = bakeGroup.GetOutputChannels();
-				mesh = VertexFilter.BakeMesh(combineGroups[groupIndex].ToArray(), bakeGroup.sources, outputChannels, flags, null, mesh);
+				Mesh mesh = VertexFilter.BakeMesh(combineGroups[groupIndex].ToArray(), bakeGroup.sources, outputChannels, flags, null, null);
 				if (mesh == null)
 				{
 					continue;
@@ -142,7 +141,7 @@ public class BakedPropMesh : MonoBehaviour
 			for (int groupIndex = 0; groupIndex < this.bakeConfig.bakeGroups.Length; groupIndex++)
 			{
 				int bakedIndex = levelOfDetailIndex * this.bakeConfig.bakeGroups.Length + groupIndex;
-				if (!(meshes[bakedIndex] == null))
+				if (meshes[bakedIndex] != null)
 				{
 					Material material = this.bakeConfig.bakeGroups[groupIndex].target.material;
 					string rendererName = material.name + "_LOD" + levelOfDetailIndex;
@@ -151,7 +150,7 @@ public class BakedPropMesh : MonoBehaviour
 				}
 			}
 		}
-		if (!(lodGroup != null))
+		if (lodGroup == null)
 		{
 			return;
 		}

@@ -23,12 +23,12 @@ public class VertexFilteredMeshInfo
 
 	public void Clear()
 	{
-		this.name = null;
-		this.indicies = null;
-		this.positions = null;
-		this.colors = null;
-		this.normals = null;
-		this.uvs = null;
+		name = null;
+		indicies = null;
+		positions = null;
+		colors = null;
+		normals = null;
+		uvs = null;
 	}
 
 	public Mesh ToMesh()
@@ -101,8 +101,8 @@ public class VertexFilteredMeshInfo
 
 		var channels = GetChannels();
 
-		bin.Write((int)indicies.Length);
-		bin.Write((int)positions.Length);
+		bin.Write(indicies.Length);
+		bin.Write(positions.Length);
 		bin.Write((ushort)channels);
 
 		foreach(var i in indicies)
@@ -152,7 +152,7 @@ public class VertexFilteredMeshInfo
 
 		indicies = new int[indexCount];
 		for(int i=0; i < indexCount; ++i)
-			indicies[i] = (int)bin.ReadUInt16();
+			indicies[i] = bin.ReadUInt16();
 
 		positions = ReadVector3Array(bin, vertexCount);
 
