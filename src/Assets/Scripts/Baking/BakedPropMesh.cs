@@ -54,7 +54,7 @@ public class BakedPropMesh : MonoBehaviour
 		if (lodGroup != null)
 		{
 			lods = lodGroup.GetLODs();
-			lodRenderers = Array.ConvertAll<LOD, Renderer[]>(lods, (LOD lod) => lod.renderers);
+			lodRenderers = Array.ConvertAll(lods, lod => lod.renderers);
 		}
 		else
 		{
@@ -80,7 +80,7 @@ public class BakedPropMesh : MonoBehaviour
 			}
 			foreach (Renderer renderer in renderers)
 			{
-				if (!(renderer != null))
+				if (renderer == null)
 				{
 					continue;
 				}
@@ -108,16 +108,15 @@ public class BakedPropMesh : MonoBehaviour
 			{
 				continue;
 			}
-			for (int k = 0; k < this.bakeConfig.bakeGroups.Length; k++)
+			for (int groupIndex = 0; groupIndex < this.bakeConfig.bakeGroups.Length; groupIndex++)
 			{
-				if (combineGroups[k].Count <= 0)
+				if (combineGroups[groupIndex].Count <= 0)
 				{
 					continue;
 				}
-				Mesh mesh = null;
-				VertexBakeConfig.BakeGroup bakeGroup = this.bakeConfig.bakeGroups[k];
+				VertexBakeConfig.BakeGroup bakeGroup = this.bakeConfig.bakeGroups[groupIndex];
 				VertexChannels outputChannels = bakeGroup.GetOutputChannels();
-				mesh = VertexFilter.BakeMesh(combineGroups[k].ToArray(), bakeGroup.sources, outputChannels, flags, null, mesh);
+				Mesh mesh = VertexFilter.BakeMesh(combineGroups[groupIndex].ToArray(), bakeGroup.sources, outputChannels, flags, null, null);
 				if (mesh == null)
 				{
 					continue;
@@ -127,7 +126,7 @@ public class BakedPropMesh : MonoBehaviour
 				{
 					meshes = new Mesh[lodRenderers.Length * this.bakeConfig.bakeGroups.Length];
 				}
-				int meshIndex = levelOfDetailIndex * this.bakeConfig.bakeGroups.Length + k;
+				int meshIndex = levelOfDetailIndex * this.bakeConfig.bakeGroups.Length + groupIndex;
 				meshes[meshIndex] = mesh;
 			}
 		}
@@ -136,28 +135,28 @@ public class BakedPropMesh : MonoBehaviour
 			this.bakeConfig.AddMeshes(ThemeInfo.current.name, name, meshes);
 		}
 		Renderer[][] bakedRenderers = new Renderer[lodRenderers.Length][];
-		for (int l = 0; l < lodRenderers.Length; l++)
+		for (int levelOfDetailIndex = 0; levelOfDetailIndex < lodRenderers.Length; levelOfDetailIndex++)
 		{
-			bakedRenderers[l] = new Renderer[this.bakeConfig.bakeGroups.Length];
-			for (int m = 0; m < this.bakeConfig.bakeGroups.Length; m++)
+			bakedRenderers[levelOfDetailIndex] = new Renderer[this.bakeConfig.bakeGroups.Length];
+			for (int groupIndex = 0; groupIndex < this.bakeConfig.bakeGroups.Length; groupIndex++)
 			{
-				int bakedIndex = l * this.bakeConfig.bakeGroups.Length + m;
-				if (!(meshes[bakedIndex] == null))
+				int bakedIndex = levelOfDetailIndex * this.bakeConfig.bakeGroups.Length + groupIndex;
+				if (meshes[bakedIndex] != null)
 				{
-					Material material = this.bakeConfig.bakeGroups[m].target.material;
-					string rendererName = material.name + "_LOD" + l;
+					Material material = this.bakeConfig.bakeGroups[groupIndex].target.material;
+					string rendererName = material.name + "_LOD" + levelOfDetailIndex;
 					MeshRenderer bakedRenderer = SetupBakedMeshRenderer(meshes[bakedIndex], material, rendererName);
-					bakedRenderers[l][m] = bakedRenderer;
+					bakedRenderers[levelOfDetailIndex][groupIndex] = bakedRenderer;
 				}
 			}
 		}
-		if (!(lodGroup != null))
+		if (lodGroup == null)
 		{
 			return;
 		}
-		for (int n = 0; n < lods.Length; n++)
+		for (int levelOfDetailIndex = 0; levelOfDetailIndex < lods.Length; levelOfDetailIndex++)
 		{
-			lods[n].renderers = bakedRenderers[n];
+			lods[levelOfDetailIndex].renderers = bakedRenderers[levelOfDetailIndex];
 		}
 		lodGroup.SetLODs(lods);
 	}
