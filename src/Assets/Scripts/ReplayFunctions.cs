@@ -286,14 +286,14 @@ public partial class ReplayFunctions {
         f2c[1] |= (uint)(angVel[0] * 4095) << 12;
         f2c[2] = (uint)(angVel[1] * 4095) << 0;
         f2c[2] |= (uint)(angVel[2] * 4095) << 12;
-        byte[] _b = new byte[9];
+        byte[] bytes = new byte[9];
         for (int i = 0; i < 3; ++i) {
             for (int j = 0; j < 3; ++j) {
-                _b[3 * i + j] = (byte)((f2c[i] >> (j * 8)) & 255);
+                bytes[3 * i + j] = (byte)((f2c[i] >> (j * 8)) & 255);
             }
         }
 
-        bin.Write(_b);
+        bin.Write(bytes);
     }
 
     public static void EncodePositions (BinaryWriter bin, float[] timestamps, Vector3[] positions) {

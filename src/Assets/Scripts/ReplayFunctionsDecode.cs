@@ -6,11 +6,11 @@ public partial class ReplayFunctions {
 
     // Reverse of EncodeRotAndAngVel: three 24-bit words, each holding two 12-bit values
     public static void DecodeRotAndAngVel (BinaryReader bin, out Quaternion rot, out Vector3 angVel, Vector3 minAngVel, Vector3 maxAngVel) {
-        byte[] _b = bin.ReadBytes(9);
+        byte[] bytes = bin.ReadBytes(9);
         uint[] f2c = new uint[3];
         for (int i = 0; i < 3; ++i) {
             for (int j = 0; j < 3; ++j) {
-                f2c[i] |= (uint)_b[3 * i + j] << (j * 8);
+                f2c[i] |= (uint)bytes[3 * i + j] << (j * 8);
             }
         }
 

@@ -33,14 +33,14 @@ public class BaseReplay
     {
     }
 
-    public void AddFxRecordingSystem(Action<int, Vector3, Quaternion> result)
+    public void AddFxRecordingSystem(Action<int, Vector3, Quaternion> spawnFx)
     {
-        this.fx = new FxRecordingSystem(result);
+        this.fx = new FxRecordingSystem(spawnFx);
     }
 
-    public void AddFxRecordingSystem(Action<int, Vector3, Quaternion, Vector3> result)
+    public void AddFxRecordingSystem(Action<int, Vector3, Quaternion, Vector3> spawnFx)
     {
-        this.fx = new FxRecordingSystem(result);
+        this.fx = new FxRecordingSystem(spawnFx);
     }
 
     public void ReadFxSystem(BinaryReader bin)
@@ -341,20 +341,20 @@ public class BaseReplay
 
     public bool LoadDataFromPath(string filePath, bool loadHeaderOnly = false)
     {
-        bool flag = false;
+        bool loaded = false;
         try
         {
             if (!File.Exists(filePath))
                 return false;
             using (FileStream fileStream = File.OpenRead(filePath))
-                flag = this.LoadData(fileStream, loadHeaderOnly);
+                loaded = this.LoadData(fileStream, loadHeaderOnly);
         }
         catch (Exception ex)
         {
             Analytics.LogException(ex, false);
             return false;
         }
-        return flag;
+        return loaded;
     }
 
     public bool LoadDataFromResources(string filePath, bool loadHeaderOnly = false)
@@ -364,18 +364,18 @@ public class BaseReplay
 
     public bool LoadDataFromMemory(byte[] buffer, bool loadHeaderOnly = false)
     {
-        bool flag = false;
+        bool loaded = false;
         try
         {
             using (MemoryStream input = new MemoryStream(buffer, false))
-                flag = this.LoadData(input, loadHeaderOnly);
+                loaded = this.LoadData(input, loadHeaderOnly);
         }
         catch (Exception ex)
         {
             Analytics.LogException(ex, false);
             return false;
         }
-        return flag;
+        return loaded;
     }
 
     private bool LoadData(Stream input, bool loadHeaderOnly)

@@ -7,18 +7,18 @@ public class FxRecordingSystem
 {
     public List<FxRecordingSystem.FxItem> items = new List<FxRecordingSystem.FxItem>(20);
     private int current;
-    private Action<int, Vector3, Quaternion> result;
-    private Action<int, Vector3, Quaternion, Vector3> resultWithVelocity;
+    private Action<int, Vector3, Quaternion> spawnFx;
+    private Action<int, Vector3, Quaternion, Vector3> spawnFxWithVelocity;
     private const int VERSION = 1;
 
-    public FxRecordingSystem(Action<int, Vector3, Quaternion> result)
+    public FxRecordingSystem(Action<int, Vector3, Quaternion> spawnFx)
     {
-        this.result = result;
+        this.spawnFx = spawnFx;
     }
 
-    public FxRecordingSystem(Action<int, Vector3, Quaternion, Vector3> result)
+    public FxRecordingSystem(Action<int, Vector3, Quaternion, Vector3> spawnFx)
     {
-        this.resultWithVelocity = result;
+        this.spawnFxWithVelocity = spawnFx;
     }
 
     public void Update(float timestamp)
@@ -26,10 +26,10 @@ public class FxRecordingSystem
         while (this.current < this.items.Count && this.items[this.current].timestamp < timestamp)
         {
             FxRecordingSystem.FxItem fxItem = this.items[this.current];
-            if (this.result != null)
-                this.result(fxItem.type, fxItem.position, fxItem.rotation);
-            if (this.resultWithVelocity != null)
-                this.resultWithVelocity(fxItem.type, fxItem.position, fxItem.rotation, fxItem.velocity);
+            if (this.spawnFx != null)
+                this.spawnFx(fxItem.type, fxItem.position, fxItem.rotation);
+            if (this.spawnFxWithVelocity != null)
+                this.spawnFxWithVelocity(fxItem.type, fxItem.position, fxItem.rotation, fxItem.velocity);
             ++this.current;
         }
     }

@@ -38,7 +38,7 @@ public class ScoreMarker : MonoBehaviour
 	        var p = transform.position;
 
 	        var ys = new float[17];
-	        var bools = new bool[17];
+	        var groundFound = new bool[17];
 
 	        int count = 0;
 	        
@@ -47,7 +47,7 @@ public class ScoreMarker : MonoBehaviour
 
 	            if (Physics.Raycast(testPoint, Vector3.down, out hit, 200, layerMask)) {
                     ys[i] = hit.point.y - transform.position.y + yBias;
-	                bools[i] = true;
+	                groundFound[i] = true;
 	                count++;
 	            }
 	        }
@@ -57,7 +57,7 @@ public class ScoreMarker : MonoBehaviour
 	        int j = 0;
 
 	        for (int i = 0; i < 17; i++) {
-	            if (bools[i]) {
+	            if (groundFound[i]) {
                     line.SetPosition(j++, new Vector3(2.0f * (8 - i), ys[i], 0));
 	            }
 	        }

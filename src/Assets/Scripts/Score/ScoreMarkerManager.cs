@@ -43,16 +43,16 @@ public class ScoreMarkerManager : MonoBehaviour
             return;
         }
 
-        var t_scores = new System.Collections.Generic.List<LeaderboardScore>(new_scores);
+        var allScores = new System.Collections.Generic.List<LeaderboardScore>(new_scores);
 
         if (BrakesReplayManager.ChallengingReplay()) {
             var score = new LeaderboardScore();
             score.player.displayName = "Ghost";
             score.value = (long) (BrakesReplayManager.ghostReplay.distance * 1000);
-            t_scores.Add(score);
+            allScores.Add(score);
         }
 
-        scores = t_scores.ToArray();
+        scores = allScores.ToArray();
         nextScore = scores.Length - 1;
 
         System.Array.Sort(scores, (LeaderboardScore x, LeaderboardScore y) => (int) (y.value - x.value));
