@@ -131,7 +131,7 @@ public class RagdollRecordingStream : BaseRecordingStream
     public override void Read(BinaryReader bin)
     {
         ushort ver = bin.ReadUInt16();
-        if (ver == 1) {
+        if (ver == SAVE_FILE_VERSION) {
             ReadV1(bin);
         }
     }

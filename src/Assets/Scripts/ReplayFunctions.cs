@@ -420,7 +420,7 @@ public partial class ReplayFunctions {
         float min = 0;
         float max = 0;
         for (int i = 0; i < numFrames; ++i) {
-            float linearTime = (float)start + duration * ((float)i / (float)lastFrame);
+            float linearTime = start + duration * ((float)i / (float)lastFrame);
             float delta = timestamps[i] - linearTime;
             min = Mathf.Min(min, delta);
             max = Mathf.Max(max, delta);
@@ -434,7 +434,7 @@ public partial class ReplayFunctions {
         bin.Write(range);
 
         for (int i = 0; i < numFrames; ++i) {
-            float offsetTime = (float)offsetTime0 + duration * ((float)i / (float)lastFrame);
+            float offsetTime = offsetTime0 + duration * ((float)i / (float)lastFrame);
             float ushortTime = (timestamps[i] - offsetTime) * conversion;
             bin.Write((ushort)ushortTime);
         }
@@ -452,7 +452,7 @@ public partial class ReplayFunctions {
 
         float[] timestamps = new float[count];
         for (int i = 0; i < count; ++i) {
-            float offsetTime = (float)offsetTime0 + duration * ((float)i / (float)lastFrame);
+            float offsetTime = offsetTime0 + duration * ((float)i / (float)lastFrame);
             timestamps[i] = offsetTime + conversion * bin.ReadUInt16();
         }
 

@@ -130,7 +130,7 @@ public class BrakesReplay : BaseReplay {
 
     /// <summary>
     /// Data is written to a RecorderStream when GameData.SaveGhost is called
-    /// Data uses Streaming GZip Compression - see RecorderStreamWrapper.cs for more information
+    /// Data uses zstd compression - see DraranorCompression.cs for more information
     /// </summary>
     protected override void SaveData(Stream output) {
         BinaryWriter bout = new BinaryWriter(output);
@@ -198,7 +198,7 @@ public class BrakesReplay : BaseReplay {
     }
 
     /// <summary>
-    /// Reads Data from input stream, using GZip decompression
+    /// Reads Data from input stream, after zstd decompression
     /// </summary>
     protected override bool LoadData(BinaryReader bin, ushort versionMajor, ushort versionMinor) {
         bBigHead = bin.ReadBoolean();

@@ -41,7 +41,7 @@ public class FxRecordingSystem
 
     public void Write(BinaryWriter bin)
     {
-        bin.Write((short)1);
+        bin.Write((short)VERSION);
         bin.Write((ushort)this.items.Count);
         if (this.items.Count == 0)
             return;

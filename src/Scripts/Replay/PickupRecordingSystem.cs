@@ -29,17 +29,16 @@ public class PickupRecordingSystem
 
     public void Write(BinaryWriter bin)
     {
-        bin.Write((ushort)1);
+        bin.Write((ushort)VERSION);
         ReplayFunctions.WriteUInt8List(this.pickupsOnField, bin);
-        List<PickupRecordingSystem.PickupItem> pickupItemList = this.pickupsClaimed;
-        bin.Write((ushort)pickupItemList.Count);
-        if (pickupItemList.Count == 0)
+        bin.Write((ushort)this.pickupsClaimed.Count);
+        if (this.pickupsClaimed.Count == 0)
             return;
-        float[] timestamps = Array.ConvertAll<PickupRecordingSystem.PickupItem, float>(pickupItemList.ToArray(), item => item.timestamp);
+        float[] timestamps = Array.ConvertAll<PickupRecordingSystem.PickupItem, float>(this.pickupsClaimed.ToArray(), item => item.timestamp);
         ReplayFunctions.EncodeTimestamps(bin, timestamps);
-        for (int index = 0; index < pickupItemList.Count; ++index)
+        for (int index = 0; index < this.pickupsClaimed.Count; ++index)
         {
-            PickupRecordingSystem.PickupItem pickupItem = pickupItemList[index];
+            PickupRecordingSystem.PickupItem pickupItem = this.pickupsClaimed[index];
             bin.Write(Convert.ToByte((ushort)pickupItem.pickupIndex));
             bin.Write(pickupItem.duration);
         }

@@ -215,7 +215,7 @@ public class ChallengeScreen : MonoBehaviour
         SetLoading();
         SetLoadingFeedback(Translation.Get("onlinereplays.gettingmeta"));
         replay_id = id;
-        DraranorHttp.Request("GET", Resources.Load<TextAsset>(Global.ResourceRoot + "/ReplayServer").text.Trim() + id, (byte[])null, (string)null).onResponse = http =>
+        DraranorHttp.Request("GET", Resources.Load<TextAsset>(Global.ResourceRoot + "/ReplayServer").text.Trim() + id, (byte[])null, null).onResponse = http =>
         {
             Dictionary<string, object> metaData = http.text != null ? MiniJSON.Json.Deserialize(http.text) as Dictionary<string, object> : null;
             if (http.errorMessage != null || metaData == null)
@@ -239,7 +239,7 @@ public class ChallengeScreen : MonoBehaviour
         }
         else
         {
-            this.replay = new BrakesReplay();
+            replay = new BrakesReplay();
             if (replay.LoadDataFromMemory(data, true))
             {
                 SetLoaded();
@@ -247,7 +247,7 @@ public class ChallengeScreen : MonoBehaviour
             }
             else
             {
-                this.ShowErrorMsg(replay.GetError());
+                ShowErrorMsg(replay.GetError());
                 DismissAll();
             }
         }
@@ -347,7 +347,7 @@ public class ChallengeScreen : MonoBehaviour
             }
             else
             {
-                this.replay = new BrakesReplay();
+                replay = new BrakesReplay();
                 if (replay.LoadDataFromMemory(replayData))
                 {
                     replay.WasDownloaded = true;

@@ -148,8 +148,7 @@ public class DraranorCompression
 
 			byte[] outBuffer = new byte[decompressedLength];
 			Marshal.Copy(uncompressed, outBuffer, 0, decompressedLength);
-			MemoryStream outStream = new MemoryStream(outBuffer);
-			return outStream;
+			return new MemoryStream(outBuffer);
 		}
 		finally
 		{
@@ -176,8 +175,7 @@ public class DraranorCompression
 
 			byte[] outBuffer = new byte[decompressedLength];
 			Marshal.Copy(uncompressed, outBuffer, 0, decompressedLength);
-			MemoryStream outStream = new MemoryStream(outBuffer);
-			return outStream;
+			return new MemoryStream(outBuffer);
 		}
 		finally
 		{
@@ -209,9 +207,7 @@ public class DraranorCompression
 
 			byte[] outBuffer = new byte[decompressedLength];
 			Marshal.Copy(uncompressed, outBuffer, 0, decompressedLength);
-			MemoryStream outStream = new MemoryStream(outBuffer);
-
-			return outStream;
+			return new MemoryStream(outBuffer);
 		}
 		finally
 		{
