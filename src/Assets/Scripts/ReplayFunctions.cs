@@ -286,14 +286,14 @@ public partial class ReplayFunctions {
         f2c[1] |= (uint)(angVel[0] * 4095) << 12;
         f2c[2] = (uint)(angVel[1] * 4095) << 0;
         f2c[2] |= (uint)(angVel[2] * 4095) << 12;
-        byte[] _b = new byte[9];
+        byte[] bytes = new byte[9];
         for (int i = 0; i < 3; ++i) {
             for (int j = 0; j < 3; ++j) {
-                _b[3 * i + j] = (byte)((f2c[i] >> (j * 8)) & 255);
+                bytes[3 * i + j] = (byte)((f2c[i] >> (j * 8)) & 255);
             }
         }
 
-        bin.Write(_b);
+        bin.Write(bytes);
     }
 
     public static void EncodePositions (BinaryWriter bin, float[] timestamps, Vector3[] positions) {
@@ -420,7 +420,7 @@ public partial class ReplayFunctions {
         float min = 0;
         float max = 0;
         for (int i = 0; i < numFrames; ++i) {
-            float linearTime = (float)start + duration * ((float)i / (float)lastFrame);
+            float linearTime = start + duration * ((float)i / (float)lastFrame);
             float delta = timestamps[i] - linearTime;
             min = Mathf.Min(min, delta);
             max = Mathf.Max(max, delta);
@@ -434,7 +434,7 @@ public partial class ReplayFunctions {
         bin.Write(range);
 
         for (int i = 0; i < numFrames; ++i) {
-            float offsetTime = (float)offsetTime0 + duration * ((float)i / (float)lastFrame);
+            float offsetTime = offsetTime0 + duration * ((float)i / (float)lastFrame);
             float ushortTime = (timestamps[i] - offsetTime) * conversion;
             bin.Write((ushort)ushortTime);
         }
@@ -452,7 +452,7 @@ public partial class ReplayFunctions {
 
         float[] timestamps = new float[count];
         for (int i = 0; i < count; ++i) {
-            float offsetTime = (float)offsetTime0 + duration * ((float)i / (float)lastFrame);
+            float offsetTime = offsetTime0 + duration * ((float)i / (float)lastFrame);
             timestamps[i] = offsetTime + conversion * bin.ReadUInt16();
         }
 
