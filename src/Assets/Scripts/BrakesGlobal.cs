@@ -4,7 +4,7 @@ using System.IO;
 
 public class BrakesGlobal : Global {
 
-	public static new void Create() {
+	public static void Create() {
 
 		if (Global.instance != null) {
 			return;
